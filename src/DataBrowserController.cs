@@ -7,6 +7,8 @@ using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 {
+    using Controller = DRAVEVIO.Robotics.Paint.Controller.IRC5.Controller;
+
     /// <summary>
     /// Works on the task of the mechanical unit currently selected for jogging, so changing the
     /// jogged unit changes which task every lookup uses.

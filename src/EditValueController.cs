@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
+using Module = DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module;
 using DRAVEVIO.Robotics.Paint.Clients.Rapid;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
 using DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor.Data;

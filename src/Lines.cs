@@ -6,6 +6,7 @@ using System.Text;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
+using Module = DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module;
 using DRAVEVIO.Robotics.Paint.Logging;
 
 #endregion
@@ -55,6 +56,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 _selectedLine = selectedLine;
                 _module = module;
                 Initialize();
+            }
+        }
+
+        public void Clear()
+        {
+            lock( _lockObject )
+            {
+                _lines.Clear();
             }
         }
 

@@ -168,6 +168,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             _variableIndex = 0;
             _topLine = 0;
             _robObject = robObject;
+            _initialSelectedName = value;
             // ReadData dereferences _robObject, so it must be assigned first. A null robObject
             // throws here.
             ReadData();
@@ -188,7 +189,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                     // Centres the match in the window. For example, with 10 visible lines and
                     // index 12, the top line is 7. The next two checks clamp it so the window
                     // neither runs past the end nor starts below zero.
-                    _topLine = _variableIndex - Math.Abs(_visibleLines / 2);
+                    _topLine = _variableIndex - System.Math.Abs(_visibleLines / 2);
 
                     if (_topLine > _variables.Count - _visibleLines)
                     {

@@ -1,5 +1,6 @@
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
+using Module = DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module;
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 {

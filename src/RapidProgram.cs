@@ -2315,6 +2315,50 @@ ENDMODULE
       }
     }
 
+    /// <summary>
+    /// Reads the shown module's write access anew, e.g. after the mastership changed.
+    /// </summary>
+    public void RefreshModulesAndTasklist()
+    {
+      lock ( _lockObject )
+      {
+        if ( _module != null )
+        {
+          IsReadOnly = _module.IsViewOnly() || _module.IsReadOnly() || SyntaxErrorInModule();
+        }
+      }
+    }
+
+    /// <summary>
+    /// True while LoadProgram moves the view to a routine.
+    /// </summary>
+    public bool IsSubmitInProgress { get { return _submitInProgress; } }
+
+    /// <summary>
+    /// Shows the routine chosen in the routines window: its module becomes the shown module and
+    /// the selection moves to the routine's declaration.
+    /// </summary>
+    public void LoadProgram( RobSymbolBase routine )
+    {
+      _submitInProgress = true;
+      try
+      {
+        if ( _module == null || !routine.ModuleName.Equals( _module.Name, StringComparison.OrdinalIgnoreCase ) )
+        {
+          SetModule( _task.GetModule( routine.ModuleName ) );
+        }
+        TextRange[] tr = _module.GetSymbolDecl( routine.Url );
+        if ( tr != null && tr.Length > 0 )
+        {
+          SetSelection( tr[0].Start.Line );
+        }
+      }
+      finally
+      {
+        _submitInProgress = false;
+      }
+    }
+
     public bool HasSelectedModule()
     {
       return !(_module == null);
@@ -2353,6 +2397,7 @@ ENDMODULE
     private readonly int TOP_LINE_BUFFER = 2;
 
     private bool _busy;
+    private volatile bool _submitInProgress;
     private Controller.IRC5.Controller _controller;
     #endregion
   }

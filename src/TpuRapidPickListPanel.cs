@@ -284,9 +284,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 				// Thumb height is the visible share of the track, e.g. 12 of 40 lines on a
 				// 168-pixel track gives 50. The integer divide runs before Math.Ceiling, so it
 				// rounds down.
-				scollbarPlacement.Height = (int)Math.Ceiling( (double) ( visibleLines * scollbar.Height / totalLines));
+				scollbarPlacement.Height = (int)System.Math.Ceiling( (double) ( visibleLines * scollbar.Height / totalLines));
 				// Thumb top follows TopLine in the same proportion, offset to the track's top.
-				scollbarPlacement.Y = (int)Math.Ceiling((double)(firstLine * scollbar.Height / totalLines + scollbar.Top));
+				scollbarPlacement.Y = (int)System.Math.Ceiling((double)(firstLine * scollbar.Height / totalLines + scollbar.Top));
 
 				g.FillRectangle( _scrollBarFillBrush, scollbarPlacement );
 

@@ -418,7 +418,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                     variableRect.Width = _scrollBarSpacer + _rapidVariable.MaxLength*_charSize.Width;
 
                     // Make room for left/bottom border of 1 pixel.
-                    variableRect.Inflate(1, (Math.Abs(_rapidVariable.VisibleLines / 2)) * _charSize.Height + 1);
+                    variableRect.Inflate(1, (System.Math.Abs(_rapidVariable.VisibleLines / 2)) * _charSize.Height + 1);
                     graphics.FillRectangle(GdiProxy.WhiteBrush, variableRect);
 
                     // DrawRectangle paints one pixel past Width and Height, so they are shrunk for
@@ -467,9 +467,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                         // entries on an 80-pixel track that is 20 pixels. Integer division happens
                         // before Ceiling, so this rounds down.
                         scrollBarFillRect.Height =
-                           (int)Math.Ceiling((double)(currentVisibleLines * scrollBarRect.Height / totalLength));
+                           (int)System.Math.Ceiling((double)(currentVisibleLines * scrollBarRect.Height / totalLength));
                         scrollBarFillRect.Y =
-                            (int)Math.Ceiling((double)(((currentTopLine * scrollBarRect.Height / totalLength) + scrollBarRect.Top) ));
+                            (int)System.Math.Ceiling((double)(((currentTopLine * scrollBarRect.Height / totalLength) + scrollBarRect.Top) ));
                         graphics.FillRectangle(_scrollBarFillBrush, scrollBarFillRect);
                         scrollBarRect.X -= 1;
                         scrollBarRect.Height -= 1;

@@ -17,6 +17,7 @@ using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 using DRAVEVIO.Robotics.Paint.IO;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Paint;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
+using Variable = DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Variable;
 
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor

@@ -17,6 +17,8 @@ using DRAVEVIO.Robotics.Paint.Drawing;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
+using Module = DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module;
+using Variable = DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Variable;
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 {

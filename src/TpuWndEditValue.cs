@@ -13,6 +13,7 @@ using DRAVEVIO.Robotics.Paint.Controller.IRC5;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 using System.Threading;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
+using Module = DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Module;
 using System.Collections.Generic;
 using DRAVEVIO.Robotics.Paint.TPU.Controls;
 using DRAVEVIO.Robotics.Paint.TPU;

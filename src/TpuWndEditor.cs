@@ -848,7 +848,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                         {
                             // Toggles between following the program pointer and following the
                             // cursor.
-                            _rapidProgram.FollowPointer = (_rapidProgram.FollowPointer == FollowPointer.ProgramPointer) ? FollowPointer.CursorPosition : FollowPointer.ProgramPointer;
+                            _rapidProgram.FollowPointer = (_rapidProgram.FollowPointer == FollowPointer.ProgramPointer) ? FollowPointer.None : FollowPointer.ProgramPointer;
 
                             this.BeginInvoke(
                                  new Handler<bool, string>( SetShortcutSelected ),

@@ -476,7 +476,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 				base.TpuPopupFinished( tpuPopup );
 
 				TpuPopupMeasuringResults pop = tpuPopup as TpuPopupMeasuringResults;
-				if ( pop != null && pop.DialogResult == DialogResult.Yes )
+				if ( pop != null && pop.DialogResult == DialogResult.OK )
 				{
 					this.TpuShowWaitingMessage( enumIndicatorText.SendingData );
 					Transformation[] res = pop.Tag as Transformation[];

@@ -183,7 +183,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 {
                     if (_rapidProgram.IsSubmitInProgress == false)
                     {
-                        _rapidProgram.LoadProgram();
+                        _rapidProgram.LoadProgram(robSymbolBase);
                     }
                 });
             }

@@ -55,15 +55,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor.Data.Types
     }
 
     /// <summary>
-    /// Gets a new default transformation
+    /// Gets the stored user frame as a transformation
     /// </summary>
     public DRAVEVIO.Robotics.Paint.Math.Transformation Transformation
     {
-      // Each call returns a separate instance, so changes made to one result are not seen by the
-      // next call.
       get
       {
-        return new DRAVEVIO.Robotics.Paint.Math.Transformation();
+        return m_uframe.Transformation;
       }
     }
     #endregion

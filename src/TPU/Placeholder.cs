@@ -1,0 +1,3 @@
+namespace DRAVEVIO.Robotics.Paint.TPU.Editor { class P1{} }
+namespace DRAVEVIO.Robotics.Paint.TPU.RobApi2 { class P1{} }
+namespace DRAVEVIO.Robotics.Paint.TPU.Img { class P1{} }

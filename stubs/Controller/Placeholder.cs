@@ -1,0 +1,1 @@
+namespace DRAVEVIO.Robotics.Paint.Clients.Rapid { class P1{} }
