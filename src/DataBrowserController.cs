@@ -36,15 +36,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         }
 
         /// <summary>
-        /// Declaration positions are zero-based while the object lookup takes one-based line and
-        /// column, hence the plus one on both. Returns null when either argument is null.
+        /// The object at the start of the declaration. Returns null when either argument is null.
         /// </summary>
         public RobObject GetRobObject(Variable variable, Module module)
         {
             if (variable != null && module != null)
             {
                 SymbolDecl symbolDecl = variable.GetSymbolDecl();
-                TextPosition position = new TextPosition(symbolDecl.Decl.Start.Line + 1, symbolDecl.Decl.Start.Column + 1);
+                TextPosition position = new TextPosition(symbolDecl.Decl.Start.Line, symbolDecl.Decl.Start.Column);
                 RobObject robObject = module.GetObject(position, Destination.Hidden);
 
                 return robObject;
@@ -84,7 +83,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         }
         /// <summary>
         /// Removes the declaration text of the variable from its module. Every failed precondition
-        /// returns 0xC004FFFE, except not holding mastership, which returns 0xC004841D.
+        /// returns 0xC004FFFE, except not getting mastership, which returns 0xC004841D.
         /// </summary>
         public uint DeleteDataType(Variable variable, bool dropPP)
         {
@@ -108,7 +107,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             {
                 return 0xC004FFFEu;
             }
-            if (!_controller.Rapid.IsMaster)
+            if (!_controller.Rapid.IsMaster && !_controller.Rapid.RequestMaster())
             {
                 return 0xC004841Du;
             }

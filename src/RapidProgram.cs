@@ -287,10 +287,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
           _executionType = sender.Type;
           FireExecutionTypeChanged( );
         }
-        // When the controller is not in this state, or the editor is not following the program
+        // When the controller is in a violation state, or the editor is not following the program
         // pointer, the view is only refreshed for this module. The selection is never moved in
         // that case.
-        if ( RobotController.State != Controller.IRC5.ControllerState.Violation || FollowPointer != FollowPointer.ProgramPointer )
+        if ( ( RobotController.State & Controller.IRC5.ControllerState.Violation ) != 0 || FollowPointer != FollowPointer.ProgramPointer )
         {
           if ( !String.IsNullOrEmpty( sender.Module ) && sender.Module != this.Module.Name ) return;
           FireModelUpdated( );
@@ -1405,7 +1405,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
     /// against reloaded text. A single ModelUpdated is fired at the end whether or not the edit
     /// succeeded.
     /// </summary>
-    public uint ReplaceTextInRange( TextRange textRange, string text )
+    public uint ReplaceTextInRange( TextRange textRange, string text, RobQueryMode robQueryMode = RobQueryMode.Ask )
     {
       lock ( _lockObject )
       {
@@ -1415,7 +1415,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       uint result = 0;
       ulong cc = 0;
 
-      result = Module.Replace( textRange, text, RobQueryMode.Ask, out cc );
+      result = Module.Replace( textRange, text, robQueryMode, out cc );
       // The change count is recorded before waiting, because _module_TextChanged may run on
       // another thread before WaitOne returns. If it has not been recorded yet, that callback
       // would fire a redundant ModelUpdated.
@@ -1542,7 +1542,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       {
         if ( _currentRobObject != null )
         {
-          return ReplaceTextInRange( _currentRobObject.TextRange, _copiedText );
+          return ReplaceTextInRange( _currentRobObject.TextRange, _copiedText, robQueryMode );
         }
         else
           return 0xC004FFFE;
@@ -1744,7 +1744,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         {
           foreach ( Parameter parameter in instructionParameters )
           {
-            if ( routineArgument.ParNo == parameter.ParNum )
+            if ( routineArgument.ParNo == parameter.ParNum && routineArgument.AltNo == parameter.AltNum )
             {
               return new ArgumentParameter( routineArgument, parameter );
             }

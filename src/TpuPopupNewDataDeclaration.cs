@@ -313,8 +313,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 case enumKeys.Return:
                     if (ActiveControl == btnOK) //OK button
                     {
-                        DialogResult = System.Windows.Forms.DialogResult.Cancel;
-                        TpuFinishWindow();
+                        btnOK.PerformPress();
                         return true;
                     }
                     else if (ActiveControl == btnCancel) //Cancel button

@@ -29,6 +29,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 		public TpuPopupNewModule()
 		{
 			InitializeComponent();
+			btnOK.OnEnter += delegate { OnOK(); };
+			btnCancel.OnEnter += delegate { OnCancel(); };
 
 			// Key navigation wraps: up from the name field goes to OK, and down from either button
 			// returns to the name field.

@@ -141,6 +141,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 case RobSymbolType.Program:
                 case RobSymbolType.Variable:
                 case RobSymbolType.Persistent:
+                case RobSymbolType.Constant:
                     item = CreateNewPropertyItem(rsb, value);
                     item.ReadOnly = _readOnly;
                     // Symbol flags are consulted only when the module allows editing; they can

@@ -88,9 +88,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 		{
 			base.TpuInitializeData();
 
-            // Expression path: the symbol is resolved only when the search returns exactly one
-            // match, otherwise _robSymbolBase stays null and later lookups of its Url will throw.
-            if(_robSymbolBase == null && _robObject != null && _robObject.ExpType == RobExpType.Expression)
+            // Expression (or data value) path: the symbol is resolved only when the search returns
+            // exactly one match, otherwise _robSymbolBase stays null and later lookups of its Url will throw.
+            if(_robSymbolBase == null && _robObject != null && (_robObject.ExpType == RobExpType.Expression || _robObject.ExpType == RobExpType.Data))
             {
                 List<RobSymbolBase> list = _controller.GetRobSymbolsFromRegExp("RAPID", _robObject.DataType);
                 
@@ -271,7 +271,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 			uint hr = ROB_E_NO_ERRORS;
 
             // Verify that it is the correct reference that is to be changed
-			if ((_robObject != null && _robObject.ExpType == RobExpType.Expression) || (_robObject != null && _robSymbolBase.ModuleName.Equals(_controller.Module.Name, StringComparison.OrdinalIgnoreCase)))
+			if ((_robObject != null && (_robObject.ExpType == RobExpType.Expression || _robObject.ExpType == RobExpType.Data)) || (_robObject != null && _robSymbolBase.ModuleName.Equals(_controller.Module.Name, StringComparison.OrdinalIgnoreCase)))
 			{
                 string stringValue = tpuRapidSymbolProperty.GetValue(tpuRapidSymbolProperty.Items[0]);
 
@@ -282,7 +282,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 // array returned by GetSymbolDecl.
                 TextRange[] ranges = new TextRange[2];
                 // If the reference is in an expression
-                if (_robObject != null && _robObject.ExpType == RobExpType.Expression)
+                if (_robObject != null && (_robObject.ExpType == RobExpType.Expression || _robObject.ExpType == RobExpType.Data))
                 {
                     ranges[1] = _robObject.TextRange;
                 }
@@ -294,15 +294,15 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 				// Validate if the user input data is correct
 				if (hr == ROB_E_NO_ERRORS)
 				{
-					// The text replacement runs off the UI thread, so failures are sent back
-					// through BeginInvoke. ApplyChanges returns before the write has finished.
-					ThreadPool.QueueUserWorkItem(delegate(object e)
+					// The text is replaced before ApplyChanges returns, so the caller's reload
+					// shows it; failures are sent back through BeginInvoke.
+					new WaitCallback(delegate(object e)
 					{
 						hr = _controller.ReplaceTextInRange(ranges[1], stringValue);
 
 						if (hr != ROB_E_NO_ERRORS)
 							BeginInvoke(new Handler<uint>(TpuShowRobReturnCode), new object[] { hr });
-					});
+					}).Invoke(null);
 				}
 				else
 				{
@@ -372,11 +372,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 			string rvValue = string.Empty;
 			string value = tpuRapidSymbolProperty.GetValue(tpuRapidSymbolProperty.Items[0]);
 
-			Task task = Controller.Rapid.GetTask(_robSymbolBase.TaskName);
+			// A data type symbol (expression path) has no task or module: the edited module is used.
+			Task task = Controller.Rapid.GetTask(_robSymbolBase.TaskName) ?? _controller.Module.Task;
 			if (task == null)
 				return false;
 
-			Module module = task.GetModule(_robSymbolBase.ModuleName);
+			Module module = task.GetModule(_robSymbolBase.ModuleName) ?? _controller.Module;
 			if (module == null)
 				return false;
 

@@ -424,7 +424,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             // Visible is read back instead of using value, since it reads false while a parent is
             // hidden.
             _infoPanelVisible = tpuInfoPanel.Visible;
-            base.OnResize(new EventArgs());
+            OnResize(new EventArgs());
         }
 
         /// <summary>

@@ -400,6 +400,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                         {
                             BeginInvoke(new Handler<string, enumIndicatorType>(TpuShowMessage), GetString("SystemModuleNotUnloaded"), enumIndicatorType.Error);
                         }
+                        else if (module.IsChanged)
+                        {
+                            TpuShowPopupModuleChangedUnloadLoseChanges(new ModuleInfo(module, sender.ID));
+                        }
                         else
                         {
                             ThreadPool.QueueUserWorkItem(delegate(object v) { UnloadModule(module); });
@@ -647,7 +651,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// <summary>
         /// The popup type and the type of its Tag choose the follow-up. A browser Tag of "Load" or
         /// "Delete" is the command that opened it. A message Tag holding a string is a path to
-        /// reload with LoadMode.Replace. A ModuleInfo Tag is a delete confirmation, and an Action
+        /// reload with LoadMode.Replace. A ModuleInfo Tag is an unload or delete confirmation, and an Action
         /// Tag is work that waits on a Yes.
         /// </summary>
         protected override void TpuPopupFinished(TpuPopupBase tpuPopup)
@@ -743,13 +747,19 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                     }
                 }
 
-                // Confirmation to delete a module named moduleInfo.Module.Name
+                // Confirmation to unload a changed module, or to delete a module's file (of a
+                // loaded module, or only the file at Path)
                 else if (tpuPopupMessage.Tag is ModuleInfo)
                 {
                     if (tpuPopupMessage.Result == Buttons.Yes)
                     {
                         ModuleInfo moduleInfo = (ModuleInfo)tpuPopupMessage.Tag;
-                        ThreadPool.QueueUserWorkItem(delegate(object v) { DeleteModule(moduleInfo.Module); });
+                        if (moduleInfo.Info == "Unload")
+                            ThreadPool.QueueUserWorkItem(delegate(object v) { UnloadModule(moduleInfo.Module); });
+                        else if (moduleInfo.Module == null)
+                            ThreadPool.QueueUserWorkItem(delegate(object v) { _task.FileSystem.FileServices.DeleteFile(moduleInfo.Path); });
+                        else
+                            ThreadPool.QueueUserWorkItem(delegate(object v) { DeleteModule(moduleInfo.Module); });
                     }
                 }
                 else if (tpuPopupMessage.Tag is Action)

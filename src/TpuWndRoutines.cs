@@ -189,6 +189,32 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             }
         }
 
+        public override void OnTpuCommand(TpuShortcutBar.TpuShortcut sender)
+        {
+            base.OnTpuCommand(sender);
+            if (sender.ID == "New")
+                TpuShowPopup(new TpuPopupNewRoutineDeclaration(_rapidProgram));
+        }
+
+        /// <summary>
+        /// An accepted new routine is declared as an empty procedure before the module's ENDMODULE.
+        /// </summary>
+        protected override void TpuPopupFinished(TpuPopupBase tpuPopup)
+        {
+            base.TpuPopupFinished(tpuPopup);
+            var popup = tpuPopup as TpuPopupNewRoutineDeclaration;
+            if (popup == null || popup.DialogResult != DialogResult.OK)
+                return;
+            var module = _rapidProgram.Module;
+            ulong cc;
+            uint result = module.Insert(RobReplaceMode.InsertPreviousLine, new TextPosition(module.GetSymbolDecl(module.RobSymbol.Url)[0].End.Line, 1),
+                "\r\n    " + (popup.Local ? "LOCAL " : "") + "PROC " + popup.NewName + "()\r\n        <SMT>\r\n    ENDPROC\r\n", RobQueryMode.Ask, out cc);
+            if (result != 0x48000)
+                TpuShowRobReturnCode(result);
+            else
+                AddRoutines(module.GetRoutines(SymbolType.ALL_ROUTINES));
+        }
+
         #region Boiler Plat Initialization code
         /// <summary>
         /// Clean up any resources being used.

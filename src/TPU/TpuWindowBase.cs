@@ -352,6 +352,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 {
                     TpuFocusFirst();
                 }
+                if (m_Shown && m_Active && !m_PopupBlocked && !ContainsFocus)
+                {
+                    // The keys come back to a window that could not take the focus while its view
+                    // was disabled (e.g. when a child window closed).
+                    Focus();
+                }
             }
             catch (Exception e)
             {

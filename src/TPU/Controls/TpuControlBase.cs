@@ -139,7 +139,22 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         {
             // Derived constructors set m_bTpuCanFocus after this constructor ran.
             ApplyCanFocus();
+            m_FosterHandle = Parent == null || !Parent.IsHandleCreated;
             base.OnHandleCreated(e);
+        }
+
+        private bool m_FosterHandle;
+
+        protected override void OnVisibleChanged(EventArgs e)
+        {
+            // Mono keeps a handle made before the parent's (CreateGraphics in a designer) on its hidden
+            // foster window; made again, it goes into the parent's window.
+            if (m_FosterHandle && Visible && IsHandleCreated && Parent != null && Parent.IsHandleCreated)
+            {
+                m_FosterHandle = false;
+                RecreateHandle();
+            }
+            base.OnVisibleChanged(e);
         }
 
         /// <summary>Gives this control the focus if it may take it.</summary>
@@ -149,7 +164,49 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             {
                 return false;
             }
-            return Focus();
+            TpuSetFocus();
+            return true;
+        }
+
+        /// <summary>
+        /// Takes the keyboard focus and makes this the active control of its window, so that the
+        /// window hands its keys to this control (also while the form itself is not focused).
+        /// </summary>
+        private void TpuSetFocus()
+        {
+            Focus();
+            Control parent = Parent;
+            ContainerControl container = parent == null ? null : (parent as ContainerControl ?? parent.GetContainerControl() as ContainerControl);
+            if (container != null && container.ActiveControl != this)
+            {
+                container.ActiveControl = this;
+            }
+            Invalidate();
+        }
+
+        private static TpuControlBase FindFocused(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                TpuControlBase t = c as TpuControlBase;
+                if (t != null && t.Focused)
+                {
+                    return t;
+                }
+                if (c.ContainsFocus)
+                {
+                    TpuControlBase inner = FindFocused(c);
+                    if (inner != null)
+                    {
+                        return inner;
+                    }
+                    if (t != null)
+                    {
+                        return t;
+                    }
+                }
+            }
+            return null;
         }
 
         /// <summary>Invalidate that may be called from any thread.</summary>
@@ -190,6 +247,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             if (container == null || e == null)
             {
                 return false;
+            }
+            TpuControlBase focused = container.ContainsFocus ? FindFocused(container) : null;
+            if (focused != null && focused.TpuCanFocus)
+            {
+                return focused.TpuKeyDown(e);
             }
             Control active = container.ActiveControl;
             while (active is ContainerControl && !(active is TpuControlBase) && ((ContainerControl)active).ActiveControl != null)
@@ -313,17 +375,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                     return false;
                 }
             }
-            best.Focus();
-            if (!best.Focused)
-            {
-                // No keyboard focus yet (window not active): the container remembers the control,
-                // so that the next keys are handed to it.
-                ContainerControl container = parent as ContainerControl ?? parent.GetContainerControl() as ContainerControl;
-                if (container != null)
-                {
-                    container.ActiveControl = best;
-                }
-            }
+            best.TpuSetFocus();
             Invalidate();
             best.Invalidate();
             return true;
@@ -451,7 +503,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         {
             if (m_bTpuCanFocus && Enabled && !Focused)
             {
-                Focus();
+                TpuSetFocus();
             }
             base.OnMouseDown(e);
         }

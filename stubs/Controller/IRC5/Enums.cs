@@ -66,5 +66,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
         IllegalState = 0xC0048402,
         /// <summary>An argument is invalid (e.g. an unknown name).</summary>
         InvalidArgument = 0xC0048403,
+        /// <summary>The edit touches the program pointer's statement: asked with RobQueryMode.Ask.</summary>
+        QueryRequired = 0xC004900B,
     }
 }

@@ -286,15 +286,20 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
                 }
                 string shown = text.Substring(start);
                 Rectangle textRect = new Rectangle(display.Left + 3, display.Top, display.Width - 6, display.Height);
-                if (Marked && shown.Length > 0)
+                using (StringFormat textFormat = (StringFormat)StringFormat.GenericTypographic.Clone())
                 {
-                    int w = System.Math.Min(room, MeasureWidth(g, shown));
-                    g.FillRectangle(GdiProxy.HighlightBrush, textRect.Left, textRect.Top + 3, w, textRect.Height - 6);
-                    g.DrawString(shown, _displayFont, GdiProxy.WhiteBrush, textRect, format);
-                }
-                else
-                {
-                    g.DrawString(shown, _displayFont, GdiProxy.BlackBrush, textRect, format);
+                    textFormat.LineAlignment = StringAlignment.Center;
+                    textFormat.FormatFlags |= StringFormatFlags.NoWrap | StringFormatFlags.MeasureTrailingSpaces;
+                    if (Marked && shown.Length > 0)
+                    {
+                        int w = System.Math.Min(room, MeasureWidth(g, shown) + 1);
+                        g.FillRectangle(GdiProxy.HighlightBrush, textRect.Left, textRect.Top + 3, w, textRect.Height - 6);
+                        g.DrawString(shown, _displayFont, GdiProxy.WhiteBrush, textRect, textFormat);
+                    }
+                    else
+                    {
+                        g.DrawString(shown, _displayFont, GdiProxy.BlackBrush, textRect, textFormat);
+                    }
                 }
                 if (caret >= 0 && !Marked)
                 {

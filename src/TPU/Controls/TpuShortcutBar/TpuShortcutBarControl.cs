@@ -89,7 +89,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.TpuShortcutBar
 
         private Button CreateButton(TpuShortcut item, string text)
         {
-            Button button = new Button();
+            Button button = new ShortcutButton();
             button.Name = "shortcut_" + item.ID;
             button.Text = text;
             button.Tag = item;
@@ -134,6 +134,15 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.TpuShortcutBar
             if (item != null && handler != null)
             {
                 handler(this, item);
+            }
+        }
+
+        /// <summary>A button that a click does not focus, so pendant keys stay with the window's control.</summary>
+        private sealed class ShortcutButton : Button
+        {
+            public ShortcutButton()
+            {
+                SetStyle(ControlStyles.Selectable, false);
             }
         }
     }

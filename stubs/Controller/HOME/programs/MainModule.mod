@@ -6,9 +6,9 @@ MODULE MainModule
     ! calib is NOT called by main. It holds positions for the two data modifiers; to use it,
     ! put the cursor on a line inside calib, set the program pointer there (PP to cursor) and
     ! step with F5 (forward). Each move puts the robot at its robtarget:
-    ! - pTcp1 .. pTcp4 (tool0): four flange poses with clearly different orientations that all
-    !   put the point [0,0,150] of the flange frame at the world point [1200,0,500]. Teach them
-    !   as the 4 points of "Define tool" (tGun); the TCP found is [0,0,150].
+    ! - pTcp1..pTcp3 (tool0): three flange orientations putting the flange point [0,0,150] at world
+    !   [1200,0,500]; pTcp4: pTcp3 moved 100 mm back along flange z (elongator Z). Teach them as the
+    !   4 points of "Define tool" (tGun, method TCP and Z); the tool frame is [[0,0,150],[1,0,0,0]].
     ! - pUserX1, pUserX2, pUserY1 (tool0): two points on the X axis and one on the Y side of a
     !   user frame with origin [900,-400,300], turned 30 degrees about world Z. Teach them as
     !   X1, X2, Y1 of "Measure work object" (wobjTable); the user frame found is
@@ -36,7 +36,7 @@ MODULE MainModule
     CONST robtarget pTcp1 := [[1200,0,650],[0,0,1,0],[0,0,0,0],[9E+09,9E+09,9E+09,9E+09,9E+09,9E+09]];
     CONST robtarget pTcp2 := [[1200,-86.04,622.87],[0,0,0.953717,0.300706],[0,0,0,0],[9E+09,9E+09,9E+09,9E+09,9E+09,9E+09]];
     CONST robtarget pTcp3 := [[1103.58,0,614.91],[0.34202,0,0.939693,0],[0,0,0,0],[9E+09,9E+09,9E+09,9E+09,9E+09,9E+09]];
-    CONST robtarget pTcp4 := [[1253.03,-53.03,629.9],[0,-0.683013,0.683013,0.258819],[0,0,0,0],[9E+09,9E+09,9E+09,9E+09,9E+09,9E+09]];
+    CONST robtarget pTcp4 := [[1039.3,0,691.51],[0.34202,0,0.939693,0],[0,0,0,0],[9E+09,9E+09,9E+09,9E+09,9E+09,9E+09]];
     CONST robtarget pUserX1 := [[986.6,-350,300],[0,0,1,0],[0,0,0,0],[9E+09,9E+09,9E+09,9E+09,9E+09,9E+09]];
     CONST robtarget pUserX2 := [[1246.41,-200,300],[0,0,1,0],[0,0,0,0],[9E+09,9E+09,9E+09,9E+09,9E+09,9E+09]];
     CONST robtarget pUserY1 := [[775,-183.49,300],[0,0,1,0],[0,0,0,0],[9E+09,9E+09,9E+09,9E+09,9E+09,9E+09]];
@@ -62,7 +62,7 @@ MODULE MainModule
     ENDPROC
 
     PROC calib()
-        ! Tool: one point [1200,0,500] reached with four orientations.
+        ! Tool: one point [1200,0,500] in three orientations, then elongator Z.
         MoveJ pTcp1, v100, fine, tool0\WObj:=wobj0;
         MoveJ pTcp2, v100, fine, tool0\WObj:=wobj0;
         MoveJ pTcp3, v100, fine, tool0\WObj:=wobj0;

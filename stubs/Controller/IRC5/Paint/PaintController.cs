@@ -65,13 +65,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Paint
     }
 
     /// <summary>
-    /// A paint applicator (gun). When disabled, the program runs without painting.
+    /// A paint applicator (gun). When disabled, the program runs without painting; it starts
+    /// disabled until the operator enables it.
     /// </summary>
     public class Applicator
     {
         private readonly object _lock = new object();
         private readonly PaintController _paint;
-        private bool _enabled = true;
+        private bool _enabled;
 
         internal Applicator(PaintController paint, string name)
         {

@@ -46,7 +46,17 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             {
                 node = node.Parent;
             }
+            if (IsOptionalLiteral(node))
+            {
+                node = node.Parent;
+            }
             return node;
+        }
+
+        /// <summary>A number or bool given with := (\V:=100, \On:=TRUE) is part of its optional argument's object.</summary>
+        private static bool IsOptionalLiteral(RapidNode node)
+        {
+            return node != null && node.Kind == NodeKind.Literal && node.DataType != "string" && node.Parent != null && node.Parent.Kind == NodeKind.OptionalArgument;
         }
 
         /// <summary>The object at the position, or one related to it (see Destination); null if there is none.</summary>
@@ -82,13 +92,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     // object is its first part; otherwise the next object of its list.
                     foreach (RapidNode c in node.Children)
                     {
-                        if (c.Range.Start.CompareTo(pos) > 0 && c.ListId == node.Children[0].ListId)
+                        if (c.Range.Start.CompareTo(pos) > 0 && c.ListId == node.Children[0].ListId && !IsOptionalLiteral(c))
                         {
                             result = c;
                             break;
                         }
                     }
-                    if (result == null && node.Children.Count > 0 && node.Children[0].Range.Start.CompareTo(pos) > 0)
+                    if (result == null && node.Children.Count > 0 && node.Children[0].Range.Start.CompareTo(pos) > 0 && !IsOptionalLiteral(node.Children[0]))
                     {
                         result = node.Children[0];
                     }
@@ -205,6 +215,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     }
                     break;
                 }
+                case NodeKind.Aggregate:
+                    dataType = ValueType(node);
+                    break;
                 case NodeKind.Binary:
                 case NodeKind.Parenthesis:
                 case NodeKind.Unary:
@@ -216,6 +229,24 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     break;
             }
             return new RobObject(Name, type, node.Range, dataType, node.ExpType, node.ListNumber, node.ListLength, node.Name);
+        }
+
+        /// <summary>The data type a value must have where it stands: the declared type, the record component's or the parameter's.</summary>
+        private string ValueType(RapidNode node)
+        {
+            RapidNode parent = node.Parent;
+            if (parent != null && parent.Kind == NodeKind.DataDecl)
+            {
+                return parent.DataType;
+            }
+            if (parent != null && parent.Kind == NodeKind.Aggregate)
+            {
+                DataTypeDefinition def = RapidDefinitions.Instance.ResolveDataType(ValueType(parent));
+                int i = parent.Children.IndexOf(node);
+                return def != null && def.Kind == DataTypeKind.Record && i < def.Components.Count ? def.Components[i].Type : "<NONE>";
+            }
+            Parameter p = ParameterFor(node);
+            return p != null ? p.DatType : "<NONE>";
         }
 
         /// <summary>The data type of a data reference (its record component's type when it names one).</summary>

@@ -28,6 +28,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             foreach (Task task in _tasks)
             {
                 task.LoadModulesFromFolder();
+                // as on a controller after loading its program: the program pointer is on main
+                task.ResetProgramPointer();
             }
             controller.MasterChanged += Controller_MasterChanged;
         }
@@ -234,5 +236,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         internal const uint FileError = 0xC0048411;
         internal const uint NameExists = 0xC0048412;
         internal const uint InvalidValue = 0xC0048413;
+        internal const uint AmbiguousModule = 0xC0049003;
     }
 }

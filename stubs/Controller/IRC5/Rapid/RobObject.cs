@@ -129,7 +129,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
         public override string ToString()
         {
-            return Module + " (" + Position.Line + "," + Position.Column + "): " + Message;
+            // One line per error: the editor joins the errors of a check one after another.
+            return Module + " (" + Position.Line + "," + Position.Column + "): " + Message + Environment.NewLine;
         }
     }
 

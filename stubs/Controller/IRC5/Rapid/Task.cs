@@ -191,7 +191,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 {
                     if (mode != LoadMode.Replace)
                     {
-                        return RapidCodes.NameExists;
+                        return RapidCodes.AmbiguousModule;
                     }
                     _modules.Remove(old);
                 }

@@ -1,0 +1,107 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using DRAVEVIO.Robotics.Paint.TPU;
+using DRAVEVIO.Robotics.Paint.TPU.Controls;
+using DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor;
+using Xunit;
+
+namespace PaintTpu.Tests
+{
+    public class ModulesRoutinesTests
+    {
+        static void Until(TpuApplication app, Func<bool> done)
+        {
+            for (int i = 0; i < 300 && !done(); i++)
+            {
+                app.WaitForIdle();
+                Thread.Sleep(10);
+            }
+            Assert.True(done());
+        }
+
+        static string[] GridColumn0(Control window)
+        {
+            TpuGrid grid = window.Controls.OfType<TpuGrid>().Single();
+            return Enumerable.Range(grid.RowsHeader, grid.Items.Rows - grid.RowsHeader).Select(r => grid.Items[0, r].Text).ToArray();
+        }
+
+        static void PressButton(TpuPopupBase popup, string name)
+        {
+            ((TpuButton)popup.Controls[name]).PerformPress();
+        }
+
+        [Fact]
+        public void EnterOnRoutineBringsItIntoTheEditor()
+        {
+            using (Pendant p = new Pendant())
+            {
+                TpuWndEditor editor = (TpuWndEditor)p.Open("ProgramEditor");
+                p.App.PressShortcut("Routines");
+                p.App.WaitForIdle();
+                Assert.Equal(new[] { "main", "paintPanel", "calib" }, GridColumn0(p.App.ActiveWindow));
+                p.App.PressKey(enumKeys.DownArrowKey);
+                p.App.PressKey(enumKeys.DownArrowKey);
+                p.App.PressKey(enumKeys.EnterKey);
+
+                string[] lines = p.ProgramFile("MainModule.mod").Split('\n');
+                int decl = Array.FindIndex(lines, l => l.Contains("PROC calib()")) + 1;
+                Until(p.App, () => editor.RapidProgram.SelectedLine >= decl);
+                p.App.CloseActiveWindow();
+                p.App.WaitForIdle();
+                Assert.Same(editor, p.App.ActiveWindow);
+                Assert.InRange(editor.RapidProgram.SelectedLine, decl, decl + 1);
+                Assert.Contains("Tool: one point", editor.RapidProgram.GetSelectedText());
+            }
+        }
+
+        [Fact]
+        public void NewModulePopupButtonsCancelAndCreate()
+        {
+            using (Pendant p = new Pendant())
+            {
+                p.Open("ProgramEditor");
+                p.App.PressShortcut("Modules");
+                p.App.WaitForIdle();
+                TpuWindowBase modules = p.App.ActiveWindow;
+
+                p.App.PressShortcut("New");
+                p.App.WaitForIdle();
+                PressButton(p.App.ActivePopup, "btnCancel");
+                p.App.WaitForIdle();
+                Assert.Null(p.App.ActivePopup);
+
+                p.App.PressShortcut("New");
+                p.App.WaitForIdle();
+                PressButton(p.App.ActivePopup, "btnOK");
+                Until(p.App, () => GridColumn0(modules).Length == 2);
+                Assert.Null(p.App.ActivePopup);
+                Assert.Equal(new[] { "M1 *", "MainModule" }, GridColumn0(modules));
+            }
+        }
+
+        [Fact]
+        public void NewRoutineIsDeclaredInTheModule()
+        {
+            using (Pendant p = new Pendant())
+            {
+                TpuWndEditor editor = (TpuWndEditor)p.Open("ProgramEditor");
+                p.App.PressShortcut("Routines");
+                p.App.WaitForIdle();
+                TpuWindowBase routines = p.App.ActiveWindow;
+
+                p.App.PressShortcut("New");
+                var popup = (TpuPopupNewRoutineDeclaration)p.App.ActivePopup;
+                Until(p.App, () => popup.NewName == "Routine1");
+                PressButton(popup, "btnOK");
+                p.App.WaitForIdle();
+
+                Assert.Null(p.App.ActivePopup);
+                Assert.Equal(new[] { "main", "paintPanel", "calib", "Routine1" }, GridColumn0(routines));
+                editor.RapidProgram.Module.Save();
+                Assert.Matches(@"ENDPROC\s+LOCAL PROC Routine1\(\)\s+<SMT>\s+ENDPROC\s+ENDMODULE", p.ProgramFile("MainModule.mod"));
+            }
+        }
+    }
+}

@@ -1,0 +1,214 @@
+using System;
+using System.Linq;
+using System.Threading;
+using DRAVEVIO.Robotics.Paint.TPU;
+using DRAVEVIO.Robotics.Paint.TPU.Controls;
+using DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor;
+using Xunit;
+using R = DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
+
+namespace PaintTpu.Tests
+{
+    /// <summary>Program Data: list data of a type, edit a value, declare, delete and save, with keys and shortcuts.</summary>
+    public class ProgramDataTests
+    {
+        static void Until(Pendant p, Func<bool> done)
+        {
+            for (int i = 0; i < 500 && !done(); i++)
+            {
+                p.App.WaitForIdle();
+                Thread.Sleep(10);
+            }
+            p.App.WaitForIdle();
+        }
+
+        static void Key(Pendant p, enumKeys key, int times = 1)
+        {
+            for (int i = 0; i < times; i++)
+            {
+                p.App.PressKey(key);
+                p.App.WaitForIdle();
+            }
+        }
+
+        static void Shortcut(Pendant p, string id)
+        {
+            Assert.True(p.App.PressShortcut(id), id);
+            p.App.WaitForIdle();
+        }
+
+        /// <summary>The rows as "name value module".</summary>
+        static string[] Rows(TpuWindowBase browser)
+        {
+            TpuGrid grid = browser.Controls.OfType<TpuGrid>().Single();
+            return Enumerable.Range(grid.RowsHeader, grid.Items.Rows - grid.RowsHeader)
+                .Select(r => grid.Items[0, r].Text + " " + grid.Items[1, r].Text + " " + grid.Items[2, r].Text).ToArray();
+        }
+
+        static TpuWindowBase Open(Pendant p, string dataType)
+        {
+            TpuWindowBase browser = p.Open("ProgramData");
+            if (dataType != null)
+            {
+                Shortcut(p, "DataTypes.Used");
+                p.App.ActivePopup.Controls.OfType<TpuListView>().Single().Select(dataType, StringComparison.Ordinal);
+                Key(p, enumKeys.EnterKey);
+            }
+            return browser;
+        }
+
+        /// <summary>Moves the cursor to the row of the data and opens it with Enter.</summary>
+        static TpuWndEditValue Edit(Pendant p, TpuWindowBase browser, string name)
+        {
+            TpuGrid grid = browser.Controls.OfType<TpuGrid>().Single();
+            while (grid.Items[0, grid.Row].Text != name)
+            {
+                Key(p, enumKeys.DownArrowKey);
+            }
+            Key(p, enumKeys.EnterKey);
+            return Assert.IsType<TpuWndEditValue>(p.App.ActiveWindow);
+        }
+
+        static void Pad(Pendant p, string text)
+        {
+            TpuPopupPadBase pad = Assert.IsAssignableFrom<TpuPopupPadBase>(p.App.ActivePopup);
+            pad.TypeText(text);
+            Key(p, enumKeys.EnterKey);
+        }
+
+        static string ModuleText(Pendant p)
+        {
+            R.Module m = p.Controller.Rapid.GetTask("T_ROB1").GetModule("MainModule");
+            return m.GetText(m.TextRange);
+        }
+
+        [Fact]
+        public void ListsTheToolDataOfTheSample()
+        {
+            using (Pendant p = new Pendant())
+            {
+                Assert.Equal(new[]
+                {
+                    "tGun [TRUE,[[0,0,100],[1,0,0,0]],[2.5,[0,0,60],[1,0,0,0],0,0,0]] MainModule",
+                    "tPen [TRUE,[[10,0,120],[1,0,0,0]],[0.5,[0,0,50],[1,0,0,0],0,0,0]] MainModule",
+                }, Rows(Open(p, null)));
+            }
+        }
+
+        [Fact]
+        public void ChoosingNumListsTheNumData()
+        {
+            using (Pendant p = new Pendant())
+            {
+                Assert.Equal(new[] { "nCycle 0 MainModule", "nStrokes 3 MainModule" }, Rows(Open(p, "num")));
+            }
+        }
+
+        [Fact]
+        public void ANumAndAToolComponentAreChangedAndSaved()
+        {
+            using (Pendant p = new Pendant())
+            {
+                TpuWindowBase browser = Open(p, "num");
+                Edit(p, browser, "nCycle");
+                Key(p, enumKeys.EnterKey);
+                Pad(p, "7");
+                Shortcut(p, "Ok");
+                Assert.Equal("nCycle 7 MainModule*", Rows(browser)[0]);
+
+                Shortcut(p, "DataTypes.Used");
+                p.App.ActivePopup.Controls.OfType<TpuListView>().Single().Select("tooldata", StringComparison.Ordinal);
+                Key(p, enumKeys.EnterKey);
+                Edit(p, browser, "tPen");
+                Key(p, enumKeys.DownArrowKey, 5); // robhold, tframe, trans, x, y
+                Key(p, enumKeys.EnterKey);
+                Pad(p, "25");
+                Shortcut(p, "Ok");
+                Assert.StartsWith("tPen [TRUE,[[10,25,120]", Rows(browser)[1]);
+
+                Shortcut(p, "Save");
+                Assert.IsType<TpuPopupMessage>(p.App.ActivePopup).Press(Buttons.Yes);
+                p.App.WaitForIdle();
+                string file = p.ProgramFile("MainModule.mod");
+                Assert.Contains("VAR num nCycle := 7;", file);
+                Assert.Contains("PERS tooldata tPen := [TRUE,[[10,25,120],[1,0,0,0]],[0.5,[0,0,50],[1,0,0,0],0,0,0]];", file);
+                Assert.Contains("PERS tooldata tGun := [TRUE,[[0,0,100],", file);
+            }
+        }
+
+        [Fact]
+        public void AConstantRecordOpensAsATree()
+        {
+            using (Pendant p = new Pendant())
+            {
+                Edit(p, Open(p, "robtarget"), "pHome");
+                ITpuPropertyItem root = p.App.ActiveWindow.Controls.OfType<TpuPropertyGrid>().Single().Items[0];
+                Assert.Equal("pHome", root.Name);
+                Assert.Equal(new[] { "trans", "rot", "robconf", "extax" }, root.Children.Select(c => c.Name));
+            }
+        }
+
+        [Fact]
+        public void ARefusedValueShowsInvalidDataAndNothingChanges()
+        {
+            using (Pendant p = new Pendant())
+            {
+                TpuWindowBase browser = Open(p, "string");
+                TpuWndEditValue editor = Edit(p, browser, "sStatus");
+                Key(p, enumKeys.EnterKey);
+                Pad(p, "say \"hi");
+                Shortcut(p, "Ok");
+                TpuPopupMessage message = Assert.IsType<TpuPopupMessage>(p.App.ActivePopup);
+                Assert.StartsWith(string.Format(editor.GetString("InvalidData"), "sStatus", ""), message.Message);
+                message.Press(Buttons.OK);
+                p.App.WaitForIdle();
+                Shortcut(p, "Cancel");
+                Assert.Same(browser, p.App.ActiveWindow);
+                Assert.Contains("VAR string sStatus := \"Idle\";", ModuleText(p));
+                Assert.Equal("sStatus \"Idle\" MainModule", Rows(browser)[1]);
+            }
+        }
+
+        [Fact]
+        public void ANewNumIsDeclared()
+        {
+            using (Pendant p = new Pendant())
+            {
+                TpuWindowBase browser = Open(p, "num");
+                Shortcut(p, "New");
+                TpuPopupBase popup = Assert.IsType<TpuPopupNewDataDeclaration>(p.App.ActivePopup);
+                TpuButton ok = popup.Controls.OfType<TpuButton>().Single(b => b.Text == "OK");
+                Until(p, () => ok.Enabled);
+                popup.Controls.OfType<TpuPadEdit>().Single().PerformEnter(); // tap on the name
+                Pad(p, "nCount");
+                // Enter moves the focus to OK, then presses it.
+                for (int i = 0; i < 2 && p.App.ActivePopup == popup; i++)
+                {
+                    Key(p, enumKeys.EnterKey);
+                }
+                Until(p, () => Rows(browser).Length == 3);
+                Assert.Contains("nCount 0 MainModule*", Rows(browser));
+                Assert.Contains("VAR num nCount:=0;", ModuleText(p));
+            }
+        }
+
+        [Fact]
+        public void AnotherNumIsDeletedAfterThePPWarning()
+        {
+            using (Pendant p = new Pendant())
+            {
+                p.Controller.Rapid.GetTask("T_ROB1").ResetProgramPointer();
+                TpuWindowBase browser = Open(p, "num");
+                Shortcut(p, "Edit.Delete");
+                Assert.IsType<TpuPopupMessage>(p.App.ActivePopup).Press(Buttons.Yes);
+                p.App.WaitForIdle();
+                TpuPopupMessage warning = Assert.IsType<TpuPopupMessage>(p.App.ActivePopup);
+                Assert.Equal(browser.GetString("PPWillBeLost"), warning.Message);
+                warning.Press(Buttons.Yes);
+                Until(p, () => Rows(browser).Length == 1);
+                Assert.Equal(new[] { "nStrokes 3 MainModule*" }, Rows(browser));
+                Assert.DoesNotContain("VAR num nCycle", ModuleText(p));
+            }
+        }
+    }
+}
