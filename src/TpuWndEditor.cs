@@ -839,7 +839,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                             _showLines, sender.ID
                        );
 
-                    base.OnResize(new EventArgs());
+                    OnResize(new EventArgs());
                     break;
                     
                 case "View.FollowPP":

@@ -166,6 +166,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             this.gridTasks.Column = 0;
             this.gridTasks.ColumnsHeader = 0;
             this.gridTasks.DoubleBuffered = true;
+            this.gridTasks.Dock = System.Windows.Forms.DockStyle.Fill;
             this.gridTasks.Location = new System.Drawing.Point(0, 0);
             this.gridTasks.Name = "gridTasks";
             this.gridTasks.Row = 0;

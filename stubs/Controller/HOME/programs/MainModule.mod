@@ -62,7 +62,7 @@ MODULE MainModule
     ENDPROC
 
     PROC calib()
-        ! Tool: one point [1200,0,500] in three orientations, then elongator Z.
+        ! Tool: one point in three poses, then elongator Z.
         MoveJ pTcp1, v100, fine, tool0\WObj:=wobj0;
         MoveJ pTcp2, v100, fine, tool0\WObj:=wobj0;
         MoveJ pTcp3, v100, fine, tool0\WObj:=wobj0;
