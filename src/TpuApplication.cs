@@ -38,6 +38,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         private readonly List<TpuWindowBase> m_Windows = new List<TpuWindowBase>();
         private readonly List<TpuPopupBase> m_Popups = new List<TpuPopupBase>();
         private readonly HashSet<TpuWindowBase> m_Screens = new HashSet<TpuWindowBase>();
+        private readonly HashSet<TpuWindowBase> m_Scaled = new HashSet<TpuWindowBase>();
         private readonly HashSet<enumKeys> m_PressedKeys = new HashSet<enumKeys>();
         private readonly object m_KeyLock = new object();
 
@@ -451,6 +452,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 below.Visible = false;
             }
             m_MainMenu.Visible = false;
+            if (m_Scaled.Add(window))
+            {
+                // Windows are laid out for half the pendant's screen: their layout is scaled up once
+                // to fill the content area (the form less its title, message line and shortcut bar).
+                int height = ClientSize.Height - m_TitleBar.Height - m_MessageLine.Height - m_ShortcutBar.Height;
+                window.Scale(new SizeF((float)ClientSize.Width / window.Width, (float)height / window.Height));
+            }
             window.Dock = DockStyle.Fill;
             window.Visible = true;
             m_Content.Controls.Add(window);

@@ -162,14 +162,14 @@ namespace PaintTpu.Tests
                 Assert.True(p.App.PressShortcut("ServRout.Call"));
                 WaitUntil(p, () => p.App.ActivePopup is TpuPopupSelectServiceRoutine);
                 p.App.WaitForIdle();
-                p.App.PressKey(enumKeys.RightArrowKey); // BatteryRest -> BrakeCheck
+                p.App.PressKey(enumKeys.RightArrowKey); // PurgeGun -> CleanBell
                 p.App.PressKey(enumKeys.EnterKey);
-                WaitUntil(p, () => task.ProgramPointer.Routine == "BrakeCheck" && !editor.Menu.GetItem("ServRout.Call").Enabled);
+                WaitUntil(p, () => task.ProgramPointer.Routine == "CleanBell" && !editor.Menu.GetItem("ServRout.Call").Enabled);
                 Step(p, task); // TPWrite
-                Assert.Equal("BrakeCheck", task.ProgramPointer.Routine);
+                Assert.Equal("CleanBell", task.ProgramPointer.Routine);
                 Assert.True(p.App.PressShortcut("ServRout.Cancel"));
                 WaitUntil(p, () => task.GetExecutionType() == RobExecutionType.Normal && editor.Menu.GetItem("ServRout.Call").Enabled);
-                Assert.NotEqual("BrakeCheck", task.ProgramPointer.Routine);
+                Assert.NotEqual("CleanBell", task.ProgramPointer.Routine);
             }
         }
     }

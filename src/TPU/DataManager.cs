@@ -32,12 +32,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             }
         }
 
-        /// <summary>The names of the registered objects.</summary>
-        public ICollection<string> Names
-        {
-            get { return m_ClassNames.Keys; }
-        }
-
         /// <summary>
         /// The object of that name as T, created on first use; null when the name is unknown, the class
         /// cannot be created, or it is not a T.

@@ -13,9 +13,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         public static readonly DialogResult None = new DialogResult(System.Windows.Forms.DialogResult.None);
         public static readonly DialogResult OK = new DialogResult(System.Windows.Forms.DialogResult.OK);
         public static readonly DialogResult Cancel = new DialogResult(System.Windows.Forms.DialogResult.Cancel);
-        public static readonly DialogResult Abort = new DialogResult(System.Windows.Forms.DialogResult.Abort);
-        public static readonly DialogResult Retry = new DialogResult(System.Windows.Forms.DialogResult.Retry);
-        public static readonly DialogResult Ignore = new DialogResult(System.Windows.Forms.DialogResult.Ignore);
         public static readonly DialogResult Yes = new DialogResult(System.Windows.Forms.DialogResult.Yes);
         public static readonly DialogResult No = new DialogResult(System.Windows.Forms.DialogResult.No);
 

@@ -138,14 +138,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                     }
                     job = m_Jobs.Dequeue();
                 }
-                try
-                {
-                    job(null);
-                }
-                catch (Exception e)
-                {
-                    Logging.Log.Exception(e);
-                }
+                Logging.Log.Guard(() => job(null));
             }
         }
 
@@ -205,11 +198,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         /// <summary>Shows a text of the given kind in the message line (any thread).</summary>
         public void TpuShowMessage(string text, enumIndicatorType type)
         {
-            ITpuApplication app = App;
-            if (app != null)
-            {
-                app.ShowMessage(text, type);
-            }
+            App?.ShowMessage(text, type);
         }
 
         /// <summary>Shows the waiting indicator (any thread).</summary>
@@ -221,21 +210,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         /// <summary>Shows the waiting indicator with a text (any thread).</summary>
         public void TpuShowWaitingMessage(enumIndicatorText text)
         {
-            ITpuApplication app = App;
-            if (app != null)
-            {
-                app.ShowWaitingMessage(text);
-            }
+            App?.ShowWaitingMessage(text);
         }
 
         /// <summary>Hides the message line and the waiting indicator (any thread).</summary>
         public void TpuHideMessage()
         {
-            ITpuApplication app = App;
-            if (app != null)
-            {
-                app.HideMessage();
-            }
+            App?.HideMessage();
         }
 
         #endregion

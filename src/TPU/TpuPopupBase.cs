@@ -15,6 +15,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         private bool m_Shown;
         private DialogResult m_DialogResult = DialogResult.None;
         private BorderFrame m_BorderFrame;
+        private bool m_Finished;
 
         public TpuPopupBase()
         {
@@ -52,11 +53,32 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         /// <summary>Closes the popup and tells its owner (any thread).</summary>
         public void TpuFinishPopup()
         {
-            ITpuApplication app = App;
-            if (app != null)
+            App?.FinishPopup(this);
+        }
+
+        /// <summary>True once Finish has closed this showing of the popup.</summary>
+        protected bool Finished
+        {
+            get { return m_Finished; }
+        }
+
+        /// <summary>Starts a showing: no result yet, and Finish may close the popup again.</summary>
+        protected void StartShowing()
+        {
+            m_Finished = false;
+            m_DialogResult = DialogResult.None;
+        }
+
+        /// <summary>Sets the result and closes the popup, once per showing.</summary>
+        protected void Finish(DialogResult result)
+        {
+            if (m_Finished)
             {
-                app.FinishPopup(this);
+                return;
             }
+            m_Finished = true;
+            m_DialogResult = result;
+            TpuFinishPopup();
         }
 
         /// <summary>Closes the popup (same as TpuFinishPopup).</summary>

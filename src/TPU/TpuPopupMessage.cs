@@ -52,8 +52,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             m_Icon.Location = new Point(8, 8);
             m_Icon.Size = new Size(284, 18);
             m_Icon.Font = new Font(FontFamily.GenericSansSerif, 9f, FontStyle.Bold);
-            m_Icon.Text = IconText(m_Buttons);
-            m_Icon.ForeColor = IconColor(m_Buttons);
+            string kind = (m_Buttons & Buttons.Error) == Buttons.Error ? "Error"
+                : (m_Buttons & Buttons.Warning) == Buttons.Warning ? "Warning"
+                : (m_Buttons & Buttons.Question) == Buttons.Question ? "Question" : "Information";
+            m_Icon.Text = TpuResources.Default.GetString("Message." + kind);
+            m_Icon.ForeColor = kind == "Error" ? Color.Red : kind == "Warning" ? Color.DarkOrange : Color.Navy;
             Controls.Add(m_Icon);
 
             m_Message = new Label();
@@ -70,7 +73,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 {
                     Button button = new Button();
                     button.Name = "btn" + b.ToString();
-                    button.Text = ButtonText(b);
+                    button.Text = TpuResources.Default.GetString("Button." + b.ToString());
                     button.Tag = b;
                     button.Size = new Size(64, 28);
                     button.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
@@ -93,41 +96,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 button.Location = new Point(x, Height - button.Height - 8);
                 x -= 6;
             }
-        }
-
-        private static string IconText(Buttons buttons)
-        {
-            if ((buttons & Buttons.Error) == Buttons.Error)
-            {
-                return TpuResources.Default.GetString("Message.Error");
-            }
-            if ((buttons & Buttons.Warning) == Buttons.Warning)
-            {
-                return TpuResources.Default.GetString("Message.Warning");
-            }
-            if ((buttons & Buttons.Question) == Buttons.Question)
-            {
-                return TpuResources.Default.GetString("Message.Question");
-            }
-            return TpuResources.Default.GetString("Message.Information");
-        }
-
-        private static Color IconColor(Buttons buttons)
-        {
-            if ((buttons & Buttons.Error) == Buttons.Error)
-            {
-                return Color.Red;
-            }
-            if ((buttons & Buttons.Warning) == Buttons.Warning)
-            {
-                return Color.DarkOrange;
-            }
-            return Color.Navy;
-        }
-
-        private static string ButtonText(Buttons button)
-        {
-            return TpuResources.Default.GetString("Button." + button.ToString());
         }
 
         /// <summary>The message text.</summary>

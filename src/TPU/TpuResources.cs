@@ -142,20 +142,5 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             }
             return member;
         }
-
-        /// <summary>The text of an enum value or of an object's string form.</summary>
-        public string GetString(object value)
-        {
-            if (value == null)
-            {
-                return string.Empty;
-            }
-            Enum e = value as Enum;
-            if (e != null)
-            {
-                return GetString(e);
-            }
-            return GetString(value.ToString());
-        }
     }
 }

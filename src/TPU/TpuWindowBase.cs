@@ -22,7 +22,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             Done
         }
 
-        private XmlNode m_XmlConfiguration;
         private bool m_TpuInitialized;
         private TpuShortcut m_Menu;
         private bool m_MenuLoaded;
@@ -40,17 +39,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         private Control m_ActiveBeforePopup;
         private readonly List<TpuAccessibilityHandler> m_AccessibilityHandlers = new List<TpuAccessibilityHandler>();
 
-        public TpuWindowBase()
-        {
-        }
-
         #region Configuration
 
         /// <summary>Called once by the shell with the window's configuration node; false refuses the window.</summary>
         protected virtual bool TpuInitialize(ITpuApplication iTpuApplication, XmlNode xmlConfiguration)
         {
             m_iTpuApplication = iTpuApplication;
-            m_XmlConfiguration = xmlConfiguration;
             return true;
         }
 
@@ -62,7 +56,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 return true;
             }
             m_iTpuApplication = iTpuApplication;
-            m_XmlConfiguration = xmlConfiguration;
             bool result = TpuInitialize(iTpuApplication, xmlConfiguration);
             m_TpuInitialized = result;
             return result;
@@ -72,12 +65,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         public bool IsTpuInitialized
         {
             get { return m_TpuInitialized; }
-        }
-
-        /// <summary>The configuration node given to TpuInitialize (may be null).</summary>
-        public XmlNode XmlConfiguration
-        {
-            get { return m_XmlConfiguration; }
         }
 
         #endregion
@@ -244,11 +231,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         /// <summary>Closes the window and returns to its parent (or the shell's menu). Any thread.</summary>
         public override void TpuFinishWindow()
         {
-            ITpuApplication app = App;
-            if (app != null)
-            {
-                app.FinishWindow(this);
-            }
+            App?.FinishWindow(this);
         }
 
         /// <summary>True while the window is shown by the shell.</summary>
@@ -270,28 +253,15 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             get { return m_InitState == InitState.Done && !m_DeinitAfterInit; }
         }
 
-        /// <summary>Activates the window: TpuActivate, then its data on a worker thread.</summary>
-        internal void Activate()
-        {
-            Activate(true);
-        }
-
         /// <summary>Activates the window; startData false leaves StartInitializeData to the caller.</summary>
-        internal void Activate(bool startData)
+        internal void Activate(bool startData = true)
         {
             if (m_Active)
             {
                 return;
             }
             m_Active = true;
-            try
-            {
-                RaiseActivate();
-            }
-            catch (Exception e)
-            {
-                Logging.Log.Exception(e);
-            }
+            Logging.Log.Guard(RaiseActivate);
             ShowAccessibility();
             if (startData)
             {
@@ -312,14 +282,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             EnqueueJob(delegate
             {
                 object data = null;
-                try
-                {
-                    data = TpuInitializeData();
-                }
-                catch (Exception e)
-                {
-                    Logging.Log.Exception(e);
-                }
+                Logging.Log.Guard(() => data = TpuInitializeData());
                 RunOnGui(delegate { InitializeDataDone(generation, data); });
             });
         }
@@ -334,7 +297,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             {
                 m_DeinitAfterInit = false;
                 m_InitState = InitState.None;
-                DeinitializeData();
+                Logging.Log.Guard(TpuDeinitializeData);
                 return;
             }
             m_InitState = InitState.Done;
@@ -373,14 +336,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 return;
             }
             m_Active = false;
-            try
-            {
-                RaiseDeactivate();
-            }
-            catch (Exception e)
-            {
-                Logging.Log.Exception(e);
-            }
+            Logging.Log.Guard(RaiseDeactivate);
             if (m_InitState == InitState.Running)
             {
                 // The data is still being read: deinitialize once that is done.
@@ -389,19 +345,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             else if (m_InitState == InitState.Done)
             {
                 m_InitState = InitState.None;
-                DeinitializeData();
-            }
-        }
-
-        private void DeinitializeData()
-        {
-            try
-            {
-                TpuDeinitializeData();
-            }
-            catch (Exception e)
-            {
-                Logging.Log.Exception(e);
+                Logging.Log.Guard(TpuDeinitializeData);
             }
         }
 
@@ -416,10 +360,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             if (invoker == null)
             {
                 action();
-            }
-            else if (invoker.InvokeRequired)
-            {
-                invoker.BeginInvoke(action);
             }
             else
             {
@@ -490,28 +430,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             }
         }
 
-        /// <summary>True when the view is enabled (EnableView).</summary>
-        public bool ViewEnabled
-        {
-            get { return m_ViewEnabled; }
-        }
-
-        /// <summary>True when no accessibility handler restricts the window.</summary>
-        public bool IsTpuAccessible
-        {
-            get
-            {
-                foreach (TpuAccessibilityHandler handler in m_AccessibilityHandlers)
-                {
-                    if (!handler.IsAccessible)
-                    {
-                        return false;
-                    }
-                }
-                return true;
-            }
-        }
-
         private void UpdateViewEnabled()
         {
             // Disabling the window itself keeps each control's own Enabled setting.
@@ -531,12 +449,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             {
                 ShowAccessibility();
             }
-        }
-
-        /// <summary>The accessibility handlers of the window.</summary>
-        public IList<TpuAccessibilityHandler> AccessibilityHandlers
-        {
-            get { return m_AccessibilityHandlers.AsReadOnly(); }
         }
 
         private void Handler_AccessibilityChanged(object sender, EventArgs e)

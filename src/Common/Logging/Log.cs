@@ -29,6 +29,19 @@ namespace DRAVEVIO.Robotics.Paint.Logging
             Write("EXCEPTION", exception.ToString());
         }
 
+        /// <summary>Runs the action; an exception it throws is logged, not passed on.</summary>
+        public static void Guard(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                Exception(e);
+            }
+        }
+
         /// <summary>Logs a message with the given severity.</summary>
         public static void Msg(Severity severity, string text)
         {

@@ -136,11 +136,6 @@ namespace DRAVEVIO.Robotics.Paint.Math
             return r;
         }
 
-        public Rotation Multiply(Rotation other)
-        {
-            return this * other;
-        }
-
         /// <summary>The vector v turned by this rotation.</summary>
         public Vector Rotate(Vector v)
         {
@@ -149,11 +144,6 @@ namespace DRAVEVIO.Robotics.Paint.Math
                 m[0, 0] * v.X + m[0, 1] * v.Y + m[0, 2] * v.Z,
                 m[1, 0] * v.X + m[1, 1] * v.Y + m[1, 2] * v.Z,
                 m[2, 0] * v.X + m[2, 1] * v.Y + m[2, 2] * v.Z);
-        }
-
-        public static Vector operator *(Rotation r, Vector v)
-        {
-            return r.Rotate(v);
         }
 
         /// <summary>
@@ -243,16 +233,7 @@ namespace DRAVEVIO.Robotics.Paint.Math
             Vector x = xAxis.Normalized();
             Vector y = (yAxis - x * x.Dot(yAxis)).Normalized();
             Vector z = x.Cross(y);
-            double[,] m = new double[3, 3];
-            m[0, 0] = x.X;
-            m[1, 0] = x.Y;
-            m[2, 0] = x.Z;
-            m[0, 1] = y.X;
-            m[1, 1] = y.Y;
-            m[2, 1] = y.Z;
-            m[0, 2] = z.X;
-            m[1, 2] = z.Y;
-            m[2, 2] = z.Z;
+            double[,] m = { { x.X, y.X, z.X }, { x.Y, y.Y, z.Y }, { x.Z, y.Z, z.Z } };
             return FromMatrix(m);
         }
 

@@ -73,11 +73,6 @@ namespace DRAVEVIO.Robotics.Paint.Math
             return new Transformation(a.TransformPoint(b.m_Translation), a.m_Rotation * b.m_Rotation);
         }
 
-        public Transformation Multiply(Transformation other)
-        {
-            return this * other;
-        }
-
         /// <summary>The inverse transform: Inverse() * this is the identity.</summary>
         public Transformation Inverse()
         {
@@ -89,12 +84,6 @@ namespace DRAVEVIO.Robotics.Paint.Math
         public Vector TransformPoint(Vector point)
         {
             return m_Rotation.Rotate(point) + m_Translation;
-        }
-
-        /// <summary>A direction given in this frame, expressed in the outer frame (rotation only).</summary>
-        public Vector TransformDirection(Vector direction)
-        {
-            return m_Rotation.Rotate(direction);
         }
 
         /// <summary>"[[x,y,z],[q1,q2,q3,q4]]": translation with one decimal, rotation with six.</summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 
 namespace DRAVEVIO.Robotics.Paint.Math
 {
@@ -148,27 +147,10 @@ namespace DRAVEVIO.Robotics.Paint.Math
             return "[" + Format(m_X, decimals) + "," + Format(m_Y, decimals) + "," + Format(m_Z, decimals) + "]";
         }
 
-        /// <summary>One number with a fixed count of decimals, invariant culture; "-0.0" is written "0.0".</summary>
+        /// <summary>One number with a fixed count of decimals (as Convert.ToString).</summary>
         internal static string Format(double value, int decimals)
         {
-            if (decimals < 0)
-            {
-                decimals = 0;
-            }
-            if (decimals > 15)
-            {
-                decimals = 15;
-            }
-            if (double.IsNaN(value) || double.IsInfinity(value))
-            {
-                return value.ToString(CultureInfo.InvariantCulture);
-            }
-            double rounded = System.Math.Round(value, decimals, MidpointRounding.AwayFromZero);
-            if (rounded == 0.0)
-            {
-                rounded = 0.0;
-            }
-            return rounded.ToString("F" + decimals.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+            return Convert.Convert.ToString(value, decimals);
         }
     }
 }

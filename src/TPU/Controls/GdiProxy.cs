@@ -12,7 +12,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         public static readonly Pen WhitePen = new Pen(Color.White);
         /// <summary>A dark gray (25 % white) pen for shadows.</summary>
         public static readonly Pen Grey25Pen = new Pen(TpuColors.Shadow);
-        public static readonly Pen HighlightPen = new Pen(TpuColors.Highlight);
 
         public static readonly Brush BlackBrush = new SolidBrush(Color.Black);
         public static readonly Brush GrayBrush = new SolidBrush(Color.Gray);
@@ -21,5 +20,15 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         public static readonly Brush WhiteSmokeBrush = new SolidBrush(Color.WhiteSmoke);
         public static readonly Brush HighlightBrush = new SolidBrush(TpuColors.Highlight);
         public static readonly Brush HeaderBrush = new SolidBrush(TpuColors.Header);
+
+        /// <summary>A new format for one line of text: centred vertically, no wrap, cut with an ellipsis.</summary>
+        public static StringFormat LineFormat()
+        {
+            StringFormat format = new StringFormat();
+            format.LineAlignment = StringAlignment.Center;
+            format.FormatFlags = StringFormatFlags.NoWrap;
+            format.Trimming = StringTrimming.EllipsisCharacter;
+            return format;
+        }
     }
 }

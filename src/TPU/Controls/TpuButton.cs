@@ -10,39 +10,18 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
     /// A push button. Enter (while focused) or a click raises OnEnter with the key that
     /// pressed it (EnterKey for a click).
     /// </summary>
-    public class TpuButton : TpuControlBase
+    public class TpuButton : TpuTextControlBase
     {
-        private StringAlignment _alignment = StringAlignment.Center;
-        private StringAlignment _lineAlignment = StringAlignment.Center;
         private bool _pressed;
 
         /// <summary>Raised when the button is pressed (Enter key or mouse click).</summary>
         public new event EventHandler<TpuButton, TpuKeyEventArgs> OnEnter;
 
         public TpuButton()
+            : base(StringAlignment.Center)
         {
             BackColor = TpuColors.ButtonFace;
             Size = new Size(75, 24);
-        }
-
-        public StringAlignment Alignment
-        {
-            get { return _alignment; }
-            set
-            {
-                _alignment = value;
-                Invalidate();
-            }
-        }
-
-        public StringAlignment LineAlignment
-        {
-            get { return _lineAlignment; }
-            set
-            {
-                _lineAlignment = value;
-                Invalidate();
-            }
         }
 
         /// <summary>Presses the button as the Enter key would.</summary>
@@ -120,23 +99,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 g.DrawRectangle(GdiProxy.BlackPen, inner);
             }
 
-            string text = Text;
-            if (string.IsNullOrEmpty(text))
-            {
-                return;
-            }
             bool dark = back.GetBrightness() < 0.4f;
-            Color fore = !Enabled ? Color.Gray : (dark ? Color.White : ForeColor);
-            using (StringFormat format = new StringFormat())
-            using (SolidBrush brush = new SolidBrush(fore))
-            {
-                format.Alignment = _alignment;
-                format.LineAlignment = _lineAlignment;
-                format.Trimming = StringTrimming.EllipsisCharacter;
-                Rectangle r = face;
-                r.Inflate(-3, -1);
-                g.DrawString(text, Font, brush, r, format);
-            }
+            Rectangle r = face;
+            r.Inflate(-3, -1);
+            DrawText(g, !Enabled ? Color.Gray : (dark ? Color.White : ForeColor), r);
         }
     }
 }

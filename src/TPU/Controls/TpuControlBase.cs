@@ -107,9 +107,18 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 }
                 // The pendant focus is the active control of the window, even while the program's
                 // form itself is not the active one.
-                Control parent = Parent;
-                ContainerControl container = parent == null ? null : (parent as ContainerControl ?? parent.GetContainerControl() as ContainerControl);
+                ContainerControl container = FocusContainer;
                 return container != null && container.ActiveControl == this;
+            }
+        }
+
+        /// <summary>The container whose ActiveControl gets this control's keys.</summary>
+        private ContainerControl FocusContainer
+        {
+            get
+            {
+                Control parent = Parent;
+                return parent == null ? null : (parent as ContainerControl ?? parent.GetContainerControl() as ContainerControl);
             }
         }
 
@@ -157,17 +166,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             base.OnVisibleChanged(e);
         }
 
-        /// <summary>Gives this control the focus if it may take it.</summary>
-        public bool TpuFocus()
-        {
-            if (!TpuCanFocus)
-            {
-                return false;
-            }
-            TpuSetFocus();
-            return true;
-        }
-
         /// <summary>
         /// Takes the keyboard focus and makes this the active control of its window, so that the
         /// window hands its keys to this control (also while the form itself is not focused).
@@ -175,8 +173,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         private void TpuSetFocus()
         {
             Focus();
-            Control parent = Parent;
-            ContainerControl container = parent == null ? null : (parent as ContainerControl ?? parent.GetContainerControl() as ContainerControl);
+            ContainerControl container = FocusContainer;
             if (container != null && container.ActiveControl != this)
             {
                 container.ActiveControl = this;
@@ -282,31 +279,24 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         protected bool TpuNavigate(enumKeys key)
         {
             int target;
-            bool forward;
-            if (TpuKeyMap.IsUp(key))
+            switch (key)
             {
-                target = _navigateUp;
-                forward = false;
+                case enumKeys.UpArrowKey:
+                    target = _navigateUp;
+                    break;
+                case enumKeys.DownArrowKey:
+                    target = _navigateDown;
+                    break;
+                case enumKeys.LeftArrowKey:
+                    target = _navigateLeft;
+                    break;
+                case enumKeys.RightArrowKey:
+                    target = _navigateRight;
+                    break;
+                default:
+                    return false;
             }
-            else if (TpuKeyMap.IsDown(key))
-            {
-                target = _navigateDown;
-                forward = true;
-            }
-            else if (TpuKeyMap.IsLeft(key))
-            {
-                target = _navigateLeft;
-                forward = false;
-            }
-            else if (TpuKeyMap.IsRight(key))
-            {
-                target = _navigateRight;
-                forward = true;
-            }
-            else
-            {
-                return false;
-            }
+            bool forward = key == enumKeys.DownArrowKey || key == enumKeys.RightArrowKey;
 
             Control parent = Parent;
             if (parent == null || !m_bTpuCanFocus)
@@ -351,19 +341,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                     {
                         last = t;
                     }
-                    if (forward)
+                    if (forward ? t.TabIndex > TabIndex && (best == null || t.TabIndex < best.TabIndex)
+                        : t.TabIndex < TabIndex && (best == null || t.TabIndex > best.TabIndex))
                     {
-                        if (t.TabIndex > TabIndex && (best == null || t.TabIndex < best.TabIndex))
-                        {
-                            best = t;
-                        }
-                    }
-                    else
-                    {
-                        if (t.TabIndex < TabIndex && (best == null || t.TabIndex > best.TabIndex))
-                        {
-                            best = t;
-                        }
+                        best = t;
                     }
                 }
                 if (best == null)

@@ -643,15 +643,18 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             return true;
         }
 
+        /// <summary>A left click on a data row of a grid that may take the focus.</summary>
+        private bool HitData(MouseEventArgs e, out int column, out int row)
+        {
+            column = row = -1;
+            return e.Button == MouseButtons.Left && m_bTpuCanFocus && HitTest(e.Location, out column, out row) && row >= _rowsHeader;
+        }
+
         protected override void OnMouseDown(MouseEventArgs e)
         {
             base.OnMouseDown(e);
-            if (e.Button != MouseButtons.Left || !m_bTpuCanFocus)
-            {
-                return;
-            }
             int column, row;
-            if (HitTest(e.Location, out column, out row) && row >= _rowsHeader)
+            if (HitData(e, out column, out row))
             {
                 if (column < _columnsHeader)
                 {
@@ -664,12 +667,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         protected override void OnMouseDoubleClick(MouseEventArgs e)
         {
             base.OnMouseDoubleClick(e);
-            if (e.Button != MouseButtons.Left || !m_bTpuCanFocus)
-            {
-                return;
-            }
             int column, row;
-            if (HitTest(e.Location, out column, out row) && row >= _rowsHeader)
+            if (HitData(e, out column, out row))
             {
                 RaiseEnter();
             }
@@ -706,7 +705,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             lock (_items.SyncRoot)
             {
                 int rows = _items.Rows;
-                int columns = _items.Columns;
                 EnsureVisible();
                 int headerRows = System.Math.Min(_rowsHeader, rows);
                 int visible = VisibleDataRows;
@@ -773,8 +771,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                     break;
                 }
                 bool selected = cursorRow && (_wholeLineSelection || c == _column);
-                bool headerCell = header || c < _columnsHeader;
-                if (!header && headerCell && !selected)
+                if (!header && c < _columnsHeader && !selected)
                 {
                     g.FillRectangle(GdiProxy.WhiteSmokeBrush, cell);
                 }
@@ -782,7 +779,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 {
                     g.FillRectangle(focused ? GdiProxy.HighlightBrush : GdiProxy.LightGrayBrush, cell);
                 }
-                DrawCell(g, _items.Cell(c, row), _items.ColumnAlignment(c), cell, selected && focused, headerCell);
+                DrawCell(g, _items.Cell(c, row), _items.ColumnAlignment(c), cell, selected && focused);
                 if (c > 0)
                 {
                     g.DrawLine(GdiProxy.LightGrayPen, x, y, x, y + rh - 2);
@@ -795,7 +792,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             }
         }
 
-        private void DrawCell(Graphics g, TpuGridItem item, TpuGridColumnInfo.TextAlignment alignment, Rectangle cell, bool inverted, bool headerCell)
+        private void DrawCell(Graphics g, TpuGridItem item, TpuGridColumnInfo.TextAlignment alignment, Rectangle cell, bool inverted)
         {
             Rectangle textRect = cell;
             textRect.Inflate(-2, 0);
@@ -812,15 +809,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 return;
             }
             Color color = inverted ? Color.White : (item.Color.IsEmpty ? ForeColor : item.Color);
-            using (StringFormat format = new StringFormat())
+            using (StringFormat format = GdiProxy.LineFormat())
             using (SolidBrush brush = new SolidBrush(color))
             {
-                format.LineAlignment = StringAlignment.Center;
-                format.FormatFlags = StringFormatFlags.NoWrap;
-                format.Trimming = StringTrimming.EllipsisCharacter;
                 format.Alignment = alignment == TpuGridColumnInfo.TextAlignment.Center ? StringAlignment.Center
                     : alignment == TpuGridColumnInfo.TextAlignment.Far ? StringAlignment.Far : StringAlignment.Near;
-                g.DrawString(item.Text, headerCell && !inverted ? Font : Font, brush, textRect, format);
+                g.DrawString(item.Text, Font, brush, textRect, format);
             }
         }
 

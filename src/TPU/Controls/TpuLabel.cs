@@ -2,18 +2,15 @@ using System.Drawing;
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 {
-    /// <summary>A text label: one or more lines aligned by Alignment / LineAlignment.</summary>
-    public class TpuLabel : TpuControlBase
+    /// <summary>A control that draws its Text aligned by Alignment / LineAlignment.</summary>
+    public abstract class TpuTextControlBase : TpuControlBase
     {
-        private StringAlignment _alignment = StringAlignment.Near;
+        private StringAlignment _alignment;
         private StringAlignment _lineAlignment = StringAlignment.Center;
 
-        public TpuLabel()
+        protected TpuTextControlBase(StringAlignment alignment)
         {
-            m_bTpuCanFocus = false;
-            SetStyle(System.Windows.Forms.ControlStyles.Selectable, false);
-            TabStop = false;
-            Size = new Size(100, 20);
+            _alignment = alignment;
         }
 
         public StringAlignment Alignment
@@ -36,6 +33,37 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             }
         }
 
+        /// <summary>Draws Text (when there is any) in r.</summary>
+        protected void DrawText(Graphics g, Color color, Rectangle r)
+        {
+            string text = Text;
+            if (string.IsNullOrEmpty(text))
+            {
+                return;
+            }
+            using (StringFormat format = new StringFormat())
+            using (SolidBrush brush = new SolidBrush(color))
+            {
+                format.Alignment = _alignment;
+                format.LineAlignment = _lineAlignment;
+                format.Trimming = StringTrimming.EllipsisCharacter;
+                g.DrawString(text, Font, brush, r, format);
+            }
+        }
+    }
+
+    /// <summary>A text label: one or more lines aligned by Alignment / LineAlignment.</summary>
+    public class TpuLabel : TpuTextControlBase
+    {
+        public TpuLabel()
+            : base(StringAlignment.Near)
+        {
+            m_bTpuCanFocus = false;
+            SetStyle(System.Windows.Forms.ControlStyles.Selectable, false);
+            TabStop = false;
+            Size = new Size(100, 20);
+        }
+
         public override string Text
         {
             get { return base.Text; }
@@ -54,19 +82,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         protected override void DoDrawGraphics(DrawEventArgs e, Rectangle rcClient)
         {
             base.DoDrawGraphics(e, rcClient);
-            string text = Text;
-            if (string.IsNullOrEmpty(text))
-            {
-                return;
-            }
-            using (StringFormat format = new StringFormat())
-            using (SolidBrush brush = new SolidBrush(Enabled ? ForeColor : Color.Gray))
-            {
-                format.Alignment = _alignment;
-                format.LineAlignment = _lineAlignment;
-                format.Trimming = StringTrimming.EllipsisCharacter;
-                e.Graphics.DrawString(text, Font, brush, rcClient, format);
-            }
+            DrawText(e.Graphics, Enabled ? ForeColor : Color.Gray, rcClient);
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Paint.TPU.Controls.Internal;
@@ -18,99 +17,15 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         public delegate void TpuListBox_OnCursorChanged(int cursor);
 
         /// <summary>One item: the text shown and a Tag (a key or an object).</summary>
-        public class TpuListBoxItem
+        public class TpuListBoxItem : TpuListViewItem
         {
-            private readonly string _text;
-            private readonly object _tag;
-
             public TpuListBoxItem(string text, object tag)
+                : base(text, -1, tag)
             {
-                _text = text ?? string.Empty;
-                _tag = tag;
-            }
-
-            public string Text
-            {
-                get { return _text; }
-            }
-
-            public object Tag
-            {
-                get { return _tag; }
-            }
-
-            public override string ToString()
-            {
-                return _text;
             }
         }
 
-        /// <summary>The items of a list box.</summary>
-        public class TpuListBoxItems : IEnumerable
-        {
-            private readonly TpuListBox _owner;
-            private readonly List<TpuListBoxItem> _list = new List<TpuListBoxItem>();
-            internal readonly object SyncRoot = new object();
-
-            internal TpuListBoxItems(TpuListBox owner)
-            {
-                _owner = owner;
-            }
-
-            public int Count
-            {
-                get
-                {
-                    lock (SyncRoot)
-                    {
-                        return _list.Count;
-                    }
-                }
-            }
-
-            public TpuListBoxItem this[int index]
-            {
-                get
-                {
-                    lock (SyncRoot)
-                    {
-                        return index >= 0 && index < _list.Count ? _list[index] : null;
-                    }
-                }
-            }
-
-            public void Add(TpuListBoxItem item)
-            {
-                if (item == null)
-                {
-                    return;
-                }
-                lock (SyncRoot)
-                {
-                    _list.Add(item);
-                }
-                _owner.ItemsChanged();
-            }
-
-            public void Clear()
-            {
-                lock (SyncRoot)
-                {
-                    _list.Clear();
-                }
-                _owner.ItemsChanged();
-            }
-
-            public IEnumerator GetEnumerator()
-            {
-                lock (SyncRoot)
-                {
-                    return _list.ToArray().GetEnumerator();
-                }
-            }
-        }
-
-        private readonly TpuListBoxItems _items;
+        private readonly TpuItemList<TpuListBoxItem> _items;
         private int _selectedIndex = -1;
         private int _topIndex;
 
@@ -119,12 +34,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 
         public TpuListBox()
         {
-            _items = new TpuListBoxItems(this);
+            _items = new TpuItemList<TpuListBoxItem>(ItemsChanged);
             BackColor = Color.White;
             Size = new Size(150, 20);
         }
 
-        public TpuListBoxItems Items
+        public TpuItemList<TpuListBoxItem> Items
         {
             get { return _items; }
         }
@@ -198,7 +113,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             }
         }
 
-        internal void ItemsChanged()
+        private void ItemsChanged()
         {
             int count = _items.Count;
             if (count == 0)
@@ -373,11 +288,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             bool focused = TpuFocused;
             Color textColor = Enabled ? ForeColor : Color.Gray;
 
-            using (StringFormat format = new StringFormat())
+            using (StringFormat format = GdiProxy.LineFormat())
             {
-                format.LineAlignment = StringAlignment.Center;
-                format.FormatFlags = StringFormatFlags.NoWrap;
-                format.Trimming = StringTrimming.EllipsisCharacter;
 
                 if (MultiLine)
                 {

@@ -1,7 +1,6 @@
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Paint.TPU.Controls.Internal;
 
@@ -56,72 +55,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 
         public delegate void TpuListView_OnEnter();
 
-        /// <summary>The items of the list (safe to fill from any thread).</summary>
-        public class TpuListViewItems : IEnumerable
-        {
-            private readonly TpuListView _owner;
-            private readonly List<TpuListViewItem> _list = new List<TpuListViewItem>();
-            internal readonly object SyncRoot = new object();
-
-            internal TpuListViewItems(TpuListView owner)
-            {
-                _owner = owner;
-            }
-
-            public int Count
-            {
-                get
-                {
-                    lock (SyncRoot)
-                    {
-                        return _list.Count;
-                    }
-                }
-            }
-
-            public TpuListViewItem this[int index]
-            {
-                get
-                {
-                    lock (SyncRoot)
-                    {
-                        return _list[index];
-                    }
-                }
-            }
-
-            public void Add(TpuListViewItem item)
-            {
-                if (item == null)
-                {
-                    return;
-                }
-                lock (SyncRoot)
-                {
-                    _list.Add(item);
-                }
-                _owner.ItemsChanged();
-            }
-
-            public void Clear()
-            {
-                lock (SyncRoot)
-                {
-                    _list.Clear();
-                }
-                _owner.ItemsChanged();
-            }
-
-            public IEnumerator GetEnumerator()
-            {
-                lock (SyncRoot)
-                {
-                    return _list.ToArray().GetEnumerator();
-                }
-            }
-        }
-
-        private readonly TpuListViewItems _items;
+        private readonly TpuItemList<TpuListViewItem> _items;
         private readonly ImageList _imageList = new ImageList();
         private ViewModes _viewMode = ViewModes.SmallIcon;
         private int _cursor;
@@ -131,18 +65,15 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         /// <summary>Raised by Enter (or a double click) on an item.</summary>
         public new event TpuListView_OnEnter OnEnter;
 
-        /// <summary>Raised when the operator moves the cursor.</summary>
-        public event Handler<int> CursorChanged;
-
         public TpuListView()
         {
-            _items = new TpuListViewItems(this);
+            _items = new TpuItemList<TpuListViewItem>(ItemsChanged);
             BackColor = Color.White;
             _imageList.ColorDepth = ColorDepth.Depth32Bit;
             _imageList.ImageSize = new Size(16, 16);
         }
 
-        public TpuListViewItems Items
+        public TpuItemList<TpuListViewItem> Items
         {
             get { return _items; }
         }
@@ -210,7 +141,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             }
         }
 
-        internal void ItemsChanged()
+        private void ItemsChanged()
         {
             int count = _items.Count;
             if (_cursor >= count)
@@ -276,11 +207,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             _cursor = index;
             EnsureVisible();
             Invalidate();
-            Handler<int> handler = CursorChanged;
-            if (handler != null)
-            {
-                handler(_cursor);
-            }
         }
 
         private void RaiseEnter()
@@ -407,15 +333,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 return;
             }
 
-            TpuListViewItem[] items;
-            lock (_items.SyncRoot)
-            {
-                items = new TpuListViewItem[_items.Count];
-                for (int i = 0; i < items.Length; i++)
-                {
-                    items[i] = _items[i];
-                }
-            }
+            TpuListViewItem[] items = _items.ToArray();
             EnsureVisible();
             int perLine = ColumnsPerLine;
             int lines = (items.Length + perLine - 1) / perLine;
@@ -426,11 +344,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             int lh = LineHeight;
             bool focused = TpuFocused;
 
-            using (StringFormat format = new StringFormat())
+            using (StringFormat format = GdiProxy.LineFormat())
             {
-                format.LineAlignment = StringAlignment.Center;
-                format.FormatFlags = StringFormatFlags.NoWrap;
-                format.Trimming = StringTrimming.EllipsisCharacter;
                 for (int line = _topLine; line < lines && line < _topLine + visible + 1; line++)
                 {
                     for (int col = 0; col < perLine; col++)

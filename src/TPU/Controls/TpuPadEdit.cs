@@ -92,12 +92,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 g.FillRectangle(GdiProxy.HighlightBrush, frame.Left + 1, frame.Top + 1, frame.Width - 1, frame.Height - 1);
             }
             int markWidth = _selectionArrows ? 14 : 0;
-            using (StringFormat format = new StringFormat())
+            using (StringFormat format = GdiProxy.LineFormat())
             using (SolidBrush brush = new SolidBrush(!Enabled ? Color.Gray : (focused ? Color.White : ForeColor)))
             {
-                format.LineAlignment = StringAlignment.Center;
-                format.FormatFlags = StringFormatFlags.NoWrap;
-                format.Trimming = StringTrimming.EllipsisCharacter;
                 Rectangle textRect = new Rectangle(frame.Left + 3, frame.Top, frame.Width - 5 - markWidth, frame.Height + 1);
                 g.DrawString(Text ?? string.Empty, Font, brush, textRect, format);
                 if (_selectionArrows)

@@ -15,7 +15,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         private const string CmdSymbols = "SYM";
 
         private static TpuPopupAlphaPad s_Instance;
-        private static readonly object s_Lock = new object();
 
         private static readonly string[] s_Lower = { "1234567890", "qwertyuiop", "asdfghjkl_", "zxcvbnm,.:" };
         private static readonly string[] s_Upper = { "1234567890", "QWERTYUIOP", "ASDFGHJKL_", "ZXCVBNM;.:" };
@@ -34,17 +33,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         /// <summary>The shared text pad.</summary>
         public static TpuPopupAlphaPad Instance
         {
-            get
-            {
-                lock (s_Lock)
-                {
-                    if (s_Instance == null || s_Instance.IsDisposed)
-                    {
-                        s_Instance = new TpuPopupAlphaPad();
-                    }
-                    return s_Instance;
-                }
-            }
+            get { return Shared(ref s_Instance); }
         }
 
         /// <summary>The text shown when the pad opens, and the accepted text after OK.</summary>

@@ -13,7 +13,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
     public class TpuPopupNumPad : TpuPopupPadBase
     {
         private static TpuPopupNumPad s_Instance;
-        private static readonly object s_Lock = new object();
 
         private string _label = string.Empty;
         private double _min = double.MinValue;
@@ -29,17 +28,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         /// <summary>The shared number pad.</summary>
         public static TpuPopupNumPad Instance
         {
-            get
-            {
-                lock (s_Lock)
-                {
-                    if (s_Instance == null || s_Instance.IsDisposed)
-                    {
-                        s_Instance = new TpuPopupNumPad();
-                    }
-                    return s_Instance;
-                }
-            }
+            get { return Shared(ref s_Instance); }
         }
 
         /// <summary>Takes the key texts from the string table.</summary>

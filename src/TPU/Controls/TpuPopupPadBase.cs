@@ -19,7 +19,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         private string _buffer = string.Empty;
         private int _caret;
         private bool _marked;
-        private bool _finished;
         private string _okText = "OK";
         private string _cancelText = "Cancel";
 
@@ -38,16 +37,25 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             ResumeLayout(true);
         }
 
+        private static readonly object s_Lock = new object();
+
+        /// <summary>The shared pad of a kind (made again once disposed).</summary>
+        protected static T Shared<T>(ref T instance) where T : TpuPopupPadBase, new()
+        {
+            lock (s_Lock)
+            {
+                if (instance == null || instance.IsDisposed)
+                {
+                    instance = new T();
+                }
+                return instance;
+            }
+        }
+
         /// <summary>The face of the pad.</summary>
         protected TpuPadSurface Surface
         {
             get { return _surface; }
-        }
-
-        /// <summary>The text being edited.</summary>
-        public string EditText
-        {
-            get { return _buffer; }
         }
 
         protected string OkText
@@ -109,8 +117,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         protected override void TpuActivate()
         {
             base.TpuActivate();
-            _finished = false;
-            DialogResult = DialogResult.None;
+            StartShowing();
             LayoutKeys();
             StartEdit(InitialText(), true);
             TpuFocusControl(_surface);
@@ -155,7 +162,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 
         private void OnPadCommand(string command)
         {
-            if (_finished || string.IsNullOrEmpty(command))
+            if (Finished || string.IsNullOrEmpty(command))
             {
                 return;
             }
@@ -174,24 +181,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                     Finish(DialogResult.Cancel);
                     return;
                 case TpuPadSurface.CmdBack:
-                    if (_marked)
-                    {
-                        _buffer = string.Empty;
-                        _caret = 0;
-                    }
-                    else if (_caret > 0)
+                    if (!ClearMarked() && _caret > 0)
                     {
                         _buffer = _buffer.Remove(_caret - 1, 1);
                         _caret--;
                     }
                     break;
                 case TpuPadSurface.CmdDelete:
-                    if (_marked)
-                    {
-                        _buffer = string.Empty;
-                        _caret = 0;
-                    }
-                    else if (_caret < _buffer.Length)
+                    if (!ClearMarked() && _caret < _buffer.Length)
                     {
                         _buffer = _buffer.Remove(_caret, 1);
                     }
@@ -218,11 +215,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                     {
                         return;
                     }
-                    if (_marked)
-                    {
-                        _buffer = string.Empty;
-                        _caret = 0;
-                    }
+                    ClearMarked();
                     _buffer = _buffer.Insert(_caret, command);
                     _caret++;
                     break;
@@ -232,22 +225,23 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             UpdateSurface();
         }
 
+        /// <summary>Empties marked text (the next key replaces it); false when nothing was marked.</summary>
+        private bool ClearMarked()
+        {
+            if (!_marked)
+            {
+                return false;
+            }
+            _buffer = string.Empty;
+            _caret = 0;
+            return true;
+        }
+
         private void UpdateSurface()
         {
             _surface.Marked = _marked;
             _surface.Display = _buffer;
             _surface.Caret = _caret;
-        }
-
-        private void Finish(DialogResult result)
-        {
-            if (_finished)
-            {
-                return;
-            }
-            _finished = true;
-            DialogResult = result;
-            TpuFinishPopup();
         }
 
         /// <summary>Adds a row of equally wide keys.</summary>

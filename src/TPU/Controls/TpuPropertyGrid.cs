@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using DRAVEVIO.Robotics.Paint.TPU.Controls.Internal;
 
@@ -99,11 +100,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 
         private static bool HasChildren(ITpuPropertyItem item)
         {
-            foreach (ITpuPropertyItem child in ShownChildren(item))
-            {
-                return true;
-            }
-            return false;
+            return ShownChildren(item).Any();
         }
 
         private void BuildLines()
@@ -287,27 +284,32 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             return base.OnTpuKey(e);
         }
 
-        private int HitLine(Point p, out List<Line> lines)
+        /// <summary>The line under a left click; false when there is none.</summary>
+        private bool HitLine(MouseEventArgs e, out Line line)
         {
-            lines = Lines;
-            int index = _topLine + p.Y / LineHeight;
-            return index >= 0 && index < lines.Count ? index : -1;
+            line = default(Line);
+            if (e.Button != MouseButtons.Left)
+            {
+                return false;
+            }
+            List<Line> lines = Lines;
+            int index = _topLine + e.Y / LineHeight;
+            if (index < 0 || index >= lines.Count)
+            {
+                return false;
+            }
+            line = lines[index];
+            return true;
         }
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
             base.OnMouseDown(e);
-            if (e.Button != MouseButtons.Left)
+            Line line;
+            if (!HitLine(e, out line))
             {
                 return;
             }
-            List<Line> lines;
-            int index = HitLine(e.Location, out lines);
-            if (index < 0)
-            {
-                return;
-            }
-            Line line = lines[index];
             int expanderRight = 2 + line.Depth * 12 + 12;
             if (HasChildren(line.Item) && e.X < expanderRight)
             {
@@ -321,15 +323,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         protected override void OnMouseDoubleClick(MouseEventArgs e)
         {
             base.OnMouseDoubleClick(e);
-            if (e.Button != MouseButtons.Left)
+            Line line;
+            if (HitLine(e, out line) && !HasChildren(line.Item))
             {
-                return;
-            }
-            List<Line> lines;
-            int index = HitLine(e.Location, out lines);
-            if (index >= 0 && !HasChildren(lines[index].Item))
-            {
-                RaiseEnter(lines[index].Item);
+                RaiseEnter(line.Item);
             }
         }
 
@@ -362,11 +359,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             bool focused = TpuFocused;
             bool showCursor = focused || _alwaysShowCursor;
 
-            using (StringFormat format = new StringFormat())
+            using (StringFormat format = GdiProxy.LineFormat())
             {
-                format.LineAlignment = StringAlignment.Center;
-                format.FormatFlags = StringFormatFlags.NoWrap;
-                format.Trimming = StringTrimming.EllipsisCharacter;
                 int y = rcClient.Top;
                 for (int i = _topLine; i < lines.Count && y < rcClient.Bottom; i++)
                 {

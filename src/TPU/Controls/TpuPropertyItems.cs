@@ -1,8 +1,7 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Text;
+using System.Linq;
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 {
@@ -28,93 +27,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
     }
 
     /// <summary>An ordered list of property items (the grid's roots, or an item's children).</summary>
-    public class TpuPropertyItemCollection : IEnumerable<ITpuPropertyItem>
+    public class TpuPropertyItemCollection : TpuItemList<ITpuPropertyItem>
     {
-        private readonly List<ITpuPropertyItem> _list = new List<ITpuPropertyItem>();
-        private readonly TpuPropertyValueItem _ownerItem;
-        private readonly TpuPropertyGrid _ownerGrid;
-
         internal TpuPropertyItemCollection(TpuPropertyValueItem ownerItem, TpuPropertyGrid ownerGrid)
+            : base(ownerGrid == null ? (Action)null : ownerGrid.ItemsChanged, ownerItem == null ? (Action<ITpuPropertyItem>)null : ownerItem.ChildAdded)
         {
-            _ownerItem = ownerItem;
-            _ownerGrid = ownerGrid;
-        }
-
-        public int Count
-        {
-            get
-            {
-                lock (_list)
-                {
-                    return _list.Count;
-                }
-            }
-        }
-
-        public ITpuPropertyItem this[int index]
-        {
-            get
-            {
-                lock (_list)
-                {
-                    return _list[index];
-                }
-            }
-        }
-
-        public void Add(ITpuPropertyItem item)
-        {
-            if (item == null)
-            {
-                return;
-            }
-            lock (_list)
-            {
-                _list.Add(item);
-            }
-            if (_ownerItem != null)
-            {
-                _ownerItem.ChildAdded(item);
-            }
-            if (_ownerGrid != null)
-            {
-                _ownerGrid.ItemsChanged();
-            }
-        }
-
-        public void Clear()
-        {
-            lock (_list)
-            {
-                _list.Clear();
-            }
-            if (_ownerGrid != null)
-            {
-                _ownerGrid.ItemsChanged();
-            }
-        }
-
-        public int IndexOf(ITpuPropertyItem item)
-        {
-            lock (_list)
-            {
-                return _list.IndexOf(item);
-            }
-        }
-
-        public IEnumerator<ITpuPropertyItem> GetEnumerator()
-        {
-            ITpuPropertyItem[] copy;
-            lock (_list)
-            {
-                copy = _list.ToArray();
-            }
-            return ((IEnumerable<ITpuPropertyItem>)copy).GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
@@ -220,22 +137,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             {
                 return _valueChild.BuildValue();
             }
-            int count = _children.Count;
-            if (count == 0)
+            if (_children.Count == 0)
             {
                 return _value;
             }
-            StringBuilder sb = new StringBuilder("[");
-            for (int i = 0; i < count; i++)
-            {
-                if (i > 0)
-                {
-                    sb.Append(',');
-                }
-                sb.Append(GetValue(_children[i]));
-            }
-            sb.Append(']');
-            return sb.ToString();
+            return "[" + string.Join(",", _children.Select(GetValue)) + "]";
         }
 
         internal void ChildAdded(ITpuPropertyItem child)

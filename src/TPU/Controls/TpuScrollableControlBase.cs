@@ -20,10 +20,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 
         protected const int ScrollBarWidth = 8;
 
-        public TpuScrollableControlBase()
-        {
-        }
-
         /// <summary>Which scroll bars are drawn when the content does not fit.</summary>
         public enumScrollBars ScrollBars
         {

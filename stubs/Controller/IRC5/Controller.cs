@@ -17,8 +17,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
     public class Controller
     {
         private readonly object _lock = new object();
-        private ControllerState _state = ControllerState.MotorsOff;
-        private ControllerMode _mode = ControllerMode.Manual;
         private int _speedRatio = 100;
         private bool _isMaster;
 
@@ -87,94 +85,23 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
 
         #region State and mode
 
-        /// <summary>The controller state (motors off, motors on, stopped...).</summary>
+        /// <summary>The controller state (the stand-in's motors stay off).</summary>
         public ControllerState State
         {
-            get { lock (_lock) { return _state; } }
+            get { return ControllerState.MotorsOff; }
         }
 
-        /// <summary>Raised after the controller state has changed.</summary>
-        public event Handler<Controller, ControllerState> StateChanged;
-
-        /// <summary>Sets the controller state and raises StateChanged when it changes.</summary>
-        internal void SetState(ControllerState state)
-        {
-            lock (_lock)
-            {
-                if (_state == state)
-                {
-                    return;
-                }
-                _state = state;
-            }
-            Handler<Controller, ControllerState> handler = StateChanged;
-            if (handler != null)
-            {
-                handler(this, state);
-            }
-        }
-
-        /// <summary>Switches the motors on (as the enabling device or the motors-on button does).</summary>
-        public uint MotorsOn()
-        {
-            lock (_lock)
-            {
-                if (_state != ControllerState.MotorsOff && _state != ControllerState.MotorsOn)
-                {
-                    return (uint)RobReturnCodes.IllegalState;
-                }
-            }
-            SetState(ControllerState.MotorsOn);
-            return (uint)RobReturnCodes.Ok;
-        }
-
-        /// <summary>Switches the motors off.</summary>
-        public uint MotorsOff()
-        {
-            lock (_lock)
-            {
-                if (_state != ControllerState.MotorsOff && _state != ControllerState.MotorsOn)
-                {
-                    return (uint)RobReturnCodes.IllegalState;
-                }
-            }
-            SetState(ControllerState.MotorsOff);
-            return (uint)RobReturnCodes.Ok;
-        }
+        /// <summary>Raised after the controller state has changed (the stand-in's state never changes).</summary>
+        public event Handler<Controller, ControllerState> StateChanged { add { } remove { } }
 
         /// <summary>The operating mode (the key switch on the cabinet).</summary>
         public ControllerMode Mode
         {
-            get { lock (_lock) { return _mode; } }
+            get { return ControllerMode.Manual; }
         }
 
-        /// <summary>Raised after the operating mode has changed.</summary>
-        public event Handler<Controller, ControllerMode> ModeChanged;
-
-        /// <summary>
-        /// Turns the mode key. A change of mode switches the motors off, as on the real cabinet;
-        /// leaving automatic mode resets the speed ratio to 100%.
-        /// </summary>
-        public void SetMode(ControllerMode mode)
-        {
-            lock (_lock)
-            {
-                if (_mode == mode)
-                {
-                    return;
-                }
-                _mode = mode;
-            }
-            if (State == ControllerState.MotorsOn)
-            {
-                SetState(ControllerState.MotorsOff);
-            }
-            Handler<Controller, ControllerMode> handler = ModeChanged;
-            if (handler != null)
-            {
-                handler(this, mode);
-            }
-        }
+        /// <summary>Raised after the operating mode has changed (the stand-in's mode never changes).</summary>
+        public event Handler<Controller, ControllerMode> ModeChanged { add { } remove { } }
 
         #endregion
 

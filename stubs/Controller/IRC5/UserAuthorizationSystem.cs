@@ -26,11 +26,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
 
         internal UserAuthorizationSystem()
         {
-            UserName = "Default User";
         }
-
-        /// <summary>The logged-on user.</summary>
-        public string UserName { get; private set; }
 
         /// <summary>True if the logged-on user holds the grant (names compared case-insensitively).</summary>
         public bool CheckUserGrant(string grant)

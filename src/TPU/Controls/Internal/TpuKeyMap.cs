@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows.Forms;
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
@@ -9,37 +10,21 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
     /// </summary>
     public static class TpuKeyMap
     {
+        private static readonly Dictionary<Keys, enumKeys> s_Keys = new Dictionary<Keys, enumKeys>
+        {
+            { Keys.Up, enumKeys.UpArrowKey },
+            { Keys.Down, enumKeys.DownArrowKey },
+            { Keys.Left, enumKeys.LeftArrowKey },
+            { Keys.Right, enumKeys.RightArrowKey },
+            { Keys.Enter, enumKeys.EnterKey },
+            { Keys.Escape, enumKeys.Cancel },
+            { Keys.Home, enumKeys.KEY_HOME },
+            { Keys.End, enumKeys.KEY_END },
+        };
+
         public static bool TryMap(Keys keyCode, out enumKeys key)
         {
-            switch (keyCode)
-            {
-                case Keys.Up:
-                    key = enumKeys.UpArrowKey;
-                    return true;
-                case Keys.Down:
-                    key = enumKeys.DownArrowKey;
-                    return true;
-                case Keys.Left:
-                    key = enumKeys.LeftArrowKey;
-                    return true;
-                case Keys.Right:
-                    key = enumKeys.RightArrowKey;
-                    return true;
-                case Keys.Enter:
-                    key = enumKeys.EnterKey;
-                    return true;
-                case Keys.Escape:
-                    key = enumKeys.Cancel;
-                    return true;
-                case Keys.Home:
-                    key = enumKeys.KEY_HOME;
-                    return true;
-                case Keys.End:
-                    key = enumKeys.KEY_END;
-                    return true;
-            }
-            key = default(enumKeys);
-            return false;
+            return s_Keys.TryGetValue(keyCode, out key);
         }
 
         public static bool IsUp(enumKeys key)
@@ -64,7 +49,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
 
         public static bool IsEnter(enumKeys key)
         {
-            return key == enumKeys.EnterKey || key == enumKeys.Return;
+            return key == enumKeys.EnterKey;
         }
 
         public static bool IsCancel(enumKeys key)

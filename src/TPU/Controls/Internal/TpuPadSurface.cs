@@ -133,16 +133,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
 
         protected override void OnKeyDown(KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.Delete)
+            string command = e.KeyCode == Keys.Delete ? CmdDelete : e.KeyCode == Keys.Escape ? CmdCancel : null;
+            if (command != null)
             {
-                Send(CmdDelete);
-                e.Handled = true;
-                e.SuppressKeyPress = true;
-                return;
-            }
-            if (e.KeyCode == Keys.Escape)
-            {
-                Send(CmdCancel);
+                Send(command);
                 e.Handled = true;
                 e.SuppressKeyPress = true;
                 return;
@@ -153,34 +147,16 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
         protected override bool OnTpuKey(TpuKeyEventArgs e)
         {
             enumKeys key = e.KeyData;
-            if (TpuKeyMap.IsEnter(key))
+            string command = TpuKeyMap.IsEnter(key) ? CmdOk
+                : TpuKeyMap.IsCancel(key) ? CmdCancel
+                : TpuKeyMap.IsLeft(key) ? CmdLeft
+                : TpuKeyMap.IsRight(key) ? CmdRight
+                : key == enumKeys.KEY_HOME ? CmdHome
+                : key == enumKeys.KEY_END ? CmdEnd
+                : null;
+            if (command != null)
             {
-                Send(CmdOk);
-                return true;
-            }
-            if (TpuKeyMap.IsCancel(key))
-            {
-                Send(CmdCancel);
-                return true;
-            }
-            if (TpuKeyMap.IsLeft(key))
-            {
-                Send(CmdLeft);
-                return true;
-            }
-            if (TpuKeyMap.IsRight(key))
-            {
-                Send(CmdRight);
-                return true;
-            }
-            if (key == enumKeys.KEY_HOME)
-            {
-                Send(CmdHome);
-                return true;
-            }
-            if (key == enumKeys.KEY_END)
-            {
-                Send(CmdEnd);
+                Send(command);
                 return true;
             }
             // Up/Down are used too, so that they never move the focus out of the pad.
@@ -244,31 +220,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
             }
         }
 
-        /// <summary>Presses the key with this command, as a click would (false when there is none).</summary>
-        public bool PressKey(string command)
-        {
-            foreach (TpuPadKey key in _keys)
-            {
-                if (key.Command == command)
-                {
-                    Send(command);
-                    return true;
-                }
-            }
-            return false;
-        }
-
         protected override void DoDrawGraphics(DrawEventArgs e, Rectangle rcClient)
         {
             base.DoDrawGraphics(e, rcClient);
             Graphics g = e.Graphics;
             Rectangle display = DisplayBounds;
 
-            using (StringFormat format = new StringFormat())
+            using (StringFormat format = GdiProxy.LineFormat())
             {
-                format.LineAlignment = StringAlignment.Center;
-                format.FormatFlags = StringFormatFlags.NoWrap;
-                format.Trimming = StringTrimming.EllipsisCharacter;
 
                 Rectangle titleRect = new Rectangle(rcClient.Left + 4, rcClient.Top, rcClient.Width - 8, System.Math.Max(0, display.Top - rcClient.Top));
                 g.DrawString(_title, _titleFont, GdiProxy.BlackBrush, titleRect, format);

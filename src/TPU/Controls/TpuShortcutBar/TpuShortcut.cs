@@ -50,41 +50,20 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.TpuShortcutBar
         public bool Enabled
         {
             get { return m_Enabled; }
-            set
-            {
-                if (m_Enabled != value)
-                {
-                    m_Enabled = value;
-                    Invalidate();
-                }
-            }
+            set { SetFlag(ref m_Enabled, value); }
         }
 
         public bool Visible
         {
             get { return m_Visible; }
-            set
-            {
-                if (m_Visible != value)
-                {
-                    m_Visible = value;
-                    Invalidate();
-                }
-            }
+            set { SetFlag(ref m_Visible, value); }
         }
 
         /// <summary>Shown as pressed (a toggle that is on, or the chosen one of a group).</summary>
         public bool Selected
         {
             get { return m_Selected; }
-            set
-            {
-                if (m_Selected != value)
-                {
-                    m_Selected = value;
-                    Invalidate();
-                }
-            }
+            set { SetFlag(ref m_Selected, value); }
         }
 
         /// <summary>A press flips Selected before OnTpuCommand.</summary>
@@ -230,24 +209,20 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.TpuShortcutBar
             return null;
         }
 
-        /// <summary>All items below this one, depth first.</summary>
-        public IEnumerable<TpuShortcut> GetAllItems()
-        {
-            foreach (TpuShortcut item in Items)
-            {
-                yield return item;
-                foreach (TpuShortcut sub in item.GetAllItems())
-                {
-                    yield return sub;
-                }
-            }
-        }
-
         /// <summary>Closes any open submenu.</summary>
         public void Reset()
         {
             Root.m_ActiveMenu = null;
             Root.Invalidate();
+        }
+
+        private void SetFlag(ref bool flag, bool value)
+        {
+            if (flag != value)
+            {
+                flag = value;
+                Invalidate();
+            }
         }
 
         /// <summary>Asks the bar to redraw.</summary>

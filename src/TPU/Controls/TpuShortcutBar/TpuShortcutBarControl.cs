@@ -34,20 +34,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.TpuShortcutBar
             }
         }
 
-        /// <summary>The items the buttons stand for, in order (a back button stands for the open submenu).</summary>
-        public IList<TpuShortcut> ShownItems
-        {
-            get
-            {
-                List<TpuShortcut> items = new List<TpuShortcut>();
-                foreach (Button button in m_Buttons)
-                {
-                    items.Add((TpuShortcut)button.Tag);
-                }
-                return items;
-            }
-        }
-
         /// <summary>Rebuilds the buttons from the menu's open level (GUI thread).</summary>
         public void Rebuild()
         {

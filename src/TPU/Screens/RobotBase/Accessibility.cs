@@ -22,12 +22,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.RobotBase
             }
         }
 
-        /// <summary>The states in which the window is accessible.</summary>
-        public IRC5.ControllerState States
-        {
-            get { return m_States; }
-        }
-
         public override bool IsAccessible
         {
             get { return m_Controller == null || (m_Controller.State & m_States) != 0; }
@@ -66,12 +60,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.RobotBase
             {
                 m_Controller.ModeChanged += Controller_ModeChanged;
             }
-        }
-
-        /// <summary>The mode in which the window is accessible.</summary>
-        public IRC5.ControllerMode Mode
-        {
-            get { return m_Mode; }
         }
 
         public override bool IsAccessible

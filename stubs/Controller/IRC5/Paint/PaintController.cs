@@ -54,12 +54,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Paint
         /// <summary>The name of the mechanical unit, e.g. "ROB_1".</summary>
         public string Name { get; private set; }
 
-        /// <summary>The unit's applicators.</summary>
-        public Applicator[] Applicators
-        {
-            get { return _applicators.ToArray(); }
-        }
-
         /// <summary>The applicator in use.</summary>
         public Applicator ActiveApplicator { get; private set; }
     }

@@ -18,10 +18,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
     public partial class Task
     {
-        private readonly object _defLock = new object();
-        private readonly Dictionary<string, KeyValuePair<string, RdTextReader>> _defReaders =
-            new Dictionary<string, KeyValuePair<string, RdTextReader>>(StringComparer.OrdinalIgnoreCase);
-
         #region Pick lists
 
         /// <summary>
@@ -164,16 +160,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             List<KeyValuePair<string, string>> records = new List<KeyValuePair<string, string>>();
             foreach (Module module in DefGetModules())
             {
-                RdTextReader reader = GetDefinitionReader(module);
-                IList<RdToken> tokens = reader.Tokens;
-                foreach (RdStatement statement in reader.Statements)
+                List<RapidToken> tokens = module.Parse.Tokens;
+                for (int i = 0; i + 1 < tokens.Count; i++)
                 {
-                    int i = statement.First;
-                    while (i < statement.Last && (tokens[i].Is("LOCAL") || tokens[i].Is("TASK")))
-                    {
-                        i++;
-                    }
-                    if (tokens[i].Is("RECORD") && i + 1 <= statement.Last)
+                    if (tokens[i].Kind == TokenKind.Identifier && tokens[i].Is("RECORD"))
                     {
                         records.Add(new KeyValuePair<string, string>(tokens[i + 1].Text, module.Name));
                     }
@@ -262,20 +252,19 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             List<DefUserRoutine> routines = new List<DefUserRoutine>();
             foreach (Module module in DefGetModules())
             {
-                RdTextReader reader = GetDefinitionReader(module);
-                foreach (RdStatement statement in reader.Statements)
+                foreach (RapidNode node in module.Tree.Children)
                 {
-                    if (statement.HeaderName == null)
+                    if (node.Kind != NodeKind.Routine || node.Name == null)
                     {
                         continue;
                     }
                     DefUserRoutine routine = new DefUserRoutine();
-                    routine.Name = statement.HeaderName;
-                    routine.Kind = statement.HeaderWord;
+                    routine.Name = node.Name;
+                    routine.Kind = node.Keyword;
                     routine.Module = module.Name;
-                    routine.Url = module.Url + "/" + statement.HeaderName;
-                    routine.Local = reader.Tokens[statement.First].Is("LOCAL");
-                    routine.Parameters = reader.GetHeaderParameters(statement, routine.Url);
+                    routine.Url = module.Url + "/" + node.Name;
+                    routine.Local = node.Local;
+                    routine.Parameters = module.ParametersOf(node);
                     routines.Add(routine);
                 }
             }
@@ -283,12 +272,18 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         }
 
         /// <summary>The data declarations of the task's modules (module level and routine level).</summary>
-        internal List<RdDeclaration> GetDeclaredData()
+        internal List<RapidNode> GetDeclaredData()
         {
-            List<RdDeclaration> declarations = new List<RdDeclaration>();
+            List<RapidNode> declarations = new List<RapidNode>();
             foreach (Module module in DefGetModules())
             {
-                declarations.AddRange(GetDefinitionReader(module).GetDeclarations(module.Name));
+                foreach (RapidNode node in module.Tree.Descendants())
+                {
+                    if (node.Kind == NodeKind.DataDecl && node.Name != null)
+                    {
+                        declarations.Add(node);
+                    }
+                }
             }
             return declarations;
         }
@@ -303,9 +298,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             foreach (Module module in DefGetModules())
             {
                 names[module.Name] = true;
-                foreach (RdToken token in GetDefinitionReader(module).Tokens)
+                foreach (RapidToken token in module.Parse.Tokens)
                 {
-                    if (token.IsIdentifier)
+                    if (token.Kind == TokenKind.Identifier)
                     {
                         names[token.Text] = true;
                     }
@@ -329,23 +324,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 names[word] = true;
             }
             return names;
-        }
-
-        /// <summary>The reader of a module's current text (kept while the text stays the same).</summary>
-        internal RdTextReader GetDefinitionReader(Module module)
-        {
-            string text = module.Text ?? string.Empty;
-            lock (_defLock)
-            {
-                KeyValuePair<string, RdTextReader> cached;
-                if (_defReaders.TryGetValue(module.Name, out cached) && string.Equals(cached.Key, text, StringComparison.Ordinal))
-                {
-                    return cached.Value;
-                }
-                RdTextReader reader = new RdTextReader(text);
-                _defReaders[module.Name] = new KeyValuePair<string, RdTextReader>(text, reader);
-                return reader;
-            }
         }
 
         private List<Module> DefGetModules()

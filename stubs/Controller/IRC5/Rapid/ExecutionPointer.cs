@@ -81,12 +81,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             get { return _state.Type; }
         }
 
-        /// <summary>True when the pointer is at a statement.</summary>
-        internal bool IsSet
-        {
-            get { return !string.IsNullOrEmpty( _state.Module ); }
-        }
-
         /// <summary>
         /// Moves the pointer to the statement at (or following) the position in the module.
         /// </summary>

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
 
 namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 {
@@ -14,7 +15,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     {
         /// <summary>Nothing the stand-in executes (label, unknown instruction, ...).</summary>
         None,
-        Comment,
         /// <summary>IF, WHILE, FOR, TEST: executed as one statement without effect.</summary>
         Compound,
         /// <summary>`name;` or `name arg, ...;`: a procedure call when the task has such a PROC.</summary>
@@ -42,11 +42,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     /// </summary>
     internal sealed class ExecutionStatement
     {
-        private static readonly Regex s_assignment = new Regex(
-            @"^(?<target>[A-Za-z_][A-Za-z0-9_]*(\s*\{[^}]*\})?(\s*\.\s*[A-Za-z_][A-Za-z0-9_]*)*)\s*:=\s*(?<value>.*)$",
-            RegexOptions.Singleline );
-        private static readonly Regex s_name = new Regex( @"^(?<name>[A-Za-z_][A-Za-z0-9_]*)(?<rest>.*)$", RegexOptions.Singleline );
-
         /// <summary>Move instructions: index of the target and of the tool among the required arguments (-1: the last one).</summary>
         private static readonly Dictionary<string, int[]> s_moves = new Dictionary<string, int[]>( StringComparer.OrdinalIgnoreCase )
         {
@@ -74,78 +69,73 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         internal string Value = string.Empty;
         internal List<ExecutionArgument> Arguments = new List<ExecutionArgument>();
 
-        internal static ExecutionStatement Parse( string text )
+        /// <summary>The statement of the module at the range, read from its parse node.</summary>
+        internal static ExecutionStatement Of( Module module, TextRange range )
         {
             ExecutionStatement statement = new ExecutionStatement();
-            string body = CutAtSemicolon( text ?? string.Empty ).Trim();
-            if ( body.Length == 0 )
+            RapidNode node = module.NodeAt( range.Start );
+            while ( node != null && !node.IsStatement ) node = node.Parent;
+            switch ( node == null ? NodeKind.Error : node.Kind )
             {
-                statement.Kind = ExecutionStatementKind.None;
-                return statement;
-            }
-            if ( body[ 0 ] == '!' )
-            {
-                statement.Kind = ExecutionStatementKind.Comment;
-                return statement;
-            }
-            Match assignment = s_assignment.Match( body );
-            if ( assignment.Success )
-            {
-                statement.Kind = ExecutionStatementKind.Assign;
-                statement.Name = Regex.Replace( assignment.Groups[ "target" ].Value, @"\s+", "" );
-                statement.Value = assignment.Groups[ "value" ].Value.Trim();
-                return statement;
-            }
-            Match name = s_name.Match( body );
-            if ( !name.Success )
-            {
-                statement.Kind = ExecutionStatementKind.None;
-                return statement;
-            }
-            statement.Name = name.Groups[ "name" ].Value;
-            string rest = name.Groups[ "rest" ].Value;
-            switch ( statement.Name.ToUpperInvariant() )
-            {
-                case "IF":
-                case "WHILE":
-                case "FOR":
-                case "TEST":
+                case NodeKind.Assignment:
+                    statement.Kind = ExecutionStatementKind.Assign;
+                    statement.Name = Regex.Replace( module.TextOf( node.Children[ 0 ].Range ), @"\s+", "" );
+                    statement.Value = node.Children.Count > 1 ? module.TextOf( node.Children[ 1 ].Range ).Trim() : string.Empty;
+                    break;
+                case NodeKind.If:
+                case NodeKind.While:
+                case NodeKind.For:
+                case NodeKind.Test:
                     statement.Kind = ExecutionStatementKind.Compound;
-                    return statement;
-                case "RETURN":
+                    break;
+                case NodeKind.Return:
                     statement.Kind = ExecutionStatementKind.Return;
-                    return statement;
-                case "EXIT":
-                    statement.Kind = ExecutionStatementKind.Exit;
-                    return statement;
-                case "EXITCYCLE":
-                    statement.Kind = ExecutionStatementKind.ExitCycle;
-                    return statement;
-                case "STOP":
-                case "BREAK":
-                    statement.Kind = ExecutionStatementKind.Stop;
-                    return statement;
-            }
-            if ( rest.TrimStart().StartsWith( ":" ) )
-            {
-                // a jump label
-                statement.Kind = ExecutionStatementKind.None;
-                return statement;
-            }
-            statement.Arguments = ParseArguments( rest );
-            if ( s_moves.ContainsKey( statement.Name ) )
-            {
-                statement.Kind = ExecutionStatementKind.Move;
-            }
-            else if ( string.Equals( statement.Name, "WaitTime", StringComparison.OrdinalIgnoreCase ) )
-            {
-                statement.Kind = ExecutionStatementKind.WaitTime;
-            }
-            else
-            {
-                statement.Kind = ExecutionStatementKind.Call;
+                    break;
+                case NodeKind.Keyword:
+                    statement.Kind = node.Keyword == "EXIT" ? ExecutionStatementKind.Exit : ExecutionStatementKind.None;
+                    break;
+                case NodeKind.Instruction:
+                    // A late-bound call (%name% ...) is not executed.
+                    if ( node.Name == null || module.TextOf( node.NameRange ) == "%" ) break;
+                    statement.Name = node.Name;
+                    statement.Kind = InstructionKind( node.Name );
+                    ExecutionArgument argument = null;
+                    foreach ( RapidNode c in node.Children )
+                    {
+                        // Optional arguments belong to the required argument before them.
+                        bool optional = c.Kind == NodeKind.OptionalArgument;
+                        if ( !optional || argument == null )
+                        {
+                            argument = new ExecutionArgument();
+                            statement.Arguments.Add( argument );
+                        }
+                        if ( optional )
+                        {
+                            argument.Optional[ c.Name ?? string.Empty ] = c.Children.Count > 0 ? module.TextOf( c.Children[ 0 ].Range ).Trim() : string.Empty;
+                        }
+                        else
+                        {
+                            argument.Value = module.TextOf( c.Range ).Trim();
+                        }
+                    }
+                    break;
             }
             return statement;
+        }
+
+        private static ExecutionStatementKind InstructionKind( string name )
+        {
+            switch ( name.ToUpperInvariant() )
+            {
+                case "EXITCYCLE":
+                    return ExecutionStatementKind.ExitCycle;
+                case "STOP":
+                case "BREAK":
+                    return ExecutionStatementKind.Stop;
+                case "WAITTIME":
+                    return ExecutionStatementKind.WaitTime;
+            }
+            return s_moves.ContainsKey( name ) ? ExecutionStatementKind.Move : ExecutionStatementKind.Call;
         }
 
         /// <summary>The required arguments, without the empty ones that only carry switches.</summary>
@@ -209,20 +199,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             }
         }
 
-        /// <summary>The text up to the first semicolon outside strings (the statement without a trailing comment).</summary>
-        internal static string CutAtSemicolon( string text )
-        {
-            bool inString = false;
-            for ( int i = 0; i < text.Length; i++ )
-            {
-                char c = text[ i ];
-                if ( c == '"' ) inString = !inString;
-                else if ( !inString && c == ';' ) return text.Substring( 0, i );
-                else if ( !inString && c == '!' && i > 0 ) return text.Substring( 0, i );
-            }
-            return text;
-        }
-
         /// <summary>Splits at a separator that is outside brackets, parentheses, braces and strings.</summary>
         internal static List<string> SplitTopLevel( string text, char separator )
         {
@@ -248,33 +224,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             }
             parts.Add( current.ToString() );
             return parts;
-        }
-
-        private static List<ExecutionArgument> ParseArguments( string text )
-        {
-            List<ExecutionArgument> arguments = new List<ExecutionArgument>();
-            if ( text.Trim().Length == 0 ) return arguments;
-            foreach ( string piece in SplitTopLevel( text, ',' ) )
-            {
-                ExecutionArgument argument = new ExecutionArgument();
-                List<string> parts = SplitTopLevel( piece, '\\' );
-                argument.Value = parts[ 0 ].Trim();
-                for ( int i = 1; i < parts.Count; i++ )
-                {
-                    string optional = parts[ i ].Trim();
-                    int assign = optional.IndexOf( ":=", StringComparison.Ordinal );
-                    if ( assign < 0 )
-                    {
-                        argument.Optional[ optional ] = string.Empty;
-                    }
-                    else
-                    {
-                        argument.Optional[ optional.Substring( 0, assign ).Trim() ] = optional.Substring( assign + 2 ).Trim();
-                    }
-                }
-                arguments.Add( argument );
-            }
-            return arguments;
         }
     }
 
@@ -308,14 +257,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             double[] rot = ParseNumbers( match.Groups[ "rot" ].Value );
             if ( pos == null || rot == null || pos.Length != 3 || rot.Length != 4 ) return null;
             return new[] { pos[ 0 ], pos[ 1 ], pos[ 2 ], rot[ 0 ], rot[ 1 ], rot[ 2 ], rot[ 3 ] };
-        }
-
-        /// <summary>The value text of a pose as a robtarget literal.</summary>
-        internal static string FormatPose( double[] pose )
-        {
-            return string.Format( CultureInfo.InvariantCulture,
-                "[[{0},{1},{2}],[{3},{4},{5},{6}],[0,0,0,0],[9E+09,9E+09,9E+09,9E+09,9E+09,9E+09]]",
-                pose[ 0 ], pose[ 1 ], pose[ 2 ], pose[ 3 ], pose[ 4 ], pose[ 5 ], pose[ 6 ] );
         }
 
         /// <summary>A num literal as RAPID writes it.</summary>
@@ -393,109 +334,45 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// <summary>The value of a num expression (+ - * / DIV MOD, parentheses, num data), or null.</summary>
         internal double? EvaluateNumber( string expression )
         {
-            List<string> tokens = Tokenize( expression ?? string.Empty );
-            if ( tokens == null || tokens.Count == 0 ) return null;
-            int index = 0;
-            double? value = ParseSum( tokens, ref index );
-            return index == tokens.Count ? value : null;
+            bool complete;
+            RapidNode node = RapidParser.ParseValue( expression ?? string.Empty, out complete );
+            return complete ? Number( node ) : null;
         }
 
-        private static List<string> Tokenize( string text )
+        private double? Number( RapidNode node )
         {
-            List<string> tokens = new List<string>();
-            int i = 0;
-            while ( i < text.Length )
+            double number;
+            switch ( node.Kind )
             {
-                char c = text[ i ];
-                if ( char.IsWhiteSpace( c ) )
+                case NodeKind.Literal:
+                    return node.DataType == "num" && TryParseNumber( node.Name, out number ) ? number : (double?)null;
+                case NodeKind.Reference:
+                    // An array element or a record component is not a num data.
+                    return node.Children.Count == 0 && node.Keyword == null ? _numData( node.Name ) : null;
+                case NodeKind.Parenthesis:
+                    return node.Children.Count == 1 ? Number( node.Children[ 0 ] ) : null;
+                case NodeKind.Unary:
                 {
-                    i++;
+                    double? operand = node.Children.Count == 2 ? Number( node.Children[ 1 ] ) : null;
+                    return node.Name == "-" ? -operand : node.Name == "+" ? operand : null;
                 }
-                else if ( char.IsDigit( c ) || c == '.' )
+                case NodeKind.Binary:
                 {
-                    int start = i;
-                    while ( i < text.Length && ( char.IsDigit( text[ i ] ) || text[ i ] == '.' ) ) i++;
-                    if ( i < text.Length && ( text[ i ] == 'e' || text[ i ] == 'E' ) )
+                    double? left = node.Children.Count == 3 ? Number( node.Children[ 0 ] ) : null;
+                    double? right = left == null ? null : Number( node.Children[ 2 ] );
+                    if ( right == null ) return null;
+                    switch ( node.Name.ToUpperInvariant() )
                     {
-                        i++;
-                        if ( i < text.Length && ( text[ i ] == '+' || text[ i ] == '-' ) ) i++;
-                        while ( i < text.Length && char.IsDigit( text[ i ] ) ) i++;
+                        case "+": return left + right;
+                        case "-": return left - right;
+                        case "*": return left * right;
+                        case "/": return right == 0 ? null : left / right;
+                        case "DIV": return right == 0 ? null : (double?)System.Math.Truncate( left.Value / right.Value );
+                        case "MOD": return right == 0 ? null : (double?)( left.Value % right.Value );
                     }
-                    tokens.Add( text.Substring( start, i - start ) );
-                }
-                else if ( char.IsLetter( c ) || c == '_' )
-                {
-                    int start = i;
-                    while ( i < text.Length && ( char.IsLetterOrDigit( text[ i ] ) || text[ i ] == '_' ) ) i++;
-                    tokens.Add( text.Substring( start, i - start ) );
-                }
-                else if ( "+-*/()".IndexOf( c ) >= 0 )
-                {
-                    tokens.Add( c.ToString() );
-                    i++;
-                }
-                else
-                {
                     return null;
                 }
             }
-            return tokens;
-        }
-
-        private double? ParseSum( List<string> tokens, ref int index )
-        {
-            double? value = ParseProduct( tokens, ref index );
-            while ( value != null && index < tokens.Count && ( tokens[ index ] == "+" || tokens[ index ] == "-" ) )
-            {
-                string op = tokens[ index++ ];
-                double? right = ParseProduct( tokens, ref index );
-                if ( right == null ) return null;
-                value = op == "+" ? value + right : value - right;
-            }
-            return value;
-        }
-
-        private double? ParseProduct( List<string> tokens, ref int index )
-        {
-            double? value = ParseFactor( tokens, ref index );
-            while ( value != null && index < tokens.Count )
-            {
-                string op = tokens[ index ].ToUpperInvariant();
-                if ( op != "*" && op != "/" && op != "DIV" && op != "MOD" ) break;
-                index++;
-                double? right = ParseFactor( tokens, ref index );
-                if ( right == null ) return null;
-                switch ( op )
-                {
-                    case "*": value = value * right; break;
-                    case "/": if ( right == 0 ) return null; value = value / right; break;
-                    case "DIV": if ( right == 0 ) return null; value = System.Math.Truncate( value.Value / right.Value ); break;
-                    default: if ( right == 0 ) return null; value = value.Value % right.Value; break;
-                }
-            }
-            return value;
-        }
-
-        private double? ParseFactor( List<string> tokens, ref int index )
-        {
-            if ( index >= tokens.Count ) return null;
-            string token = tokens[ index++ ];
-            if ( token == "-" )
-            {
-                double? operand = ParseFactor( tokens, ref index );
-                return operand == null ? null : -operand;
-            }
-            if ( token == "+" ) return ParseFactor( tokens, ref index );
-            if ( token == "(" )
-            {
-                double? inner = ParseSum( tokens, ref index );
-                if ( index >= tokens.Count || tokens[ index ] != ")" ) return null;
-                index++;
-                return inner;
-            }
-            double number;
-            if ( TryParseNumber( token, out number ) ) return number;
-            if ( char.IsLetter( token[ 0 ] ) || token[ 0 ] == '_' ) return _numData( token );
             return null;
         }
     }

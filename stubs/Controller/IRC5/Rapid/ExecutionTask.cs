@@ -129,17 +129,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         public uint ResetProgramPointer()
         {
-            List<ExecutionPointer> changed = new List<ExecutionPointer>();
-            uint result;
-            lock ( _execSync )
+            uint result = ExecutionFailure;
+            ChangeExecPointers( () =>
             {
-                EnsureExecPointers();
                 ExecFrame main = FindExecMainFrame();
-                if ( _execExecutionState == ExecutionState.Running || main == null )
-                {
-                    result = ExecutionFailure;
-                }
-                else
+                if ( _execExecutionState != ExecutionState.Running && main != null )
                 {
                     _execFrames = new List<ExecFrame> { main };
                     _execSavedFrames = null;
@@ -147,9 +141,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     ClearExecRuntimeValues();
                     result = ExecutionSuccess;
                 }
-                SyncExecPointers( changed );
-            }
-            FirePointerEvents( changed );
+            } );
             return result;
         }
 
@@ -161,11 +153,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         public uint CallServiceRoutine( ServiceRoutine serviceRoutine )
         {
             if ( serviceRoutine == null || string.IsNullOrEmpty( serviceRoutine.Name ) ) return ExecutionFailure;
-            List<ExecutionPointer> changed = new List<ExecutionPointer>();
             uint result = ExecutionFailure;
-            lock ( _execSync )
+            ChangeExecPointers( () =>
             {
-                EnsureExecPointers();
                 if ( _execExecutionState != ExecutionState.Running && _execPointerType != RobExecutionType.Service )
                 {
                     ExecFrame routine = FindExecRoutineFrame( serviceRoutine.Name, serviceRoutine.ModuleName, true );
@@ -181,9 +171,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                         result = ExecutionSuccess;
                     }
                 }
-                SyncExecPointers( changed );
-            }
-            FirePointerEvents( changed );
+            } );
             return result;
         }
 
@@ -196,16 +184,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             if ( _execPointerType != RobExecutionType.Service ) return ExecutionFailure;
             Rapid rapid = Rapid;
             if ( rapid != null ) rapid.Stop();
-            List<ExecutionPointer> changed = new List<ExecutionPointer>();
-            lock ( _execSync )
+            ChangeExecPointers( () =>
             {
                 if ( _execPointerType == RobExecutionType.Service )
                 {
                     RestoreExecNormalProgram();
                 }
-                SyncExecPointers( changed );
-            }
-            FirePointerEvents( changed );
+            } );
             return ExecutionSuccess;
         }
 
@@ -250,16 +235,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// <summary>ProgramPointer.Set: the statement at (or following) the position, in the routine around it.</summary>
         internal uint SetProgramPointer( string moduleName, TextPosition position )
         {
-            List<ExecutionPointer> changed = new List<ExecutionPointer>();
             uint result = ExecutionFailure;
-            lock ( _execSync )
+            ChangeExecPointers( () =>
             {
-                EnsureExecPointers();
                 Module module = ExecFindModule( moduleName );
                 if ( module != null && _execExecutionState != ExecutionState.Running )
                 {
                     string routine = ExecRoutineAt( module, position );
-                    TextRange[] statements = routine == null ? null : ExecExecutableStatements( module, routine );
+                    TextRange[] statements = routine == null ? null : module.GetStatementRanges( routine );
                     if ( statements != null && statements.Length > 0 )
                     {
                         TextRange range = statements[ ExecIndexOfStatement( statements, position ) ];
@@ -276,9 +259,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                         result = ExecutionSuccess;
                     }
                 }
-                SyncExecPointers( changed );
-            }
-            FirePointerEvents( changed );
+            } );
             return result;
         }
 
@@ -291,11 +272,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             string moduleName = parts.Count == 3 ? parts[ 1 ] : null;
             string routineName = parts[ parts.Count - 1 ];
 
-            List<ExecutionPointer> changed = new List<ExecutionPointer>();
             uint result = ExecutionFailure;
-            lock ( _execSync )
+            ChangeExecPointers( () =>
             {
-                EnsureExecPointers();
                 ExecFrame frame = _execExecutionState == ExecutionState.Running ? null : FindExecRoutineFrame( routineName, moduleName );
                 if ( frame != null && ( moduleName == null || ExecSameName( frame.Module, moduleName ) ) )
                 {
@@ -307,9 +286,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     }
                     result = ExecutionSuccess;
                 }
-                SyncExecPointers( changed );
-            }
-            FirePointerEvents( changed );
+            } );
             return result;
         }
 
@@ -321,10 +298,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         internal ExecutionStepReport ExecuteNext()
         {
             ExecutionStepReport report = new ExecutionStepReport();
-            List<ExecutionPointer> changed = new List<ExecutionPointer>();
-            lock ( _execSync )
+            ChangeExecPointers( () =>
             {
-                EnsureExecPointers();
                 Module module;
                 TextRange[] statements;
                 int index;
@@ -335,23 +310,19 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 else
                 {
                     ExecFrame top = _execFrames[ _execFrames.Count - 1 ];
-                    ExecutionStatement statement = ExecutionStatement.Parse( ExecStatementText( module, statements[ index ] ) );
+                    ExecutionStatement statement = ExecutionStatement.Of( module, statements[ index ] );
                     ExecuteStatement( statement, top, module, report );
                 }
                 report.Depth = _execFrames.Count;
-                SyncExecPointers( changed );
-            }
-            FirePointerEvents( changed );
+            } );
             return report;
         }
 
         /// <summary>Moves the program pointer to the previous statement (or back to the caller's call).</summary>
         internal void StepBack()
         {
-            List<ExecutionPointer> changed = new List<ExecutionPointer>();
-            lock ( _execSync )
+            ChangeExecPointers( () =>
             {
-                EnsureExecPointers();
                 Module module;
                 TextRange[] statements;
                 int index;
@@ -366,9 +337,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                         _execFrames.RemoveAt( _execFrames.Count - 1 );
                     }
                 }
-                SyncExecPointers( changed );
-            }
-            FirePointerEvents( changed );
+            } );
         }
 
         #endregion
@@ -625,6 +594,19 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
         #region call stack helpers
 
+        /// <summary>Runs a change of the call stack under the lock, then raises the events of the pointers it moved.</summary>
+        private void ChangeExecPointers( Action change )
+        {
+            List<ExecutionPointer> changed = new List<ExecutionPointer>();
+            lock ( _execSync )
+            {
+                EnsureExecPointers();
+                change();
+                SyncExecPointers( changed );
+            }
+            FirePointerEvents( changed );
+        }
+
         private void EnsureExecPointers()
         {
             if ( _execProgramPointer != null ) return;
@@ -694,35 +676,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             index = -1;
             module = ExecFindModule( frame.Module );
             if ( module == null ) return false;
-            statements = ExecExecutableStatements( module, frame.Routine );
+            statements = module.GetStatementRanges( frame.Routine );
             if ( statements == null || statements.Length == 0 ) return false;
             index = ExecIndexOfStatement( statements, frame.Range.Start );
             frame.Range = statements[ index ];
             return true;
-        }
-
-        /// <summary>
-        /// The routine's statements without the comments (the program pointer never stops at a
-        /// comment); null when the module has no such routine.
-        /// </summary>
-        private static TextRange[] ExecExecutableStatements( Module module, string routine )
-        {
-            TextRange[] statements = module.GetStatementRanges( routine );
-            if ( statements == null ) return null;
-            string[] lines = ExecSplitLines( module.Text );
-            List<TextRange> executable = new List<TextRange>( statements.Length );
-            foreach ( TextRange range in statements )
-            {
-                int line = range.Start.Line - 1;
-                if ( line >= 0 && line < lines.Length )
-                {
-                    string text = lines[ line ];
-                    int column = System.Math.Min( System.Math.Max( range.Start.Column - 1, 0 ), text.Length );
-                    if ( text.Substring( column ).TrimStart().StartsWith( "!" ) ) continue;
-                }
-                executable.Add( range );
-            }
-            return executable.ToArray();
         }
 
         /// <summary>The statement starting at the position, else containing it, else the first after it, else the last.</summary>
@@ -831,7 +789,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 foreach ( string name in ExecRoutineNames( module, procedureOnly ? s_execProcHeader : s_execRoutineHeader ) )
                 {
                     if ( !ExecSameName( name, routineName ) ) continue;
-                    TextRange[] statements = ExecExecutableStatements( module, name );
+                    TextRange[] statements = module.GetStatementRanges( name );
                     if ( statements != null && statements.Length > 0 )
                     {
                         return new ExecFrame( module.Name, name, statements[ 0 ] );
@@ -849,28 +807,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         private ExecFrame FindExecMainFrame()
         {
             return FindExecRoutineFrame( "main", null );
-        }
-
-        /// <summary>The statement's text (from its start to the end of its last line).</summary>
-        private static string ExecStatementText( Module module, TextRange range )
-        {
-            string[] lines = ExecSplitLines( module.Text );
-            int first = range.Start.Line - 1;
-            int last = System.Math.Max( first, range.End.Line - 1 );
-            if ( first < 0 || first >= lines.Length ) return string.Empty;
-            System.Text.StringBuilder text = new System.Text.StringBuilder();
-            for ( int line = first; line <= last && line < lines.Length; line++ )
-            {
-                string lineText = lines[ line ];
-                if ( line == first )
-                {
-                    int column = System.Math.Min( System.Math.Max( range.Start.Column - 1, 0 ), lineText.Length );
-                    lineText = lineText.Substring( column );
-                }
-                if ( line > first ) text.Append( "\r\n" );
-                text.Append( lineText );
-            }
-            return text.ToString();
         }
 
         private static string[] ExecSplitLines( string text )
@@ -950,14 +886,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             ThreadPool.QueueUserWorkItem( state =>
             {
-                List<ExecutionPointer> changed = new List<ExecutionPointer>();
-                lock ( _execSync )
+                ChangeExecPointers( () =>
                 {
                     ValidateExecFrames();
                     if ( _execSavedFrames != null ) ValidateSavedExecFrames();
-                    SyncExecPointers( changed );
-                }
-                FirePointerEvents( changed );
+                } );
             } );
         }
 
@@ -991,13 +924,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     }
                     change = _execTextChanges.Dequeue();
                 }
-                List<ExecutionPointer> changed = new List<ExecutionPointer>();
-                lock ( _execSync )
+                ChangeExecPointers( () =>
                 {
                     ApplyExecTextChange( change.Key, ExecSplitLines( change.Value ) );
-                    SyncExecPointers( changed );
-                }
-                FirePointerEvents( changed );
+                } );
             }
         }
 

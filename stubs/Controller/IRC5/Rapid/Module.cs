@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using System.Threading;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
@@ -110,11 +109,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         public bool IsNoStepIn()
         {
             return RobSymbol.NoStepIn;
-        }
-
-        public bool IsNoView()
-        {
-            return RobSymbol.NoView;
         }
 
         /// <summary>True when the text was changed after it was loaded or saved.</summary>
@@ -241,21 +235,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 {
                     return string.Empty;
                 }
-                StringBuilder sb = new StringBuilder();
-                for (int l = sLine; l <= eLine; l++)
-                {
-                    string line = _lines[l - 1];
-                    int from = l == sLine ? sCol - 1 : 0;
-                    int to = l == eLine ? eColExcl - 1 : line.Length;
-                    from = System.Math.Min(System.Math.Max(0, from), line.Length);
-                    to = System.Math.Min(System.Math.Max(from, to), line.Length);
-                    sb.Append(line, from, to - from);
-                    if (l < eLine)
-                    {
-                        sb.Append("\r\n");
-                    }
-                }
-                return sb.ToString();
+                return TextOfLines(_lines, new TextRange(sLine, sCol, eLine, eColExcl - 1));
             }
         }
 

@@ -376,7 +376,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     string name = w[w.Count - 1];
                     string type = w.Count >= 2 ? w[w.Count - 2] : "switch";
                     string access = w.Count >= 3 ? w[0] : null;
-                    list.Add(new Parameter(routine.Name, url, name, type, parNum, alt, !optional,
+                    list.Add(new Parameter(url, name, type, parNum, alt, !optional,
                         Parameter.ParseMode(access), text.Contains("{"), null, false));
                 }
             }
@@ -483,7 +483,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             return r == null ? TextRange.Default : r.Range;
         }
 
-        /// <summary>The top-level statements of the routine's body in order, or null without such routine.</summary>
+        /// <summary>The top-level statements of the routine's body in order, without comments (the program pointer never stops at one); null without such routine.</summary>
         internal TextRange[] GetStatementRanges(string routineName)
         {
             RapidNode r = RoutineNode(routineName);

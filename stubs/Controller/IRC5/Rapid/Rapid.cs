@@ -228,7 +228,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         internal const uint MissingArgument = 0x00048006;
         internal const uint Failure = 0xC004FFFE;
         internal const uint NotDeletable = 0xC004841C;
-        internal const uint NoMastership = 0xC004841D;
         internal const uint QueryRequired = 0xC004900B;
         internal const uint SyntaxError = 0xC0048402;
         internal const uint NotFound = 0xC0048409;

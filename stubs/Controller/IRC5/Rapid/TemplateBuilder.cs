@@ -37,18 +37,22 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             {
                 return result;
             }
-            RdTextReader reader = task.GetDefinitionReader(module);
-            RdStatement statement = reader.FindStatement(pos.Line, pos.Column);
-            if (statement == null || statement.Kind != RdStatementKind.Call)
+            // A position in the blanks before a statement on its own line belongs to it.
+            string line = pos.Line >= 1 && pos.Line <= module.Lines.Count ? module.Lines[pos.Line - 1] : string.Empty;
+            int indent = line.Length - line.TrimStart().Length;
+            RapidNode statement = module.NodeAt(pos.Column <= indent ? new TextPosition(pos.Line, indent + 1) : pos);
+            while (statement != null && !statement.IsStatement)
+            {
+                statement = statement.Parent;
+            }
+            // A late-bound call (%name% ...) names no routine.
+            if (statement == null || statement.Kind != NodeKind.Instruction || statement.Name == null || module.TextOf(statement.NameRange) == "%")
             {
                 return result;
             }
-            IList<RdToken> tokens = reader.Tokens;
-            string[] lines = (module.Text ?? string.Empty).Replace("\r\n", "\n").Split('\n');
-            RdToken nameToken = tokens[statement.First];
-            result.Add(new RoutineArgument(RangeOf(nameToken, nameToken), 0, 0, string.Empty, nameToken.Text, nameToken.Text));
+            result.Add(new RoutineArgument(statement.NameRange, 0, 0, string.Empty, statement.Name, statement.Name));
 
-            List<Parameter> parameters = task.GetRoutineParameters(nameToken.Text);
+            List<Parameter> parameters = task.GetRoutineParameters(statement.Name);
             List<int> requiredNumbers = new List<int>();
             foreach (Parameter parameter in parameters)
             {
@@ -60,14 +64,15 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
             int nextRequired = 0;
             int unknown = 1000;
-            foreach (RdCallArgument argument in reader.GetCallArguments(statement))
+            foreach (RapidNode argument in statement.Children)
             {
                 Parameter bound = null;
-                if (argument.Optional)
+                string argumentName = argument.Kind == NodeKind.OptionalArgument ? argument.Name ?? string.Empty : null;
+                if (argumentName != null)
                 {
                     foreach (Parameter parameter in parameters)
                     {
-                        if (!parameter.IsRequired() && parameter.Name.Equals(argument.Name, StringComparison.OrdinalIgnoreCase))
+                        if (!parameter.IsRequired() && parameter.Name.Equals(argumentName, StringComparison.OrdinalIgnoreCase))
                         {
                             bound = parameter;
                             break;
@@ -86,16 +91,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                         }
                     }
                 }
-                RdToken firstToken = tokens[argument.First];
-                RdToken lastToken = tokens[argument.Last];
-                string text = RdTextReader.TextOf(lines, firstToken, lastToken);
+                string text = module.TextOf(argument.Range);
                 if (bound != null)
                 {
-                    result.Add(new RoutineArgument(RangeOf(firstToken, lastToken), bound.ParNum, bound.AltNum, bound.DatType, bound.Name, text));
+                    result.Add(new RoutineArgument(argument.Range, bound.ParNum, bound.AltNum, bound.DatType, bound.Name, text));
                 }
                 else
                 {
-                    result.Add(new RoutineArgument(RangeOf(firstToken, lastToken), unknown++, 1, string.Empty, argument.Name, text));
+                    result.Add(new RoutineArgument(argument.Range, unknown++, 1, string.Empty, argumentName, text));
                 }
             }
 
@@ -109,11 +112,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             }
             int available = result.Count - first;
             return result.GetRange(first, count < 0 || count > available ? available : count);
-        }
-
-        private static TextRange RangeOf(RdToken first, RdToken last)
-        {
-            return new TextRange(first.Line, first.Column, last.EndLine, last.EndColumn);
         }
 
         #endregion Routine arguments
@@ -160,14 +158,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             TemplateContext context = new TemplateContext(module, pos, false);
             string best = null;
             int bestRank = int.MaxValue;
-            foreach (RdDeclaration declaration in context.Declarations)
+            foreach (RapidNode declaration in context.Declarations)
             {
-                if (declaration.Storage == "CONST" || !IsVisible(module, declaration, context))
+                if (declaration.Keyword == "CONST" || !IsVisible(module, declaration, context))
                 {
                     continue;
                 }
-                int rank = declaration.Storage == "VAR" ? (declaration.Type.Equals("num", StringComparison.OrdinalIgnoreCase) ? 0 : 2) : 4;
-                if (declaration.Routine == null)
+                int rank = declaration.Keyword == "VAR" ? (declaration.DataType.Equals("num", StringComparison.OrdinalIgnoreCase) ? 0 : 2) : 4;
+                if (declaration.Ancestor(NodeKind.Routine) == null)
                 {
                     rank++;
                 }
@@ -183,22 +181,17 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// <summary>The last label before the position in the routine around it, or null.</summary>
         private static string FindLabel(Module module, TextPosition pos)
         {
-            RdTextReader reader = module.Task.GetDefinitionReader(module);
-            RdStatement at = reader.FindStatement(pos.Line, pos.Column);
-            string routine = at == null ? null : at.Routine;
+            RapidNode at = module.NodeAt(pos);
+            RapidNode routine = at == null ? null : at.Ancestor(NodeKind.Routine);
             string label = null;
-            foreach (RdStatement statement in reader.Statements)
+            if (routine != null)
             {
-                RdToken first = reader.Tokens[statement.First];
-                if (first.Line > pos.Line)
+                foreach (RapidNode node in routine.Descendants())
                 {
-                    break;
-                }
-                if (statement.Kind == RdStatementKind.Structure && statement.Routine != null && routine != null &&
-                    statement.Routine.Equals(routine, StringComparison.OrdinalIgnoreCase) && first.IsIdentifier &&
-                    statement.Last == statement.First + 1 && reader.Tokens[statement.Last].Text == ":")
-                {
-                    label = first.Text;
+                    if (node.Kind == NodeKind.Label && node.Range.Start.Line <= pos.Line)
+                    {
+                        label = node.Name;
+                    }
                 }
             }
             return label;
@@ -402,7 +395,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             internal TextPosition Position;
             internal bool DeclareNew;
             internal Dictionary<string, bool> UsedNames;
-            internal List<RdDeclaration> Declarations;
+            internal List<RapidNode> Declarations;
             internal MechanicalUnit Unit;
             internal string ActiveTool;
             internal string ActiveWorkObject;
@@ -496,12 +489,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             {
                 return false;
             }
-            foreach (RdDeclaration declaration in context.Declarations)
+            foreach (RapidNode declaration in context.Declarations)
             {
                 if (declaration.Name.Equals(name, StringComparison.OrdinalIgnoreCase) &&
-                    IsVisible(module, declaration, context) && SameType(declaration.Type, parameter.DatType))
+                    IsVisible(module, declaration, context) && SameType(declaration.DataType, parameter.DatType))
                 {
-                    return StorageFits(declaration.Storage, parameter.Mode);
+                    return StorageFits(declaration.Keyword, parameter.Mode);
                 }
             }
             PredefinedDataDefinition data = RapidDefinitions.Instance.GetPredefinedData(name);
@@ -511,24 +504,18 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// <summary>The first data object of the parameter's type the argument may use, or null.</summary>
         private static string FindData(Module module, Parameter parameter, TemplateContext context)
         {
-            string routine = RoutineAt(module, context);
             // Data of the routine first, then of this module, then of the others.
             string found = null;
             int rank = int.MaxValue;
-            foreach (RdDeclaration declaration in context.Declarations)
+            foreach (RapidNode declaration in context.Declarations)
             {
-                if (!SameType(declaration.Type, parameter.DatType) || !IsVisible(module, declaration, context) ||
-                    !StorageFits(declaration.Storage, parameter.Mode))
+                if (!SameType(declaration.DataType, parameter.DatType) || !IsVisible(module, declaration, context) ||
+                    !StorageFits(declaration.Keyword, parameter.Mode))
                 {
                     continue;
                 }
-                int candidateRank = declaration.Routine != null ? 0 :
-                    declaration.Module.Equals(module.Name, StringComparison.OrdinalIgnoreCase) ? 1 : 2;
-                if (declaration.Routine != null && (routine == null ||
-                    !declaration.Routine.Equals(routine, StringComparison.OrdinalIgnoreCase)))
-                {
-                    continue;
-                }
+                int candidateRank = declaration.Ancestor(NodeKind.Routine) != null ? 0 :
+                    declaration.Ancestor(NodeKind.Module) == module.Tree ? 1 : 2;
                 if (candidateRank < rank)
                 {
                     rank = candidateRank;
@@ -549,32 +536,15 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             return null;
         }
 
-        private static bool IsVisible(Module module, RdDeclaration declaration, TemplateContext context)
+        private static bool IsVisible(Module module, RapidNode declaration, TemplateContext context)
         {
-            bool sameModule = declaration.Module.Equals(module.Name, StringComparison.OrdinalIgnoreCase);
-            if (declaration.Routine != null)
+            RapidNode routine = declaration.Ancestor(NodeKind.Routine);
+            if (routine != null)
             {
-                string routine = RoutineAt(module, context);
-                return sameModule && routine != null && declaration.Routine.Equals(routine, StringComparison.OrdinalIgnoreCase);
+                RapidNode at = module.NodeAt(context.Position);
+                return at != null && at.Ancestor(NodeKind.Routine) == routine;
             }
-            return sameModule || !declaration.Local;
-        }
-
-        private static string RoutineAt(Module module, TemplateContext context)
-        {
-            RdTextReader reader = module.Task.GetDefinitionReader(module);
-            string routine = null;
-            foreach (RdStatement statement in reader.Statements)
-            {
-                RdToken token = reader.Tokens[statement.First];
-                if (token.Line > context.Position.Line ||
-                    (token.Line == context.Position.Line && token.Column > context.Position.Column))
-                {
-                    break;
-                }
-                routine = statement.Routine;
-            }
-            return routine;
+            return declaration.Ancestor(NodeKind.Module) == module.Tree || !declaration.Local;
         }
 
         private static bool SameType(string declared, string wanted)

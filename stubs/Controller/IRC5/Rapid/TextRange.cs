@@ -97,12 +97,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             }
         }
 
-        /// <summary>True when the two ranges share at least one position.</summary>
-        public bool Intersects(TextRange other)
-        {
-            return Contains(other.Start) || other.Contains(Start);
-        }
-
         public bool Equals(TextRange other)
         {
             return Start.Equals(other.Start) && End.Equals(other.End);

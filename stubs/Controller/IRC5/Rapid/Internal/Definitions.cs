@@ -35,7 +35,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
 
         private RapidDefinitions(string folder)
         {
-            Folder = folder;
             LoadDataTypes(Path.Combine(folder, "DataTypes.xml"));
             LoadInstructions(Path.Combine(folder, "Instructions.xml"));
             LoadPredefinedData(Path.Combine(folder, "PredefinedData.xml"));
@@ -59,9 +58,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                 }
             }
         }
-
-        /// <summary>The folder the definitions were read from.</summary>
-        internal string Folder { get; private set; }
 
         /// <summary>The name of the system module that holds the service routines.</summary>
         internal string ServiceModuleName { get; private set; }
@@ -120,25 +116,19 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
         /// <summary>The instruction or function of that name or URL, or null.</summary>
         internal RoutineDefinition GetRoutine(string nameOrUrl)
         {
-            RoutineDefinition routine;
-            _routines.TryGetValue(NameFromUrl(nameOrUrl), out routine);
-            return routine;
+            return Find(_routines, NameFromUrl(nameOrUrl));
         }
 
         /// <summary>The keyword statement of that name (":=", "IF", "FOR", ...), or null.</summary>
         internal KeywordDefinition GetKeywordStatement(string name)
         {
-            KeywordDefinition keyword;
-            _keywordStatements.TryGetValue(name ?? string.Empty, out keyword);
-            return keyword;
+            return Find(_keywordStatements, name);
         }
 
         /// <summary>The data type of that name or URL ("num", "RAPID/robtarget"), or null.</summary>
         internal DataTypeDefinition GetDataType(string nameOrUrl)
         {
-            DataTypeDefinition type;
-            _dataTypes.TryGetValue(NameFromUrl(nameOrUrl), out type);
-            return type;
+            return Find(_dataTypes, NameFromUrl(nameOrUrl));
         }
 
         /// <summary>
@@ -158,9 +148,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
         /// <summary>A predefined data object (v1000, z50, fine, tool0, wobj0, load0, ...), or null.</summary>
         internal PredefinedDataDefinition GetPredefinedData(string name)
         {
-            PredefinedDataDefinition data;
-            _predefinedData.TryGetValue(name ?? string.Empty, out data);
-            return data;
+            return Find(_predefinedData, name);
+        }
+
+        private static T Find<T>(Dictionary<string, T> map, string key) where T : class
+        {
+            T value;
+            map.TryGetValue(key ?? string.Empty, out value);
+            return value;
         }
 
         /// <summary>
@@ -412,7 +407,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
         {
             string access = Attribute(node, "access");
             return new Parameter(
-                routine.Name,
                 routine.Url,
                 Attribute(node, "name") ?? string.Empty,
                 Attribute(node, "type") ?? string.Empty,

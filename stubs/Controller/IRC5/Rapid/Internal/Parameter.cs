@@ -24,10 +24,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
     /// </summary>
     public class Parameter : IComparable<Parameter>, IComparable
     {
-        internal Parameter(string routineName, string routineUrl, string name, string datType, int parNum, int altNum,
+        internal Parameter(string routineUrl, string name, string datType, int parNum, int altNum,
             bool required, ParameterMode mode, bool isArray, string defaultValue, bool declareNew)
         {
-            RoutineName = routineName ?? string.Empty;
             RoutineUrl = routineUrl ?? string.Empty;
             Name = name ?? string.Empty;
             DatType = datType ?? string.Empty;
@@ -57,9 +56,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
 
         /// <summary>What the argument must be (IN, VAR, PERS, INOUT, REF).</summary>
         public ParameterMode Mode { get; private set; }
-
-        /// <summary>The name of the routine the parameter belongs to.</summary>
-        public string RoutineName { get; private set; }
 
         /// <summary>The URL of the routine ("RAPID/MoveL" or the user routine's URL).</summary>
         public string RoutineUrl { get; private set; }

@@ -686,16 +686,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             {
                 d.DataType = dt.Text;
             }
-            RapidToken name = Take();
-            if (name == null || (name.Kind != TokenKind.Identifier && name.Kind != TokenKind.Placeholder))
-            {
-                Error(name, "Data name expected");
-            }
-            else
-            {
-                d.Name = name.Text;
-                d.NameRange = name.Range;
-            }
+            TakeName(d, "Data name expected");
             if (At("{"))
             {
                 Take();
@@ -707,23 +698,28 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             }
             if (Accept(":="))
             {
-                RapidToken vs = Current;
-                RapidNode value = ParseExpression();
+                RapidNode value = AddCondition(d, "Value expected");
                 if (value != null)
                 {
-                    value.IsArgument = true;
-                    SetArgumentType(value);
-                    d.Add(value, 0);
                     d.ValueRange = value.Range;
-                }
-                else
-                {
-                    Error(vs, "Value expected");
                 }
             }
             Expect(";");
             Finish(d, start);
             return d;
+        }
+
+        /// <summary>Takes the name of a declaration (an identifier or a placeholder), else reports it missing.</summary>
+        private void TakeName(RapidNode n, string missing)
+        {
+            RapidToken name = Take();
+            if (name == null || (name.Kind != TokenKind.Identifier && name.Kind != TokenKind.Placeholder))
+            {
+                Error(name, missing);
+                return;
+            }
+            n.Name = name.Text;
+            n.NameRange = name.Range;
         }
 
         /// <summary>PROC name(params) ... ENDPROC, FUNC type name(params) ... ENDFUNC, TRAP name ... ENDTRAP.</summary>
@@ -745,16 +741,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                     r.DataType = dt.Text;
                 }
             }
-            RapidToken name = Take();
-            if (name == null || (name.Kind != TokenKind.Identifier && name.Kind != TokenKind.Placeholder))
-            {
-                Error(name, "Routine name expected");
-            }
-            else
-            {
-                r.Name = name.Text;
-                r.NameRange = name.Range;
-            }
+            TakeName(r, "Routine name expected");
             if (keyword != "TRAP")
             {
                 if (At("("))
@@ -977,9 +964,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                     RapidNode e = ParseExpression();
                     if (e != null)
                     {
-                        e.IsArgument = true;
-                        SetArgumentType(e);
-                        r.Add(e, 0);
+                        AddArgument(r, e, 0);
                     }
                 }
                 Expect(";");
@@ -1035,9 +1020,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                     {
                         break;
                     }
-                    e.IsArgument = true;
-                    SetArgumentType(e);
-                    k.Add(e, list);
+                    AddArgument(k, e, list);
                 }
                 Expect(";");
                 Finish(k, start);
@@ -1067,11 +1050,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             TextPosition start = Current.Start;
             RapidNode a = new RapidNode(NodeKind.Assignment, RobObjectType.Statement);
             a.IsStatement = true;
-            RapidNode target = ParsePostfix(ParsePrimaryReference());
-            target.IsArgument = true;
-            SetArgumentType(target);
+            RapidNode target = ParsePostfix(Reference(Take()));
             a.Name = target.Name;
-            a.Add(target, 0);
+            AddArgument(a, target, 0);
             Expect(":=");
             RapidNode value = ParseExpression();
             if (value == null)
@@ -1080,23 +1061,30 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             }
             else
             {
-                value.IsArgument = true;
-                SetArgumentType(value);
-                a.Add(value, 0);
+                AddArgument(a, value, 0);
             }
             Expect(";");
             Finish(a, start);
             return a;
         }
 
-        private RapidNode ParsePrimaryReference()
+        private static RapidNode Reference(RapidToken t)
         {
-            RapidToken t = Take();
             RapidNode r = new RapidNode(NodeKind.Reference, RobObjectType.String);
             r.Name = t.Text;
             r.NameRange = t.Range;
             r.Range = t.Range;
             return r;
+        }
+
+        private static RapidNode Leaf(NodeKind kind, RobObjectType type, RapidToken t, string dataType, RobExpType expType)
+        {
+            RapidNode n = new RapidNode(kind, type);
+            n.Name = t.Text;
+            n.Range = t.Range;
+            n.DataType = dataType;
+            n.ExpType = expType;
+            return n;
         }
 
         /// <summary>name [\opt] arg, arg ... ;  (an instruction or a procedure call)</summary>
@@ -1167,10 +1155,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                         }
                         else
                         {
-                            v.IsArgument = true;
-                            SetArgumentType(v);
-                            opt.Add(v, 0);
-                            opt.ValueRange = v.Range;
+                            opt.ValueRange = AddArgument(opt, v, 0).Range;
                         }
                     }
                     else if (Accept("?"))
@@ -1178,14 +1163,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                         RapidToken cv = Take();
                         if (cv != null)
                         {
-                            RapidNode v = new RapidNode(NodeKind.Reference, RobObjectType.String);
-                            v.Name = cv.Text;
-                            v.NameRange = cv.Range;
-                            v.Range = cv.Range;
-                            v.IsArgument = true;
-                            v.ExpType = RobExpType.Reference_expression;
-                            opt.Add(v, 0);
-                            opt.ValueRange = v.Range;
+                            opt.ValueRange = AddArgument(opt, Reference(cv), 0).Range;
                         }
                     }
                     Finish(opt, bs.Start);
@@ -1210,19 +1188,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                     }
                     continue;
                 }
-                arg.IsArgument = true;
-                SetArgumentType(arg);
-                owner.Add(arg, 0);
+                AddArgument(owner, arg, 0);
             }
         }
 
         private RapidNode ParseIf()
         {
             RapidToken ifTok = Take();
-            RapidNode n = new RapidNode(NodeKind.If, RobObjectType.Statement);
-            n.Name = "IF";
-            n.Keyword = "IF";
-            n.IsStatement = true;
+            RapidNode n = Compound(NodeKind.If, "IF");
             AddCondition(n);
             if (!At("THEN"))
             {
@@ -1267,18 +1240,34 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             return n;
         }
 
-        private void AddCondition(RapidNode owner)
+        /// <summary>Parses an expression and adds it as an argument of the owner; null (with an error) when none starts here.</summary>
+        private RapidNode AddCondition(RapidNode owner, string missing = "Expression expected")
         {
             RapidToken at = Current;
             RapidNode cond = ParseExpression();
             if (cond == null)
             {
-                Error(at, "Expression expected");
-                return;
+                Error(at, missing);
+                return null;
             }
-            cond.IsArgument = true;
-            SetArgumentType(cond);
-            owner.Add(cond, 0);
+            return AddArgument(owner, cond, 0);
+        }
+
+        /// <summary>Comma-separated expressions up to the closing token, added as arguments of the owner.</summary>
+        private void ParseExpressionList(RapidNode owner, string closing, string missing)
+        {
+            while (Current != null && !At(closing) && AddCondition(owner, missing) != null && Accept(","))
+            {
+            }
+            Expect(closing);
+        }
+
+        private static RapidNode AddArgument(RapidNode owner, RapidNode e, int listId)
+        {
+            e.IsArgument = true;
+            SetArgumentType(e);
+            owner.Add(e, listId);
+            return e;
         }
 
         private RapidNode ParseFor()
@@ -1306,35 +1295,41 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             {
                 AddCondition(n);
             }
+            return LoopBody(n, "ENDFOR", forTok.Start);
+        }
+
+        /// <summary>A statement node of a compound statement (IF, WHILE, TEST) named by its keyword.</summary>
+        private static RapidNode Compound(NodeKind kind, string keyword)
+        {
+            RapidNode n = new RapidNode(kind, RobObjectType.Statement);
+            n.Name = keyword;
+            n.Keyword = keyword;
+            n.IsStatement = true;
+            return n;
+        }
+
+        /// <summary>DO statements END...: the body of a FOR or WHILE loop.</summary>
+        private RapidNode LoopBody(RapidNode n, string endWord, TextPosition start)
+        {
             Expect("DO");
             ParseStatementList(n, 1);
-            Expect("ENDFOR");
-            Finish(n, forTok.Start);
+            Expect(endWord);
+            Finish(n, start);
             return n;
         }
 
         private RapidNode ParseWhile()
         {
             RapidToken wTok = Take();
-            RapidNode n = new RapidNode(NodeKind.While, RobObjectType.Statement);
-            n.Name = "WHILE";
-            n.Keyword = "WHILE";
-            n.IsStatement = true;
+            RapidNode n = Compound(NodeKind.While, "WHILE");
             AddCondition(n);
-            Expect("DO");
-            ParseStatementList(n, 1);
-            Expect("ENDWHILE");
-            Finish(n, wTok.Start);
-            return n;
+            return LoopBody(n, "ENDWHILE", wTok.Start);
         }
 
         private RapidNode ParseTest()
         {
             RapidToken tTok = Take();
-            RapidNode n = new RapidNode(NodeKind.Test, RobObjectType.Statement);
-            n.Name = "TEST";
-            n.Keyword = "TEST";
-            n.IsStatement = true;
+            RapidNode n = Compound(NodeKind.Test, "TEST");
             AddCondition(n);
             int branch = 0;
             while (true)
@@ -1508,34 +1503,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             switch (t.Kind)
             {
                 case TokenKind.Number:
-                {
                     Take();
-                    RapidNode n = new RapidNode(NodeKind.Literal, RobObjectType.Expression);
-                    n.Name = t.Text;
-                    n.Range = t.Range;
-                    n.DataType = "num";
-                    n.ExpType = RobExpType.BinaryData;
-                    return n;
-                }
+                    return Leaf(NodeKind.Literal, RobObjectType.Expression, t, "num", RobExpType.BinaryData);
                 case TokenKind.String:
-                {
                     Take();
-                    RapidNode n = new RapidNode(NodeKind.Literal, RobObjectType.String);
-                    n.Name = t.Text;
-                    n.Range = t.Range;
-                    n.DataType = "string";
-                    n.ExpType = RobExpType.Literal;
-                    return n;
-                }
+                    return Leaf(NodeKind.Literal, RobObjectType.String, t, "string", RobExpType.Literal);
                 case TokenKind.Placeholder:
-                {
                     Take();
-                    RapidNode n = new RapidNode(NodeKind.Placeholder, RobObjectType.Argument);
-                    n.Name = t.Text;
-                    n.Range = t.Range;
-                    n.ExpType = RobExpType.Expression;
-                    return n;
-                }
+                    return Leaf(NodeKind.Placeholder, RobObjectType.Argument, t, "<NONE>", RobExpType.Expression);
                 case TokenKind.Identifier:
                 {
                     if (IsWord(t, ReservedWords) || IsWord(t, StatementEndWords))
@@ -1545,12 +1520,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                     Take();
                     if (IsWord(t, "TRUE", "FALSE"))
                     {
-                        RapidNode b = new RapidNode(NodeKind.Literal, RobObjectType.Expression);
-                        b.Name = t.Text;
-                        b.Range = t.Range;
-                        b.DataType = "bool";
-                        b.ExpType = RobExpType.BinaryData;
-                        return b;
+                        return Leaf(NodeKind.Literal, RobObjectType.Expression, t, "bool", RobExpType.BinaryData);
                     }
                     if (At("("))
                     {
@@ -1564,10 +1534,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                         Finish(call, t.Start);
                         return call;
                     }
-                    RapidNode r = new RapidNode(NodeKind.Reference, RobObjectType.String);
-                    r.Name = t.Text;
-                    r.NameRange = t.Range;
-                    r.Range = t.Range;
+                    RapidNode r = Reference(t);
                     r.ExpType = RobExpType.Reference_expression;
                     return r;
                 }
@@ -1593,24 +1560,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                         Take();
                         RapidNode agg = new RapidNode(NodeKind.Aggregate, RobObjectType.Expression);
                         agg.ExpType = RobExpType.Data;
-                        while (Current != null && !At("]"))
-                        {
-                            RapidToken before = Current;
-                            RapidNode e = ParseExpression();
-                            if (e == null)
-                            {
-                                Error(before, "Expression expected");
-                                break;
-                            }
-                            e.IsArgument = true;
-                            SetArgumentType(e);
-                            agg.Add(e, 0);
-                            if (!Accept(","))
-                            {
-                                break;
-                            }
-                        }
-                        Expect("]");
+                        ParseExpressionList(agg, "]", "Expression expected");
                         Finish(agg, t.Start);
                         return agg;
                     }
@@ -1632,24 +1582,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                 if (At("{"))
                 {
                     Take();
-                    while (Current != null && !At("}"))
-                    {
-                        RapidToken before = Current;
-                        RapidNode idx = ParseExpression();
-                        if (idx == null)
-                        {
-                            Error(before, "Index expected");
-                            break;
-                        }
-                        idx.IsArgument = true;
-                        SetArgumentType(idx);
-                        node.Add(idx, 0);
-                        if (!Accept(","))
-                        {
-                            break;
-                        }
-                    }
-                    Expect("}");
+                    ParseExpressionList(node, "}", "Index expected");
                     node.Range = new TextRange(node.Range.Start, LastEnd);
                     continue;
                 }
@@ -1695,20 +1628,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             RapidNode n = p.ParseExpression();
             complete = n != null && p.Current == null && result.Errors.Count == 0;
             return n;
-        }
-
-        internal static string Unquote(string literal)
-        {
-            if (literal == null || literal.Length < 2 || literal[0] != '"')
-            {
-                return literal;
-            }
-            return literal.Substring(1, literal.Length - 2).Replace("\"\"", "\"").Replace("\\\\", "\\");
-        }
-
-        internal static bool TryParseNum(string text, out double value)
-        {
-            return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
         }
     }
 }
