@@ -173,6 +173,28 @@ namespace PaintTpu.Tests
         }
 
         [Fact]
+        public void ValueOfAConstantArgumentIsEditedAsItsData()
+        {
+            using (Pendant p = new Pendant())
+            {
+                Editor(p);
+                Keys(p, Down, Down, Enter);
+                TpuWndChangeInstruction window = Assert.IsType<TpuWndChangeInstruction>(p.App.ActiveWindow);
+                Assert.True(p.App.PressShortcut("Value"));
+                p.App.WaitForIdle();
+                Assert.IsType<TpuWndEditValue>(p.App.ActiveWindow);
+                Keys(p, Down, Down, Down, Enter);
+                Type(p, "1200");
+                Assert.True(p.App.PressShortcut("Ok"));
+                p.App.WaitForIdle();
+                Assert.Same(window, p.App.ActiveWindow);
+                Assert.True(p.App.PressShortcut("Ok"));
+                p.App.WaitForIdle();
+                Assert.Contains("MoveJ [[1000,1200,1000],[0,0,1,0],[0,0,0,0],[9E+09,9E+09,9E+09,9E+09,9E+09,9E+09]],v1000,z50,tool0\\WObj:=wobj0;", Text(p));
+            }
+        }
+
+        [Fact]
         public void ArgumentIsReplacedFromTheArgumentList()
         {
             using (Pendant p = new Pendant())

@@ -167,6 +167,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             RobObjectType type = node.Type;
             string dataType = node.DataType;
+            RobExpType expType = node.ExpType;
             switch (node.Kind)
             {
                 case NodeKind.Instruction:
@@ -180,8 +181,18 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     break;
                 }
                 case NodeKind.Reference:
+                {
                     dataType = ReferenceType(node);
+                    // A plain reference to a declared CONST is a reference to a constant.
+                    Module m;
+                    RapidNode decl;
+                    if (string.IsNullOrEmpty(node.Keyword) && node.Children.Count == 0 &&
+                        Task.FindData(node.Name, this, node.Range.Start, out m, out decl) && decl.Keyword == "CONST")
+                    {
+                        expType = RobExpType.Constant;
+                    }
                     break;
+                }
                 case NodeKind.Call:
                 {
                     RoutineDefinition def = RapidDefinitions.Instance.GetRoutine(node.Name);
@@ -228,7 +239,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     }
                     break;
             }
-            return new RobObject(Name, type, node.Range, dataType, node.ExpType, node.ListNumber, node.ListLength, node.Name);
+            return new RobObject(Name, type, node.Range, dataType, expType, node.ListNumber, node.ListLength, node.Name);
         }
 
         /// <summary>The data type a value must have where it stands: the declared type, the record component's or the parameter's.</summary>
