@@ -29,20 +29,10 @@ namespace PaintTpu.Tests
         }
 
         /// <summary>Lets the GUI run until the condition holds (edits run on pool threads).</summary>
-        static void Until(Pendant p, Func<bool> condition)
-        {
-            for (int i = 0; i < 500 && !condition(); i++)
-            {
-                p.App.WaitForIdle();
-                Thread.Sleep(20);
-            }
-            Assert.True(condition());
-        }
-
         /// <summary>Waits for an edit run on a pool thread: the text changed and the editor is no longer busy.</summary>
         static void UntilEdited(Pendant p, ulong changeCount)
         {
-            Until(p, () => Main(p).ChangeCount != changeCount && p.App.WaitForIdle() && p.App.MessageText != "Busy");
+            p.Until(() => Main(p).ChangeCount != changeCount && p.App.WaitForIdle() && p.App.MessageText != "Busy");
         }
 
         /// <summary>Moves the editor's cursor to the line that reads text (Down from the start line).</summary>
@@ -74,7 +64,7 @@ namespace PaintTpu.Tests
             p.App.PressShortcut("Execution");
             p.App.PressShortcut("SetPP");
             R.Task task = p.Controller.Rapid.GetTask("T_ROB1");
-            Until(p, () => task.ProgramPointer.Range.Start.Line > 0 && Selected(p) == Lines(p)[task.ProgramPointer.Range.Start.Line - 1]);
+            p.Until(() => task.ProgramPointer.Range.Start.Line > 0 && Selected(p) == Lines(p)[task.ProgramPointer.Range.Start.Line - 1]);
             p.App.PressShortcut("Execution");
         }
 
@@ -141,7 +131,7 @@ namespace PaintTpu.Tests
                 p.App.PressShortcut("Modules");
                 p.App.WaitForIdle();
                 Assert.True(p.App.PressShortcut("Save"));
-                Until(p, () => p.ProgramFile("MainModule.mod").Contains("WaitTime"));
+                p.Until(() => p.ProgramFile("MainModule.mod").Contains("WaitTime"));
 
                 string[] file = p.ProgramFile("MainModule.mod").Replace("\r", "").Split('\n');
                 int main = Array.IndexOf(file, "    PROC main()");
@@ -165,9 +155,9 @@ namespace PaintTpu.Tests
                 TpuWindowBase editor = p.Open("ProgramEditor");
                 GoTo(p, "MoveJ pHome, v1000, fine");
                 p.App.PressShortcut("Edit");
-                Until(p, () => !editor.Menu.GetItem("Edit.Paste").Enabled);
+                p.Until(() => !editor.Menu.GetItem("Edit.Paste").Enabled);
                 p.App.PressShortcut("Edit.Copy");
-                Until(p, () => p.App.MessageText == "Copied" && editor.Menu.GetItem("Edit.Paste").Enabled);
+                p.Until(() => p.App.MessageText == "Copied" && editor.Menu.GetItem("Edit.Paste").Enabled);
                 Assert.True(p.App.PressShortcut("Edit.Paste"));
                 p.App.WaitForIdle();
                 string[] lines = Lines(p);
@@ -191,10 +181,10 @@ namespace PaintTpu.Tests
                 Assert.Equal("z50", rp.GetText(rp.CurrentRobObject.TextRange));
                 p.App.PressShortcut("Edit");
                 p.App.PressShortcut("Edit.Copy");
-                Until(p, () => p.App.MessageText == "Copied");
+                p.Until(() => p.App.MessageText == "Copied");
                 Press(p, enumKeys.DownArrowKey, enumKeys.DownArrowKey, enumKeys.RightArrowKey, enumKeys.RightArrowKey, enumKeys.RightArrowKey);
                 Assert.Equal("fine", rp.GetText(rp.CurrentRobObject.TextRange));
-                Until(p, () => editor.Menu.GetItem("Edit.Paste").Enabled);
+                p.Until(() => editor.Menu.GetItem("Edit.Paste").Enabled);
                 ulong cc = Main(p).ChangeCount;
                 p.App.PressShortcut("Edit.Paste");
                 p.App.WaitForIdle();

@@ -13,19 +13,9 @@ namespace PaintTpu.Tests
     /// <summary>The program editor's robot commands: ModPos, speed, applicator, execution modes, service routines.</summary>
     public class EditorRobotTests
     {
-        static void WaitUntil(Pendant p, Func<bool> condition)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(10);
-            while (!condition() && DateTime.UtcNow < end)
-            {
-                p.App.WaitForIdle(100);
-            }
-            Assert.True(condition());
-        }
-
         static void Answer(Pendant p, Buttons button)
         {
-            WaitUntil(p, () => p.App.ActivePopup is TpuPopupMessage);
+            p.Until(() => p.App.ActivePopup is TpuPopupMessage);
             ((TpuPopupMessage)p.App.ActivePopup).Press(button);
             p.App.WaitForIdle();
         }
@@ -34,7 +24,7 @@ namespace PaintTpu.Tests
         {
             string before = task.ProgramPointer.ToString();
             p.App.PressKey(enumKeys.F5); // the controller steps on a worker thread
-            WaitUntil(p, () => task.ProgramPointer.ToString() != before && task.ExecutionState != ExecutionState.Running);
+            p.Until(() => task.ProgramPointer.ToString() != before && task.ExecutionState != ExecutionState.Running);
         }
 
         [Fact]
@@ -45,7 +35,7 @@ namespace PaintTpu.Tests
                 Task task = p.Controller.Rapid.GetTask("T_ROB1");
                 p.Open("ProgramEditor");
                 Assert.True(p.App.PressShortcut("SetPP")); // PP to the cursor: first line of main
-                WaitUntil(p, () => task.ProgramPointer.Routine == "main" && task.ProgramPointer.Range.Start.Line == 45);
+                p.Until(() => task.ProgramPointer.Routine == "main" && task.ProgramPointer.Range.Start.Line == 45);
                 p.App.WaitForIdle();
                 for (int i = 0; i < 5; i++)
                 {
@@ -54,17 +44,17 @@ namespace PaintTpu.Tests
                 Assert.Equal("paintPanel", task.MotionPointer.Routine);
                 Assert.True(p.App.PressShortcut("Edit"));
                 Assert.True(p.App.PressShortcut("Edit.GoTo"));
-                WaitUntil(p, () => p.App.ActivePopup is TpuPopupNumPad);
+                p.Until(() => p.App.ActivePopup is TpuPopupNumPad);
                 ((TpuPopupNumPad)p.App.ActivePopup).TypeText("47"); // MoveJ pHome, v1000, z50, tool0\WObj:=wobj0;
                 p.App.PressKey(enumKeys.EnterKey);
                 Assert.True(p.App.PressShortcut("Edit"));
                 p.App.WaitForIdle();
                 Assert.True(p.App.PressShortcut("ModPos"));
                 Answer(p, Buttons.Yes);
-                WaitUntil(p, () => p.App.MessageText == "The position was modified.");
+                p.Until(() => p.App.MessageText == "The position was modified.");
                 p.App.PressKey(enumKeys.Cancel);
                 Answer(p, Buttons.Yes); // save MainModule
-                WaitUntil(p, () => p.App.ActiveWindow == null);
+                p.Until(() => p.App.ActiveWindow == null);
                 Assert.Contains("CONST robtarget pHome := [[1050,250,600],[0,0,1,0],[0,0,0,0],", p.ProgramFile("MainModule.mod"));
             }
         }
@@ -84,13 +74,13 @@ namespace PaintTpu.Tests
                 }
                 FieldInfo right = typeof(TpuInfoPanel).GetField("_rightText", BindingFlags.NonPublic | BindingFlags.Instance);
                 Assert.True(p.App.PressShortcut("Speed"));
-                WaitUntil(p, () => panel.Visible && viewer.Top >= panel.Bottom);
+                p.Until(() => panel.Visible && viewer.Top >= panel.Bottom);
                 string[][] steps = { new[] { "Speed.25%", "25%" }, new[] { "Speed.Decrease", "20%" },
                                      new[] { "Speed.Increase", "25%" }, new[] { "Speed.100%", "100%" } };
                 foreach (string[] step in steps)
                 {
                     Assert.True(p.App.PressShortcut(step[0]));
-                    WaitUntil(p, () => (string)right.GetValue(panel) == step[1]);
+                    p.Until(() => (string)right.GetValue(panel) == step[1]);
                 }
                 Assert.Equal(100, p.Controller.SpeedRatio);
             }
@@ -105,11 +95,11 @@ namespace PaintTpu.Tests
                 var applicator = p.Controller.PaintController.ActiveMechanicalUnit.ActiveApplicator;
                 var button = editor.Menu.GetItem("Appl");
                 Assert.True(p.App.PressShortcut("Appl"));
-                WaitUntil(p, () => applicator.Enabled && button.Selected);
+                p.Until(() => applicator.Enabled && button.Selected);
                 Assert.True(p.App.PressShortcut("Appl"));
-                WaitUntil(p, () => !applicator.Enabled && !button.Selected);
+                p.Until(() => !applicator.Enabled && !button.Selected);
                 applicator.Enable(); // enabled elsewhere: EnabledChanged
-                WaitUntil(p, () => button.Selected);
+                p.Until(() => button.Selected);
             }
         }
 
@@ -138,12 +128,12 @@ namespace PaintTpu.Tests
                     Assert.True(p.App.PressShortcut(menus[m][0]));
                     string[] ids = menus[m];
                     Func<string> mode = modes[m];
-                    WaitUntil(p, () => editor.Menu.GetItem(mode()).Selected);
+                    p.Until(() => editor.Menu.GetItem(mode()).Selected);
                     for (int i = 1; i < ids.Length; i++)
                     {
                         Assert.True(p.App.PressShortcut(ids[i]));
                         string id = ids[i];
-                        WaitUntil(p, () => mode() == id
+                        p.Until(() => mode() == id
                             && Array.TrueForAll(ids, other => other == ids[0] || editor.Menu.GetItem(other).Selected == (other == id)));
                     }
                     Assert.True(p.App.PressShortcut(menus[m][0])); // back to Execution
@@ -160,15 +150,15 @@ namespace PaintTpu.Tests
                 Task task = p.Controller.Rapid.GetTask("T_ROB1");
                 Assert.True(p.App.PressShortcut("ServRout"));
                 Assert.True(p.App.PressShortcut("ServRout.Call"));
-                WaitUntil(p, () => p.App.ActivePopup is TpuPopupSelectServiceRoutine);
+                p.Until(() => p.App.ActivePopup is TpuPopupSelectServiceRoutine);
                 p.App.WaitForIdle();
                 p.App.PressKey(enumKeys.RightArrowKey); // PurgeGun -> CleanBell
                 p.App.PressKey(enumKeys.EnterKey);
-                WaitUntil(p, () => task.ProgramPointer.Routine == "CleanBell" && !editor.Menu.GetItem("ServRout.Call").Enabled);
+                p.Until(() => task.ProgramPointer.Routine == "CleanBell" && !editor.Menu.GetItem("ServRout.Call").Enabled);
                 Step(p, task); // TPWrite
                 Assert.Equal("CleanBell", task.ProgramPointer.Routine);
                 Assert.True(p.App.PressShortcut("ServRout.Cancel"));
-                WaitUntil(p, () => task.GetExecutionType() == RobExecutionType.Normal && editor.Menu.GetItem("ServRout.Call").Enabled);
+                p.Until(() => task.GetExecutionType() == RobExecutionType.Normal && editor.Menu.GetItem("ServRout.Call").Enabled);
                 Assert.NotEqual("CleanBell", task.ProgramPointer.Routine);
             }
         }

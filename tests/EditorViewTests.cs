@@ -23,16 +23,6 @@ namespace PaintTpu.Tests
         }
 
         /// <summary>Lets the GUI run until the condition holds (the editor works on pool threads).</summary>
-        static void Until(Pendant p, Func<bool> condition)
-        {
-            for (int i = 0; i < 300 && !condition(); i++)
-            {
-                p.App.WaitForIdle();
-                Thread.Sleep(20);
-            }
-            Assert.True(condition());
-        }
-
         static string Selected(RapidProgram rp)
         {
             return rp.GetLine(rp.SelectedLine).Trim();
@@ -64,7 +54,7 @@ namespace PaintTpu.Tests
             using (Pendant p = new Pendant())
             {
                 RapidProgram rp = Editor(p);
-                Until(p, () => rp.GetLines() != null && rp.GetLines().Any(l => l != null && l.Contains("PROC main()")));
+                p.Until(() => rp.GetLines() != null && rp.GetLines().Any(l => l != null && l.Contains("PROC main()")));
                 Assert.Equal("MainModule", rp.Module.Name);
                 Assert.Equal("sStatus := \"Painting\";", Selected(rp));
                 Assert.True(p.App.ActiveWindow.Controls.OfType<TpuRapidProgramSidePanel>().Single().Visible);
@@ -94,10 +84,10 @@ namespace PaintTpu.Tests
             {
                 RapidProgram rp = Editor(p);
                 EditPad(p, "Edit.Find", "pStroke3");
-                Until(p, () => rp.SelectedLine == 59);
+                p.Until(() => rp.SelectedLine == 59);
                 Assert.StartsWith("MoveL pStroke3,", Selected(rp));
                 EditPad(p, "Edit.Find", "pStroke9");
-                Until(p, () => p.App.MessageText == "The text \"pStroke9\" was not found.");
+                p.Until(() => p.App.MessageText == "The text \"pStroke9\" was not found.");
                 Assert.Equal(59, rp.SelectedLine);
             }
         }
@@ -109,7 +99,7 @@ namespace PaintTpu.Tests
             {
                 RapidProgram rp = Editor(p);
                 EditPad(p, "Edit.GoTo", "20");
-                Until(p, () => rp.SelectedLine == 20);
+                p.Until(() => rp.SelectedLine == 20);
                 Assert.StartsWith("PERS wobjdata wobjPanel", Selected(rp));
             }
         }
@@ -139,7 +129,7 @@ namespace PaintTpu.Tests
                 EditPad(p, "Edit.GoTo", "66");
                 p.App.PressShortcut("Execution");
                 p.App.PressShortcut("SetPP");
-                Until(p, () => Task(p).ProgramPointer.Range.Start.Line == 66);
+                p.Until(() => Task(p).ProgramPointer.Range.Start.Line == 66);
                 Assert.Equal("calib", Task(p).ProgramPointer.Routine);
                 Assert.Equal(66, rp.SelectedLine);
             }
@@ -153,13 +143,13 @@ namespace PaintTpu.Tests
                 // main renamed in the file: the loaded program has no program pointer
                 LoadEditedMain(p, "PROC main()", "PROC paint()");
                 RapidProgram rp = Editor(p);
-                Until(p, () => string.IsNullOrEmpty(Task(p).ProgramPointer.Module) && rp.SelectedLine > 0);
+                p.Until(() => string.IsNullOrEmpty(Task(p).ProgramPointer.Module) && rp.SelectedLine > 0);
                 EditPad(p, "Edit.GoTo", "47");
                 p.App.PressKey(enumKeys.F5);
                 TpuPopupMessage ask = (TpuPopupMessage)p.App.ActivePopup;
                 Assert.Equal("There is no program pointer. Set it to the cursor?", ask.Message);
                 ask.Press(Buttons.Yes);
-                Until(p, () => Task(p).ProgramPointer.Range.Start.Line == 47);
+                p.Until(() => Task(p).ProgramPointer.Range.Start.Line == 47);
             }
         }
 
@@ -171,12 +161,12 @@ namespace PaintTpu.Tests
                 RapidProgram rp = Editor(p);
                 Assert.Equal(45, Task(p).ProgramPointer.Range.Start.Line);
                 p.App.PressKey(enumKeys.F5);
-                Until(p, () => rp.SelectedLine == 46);
+                p.Until(() => rp.SelectedLine == 46);
                 p.App.PressShortcut("View");
                 p.App.PressShortcut("View.FollowPP");
-                Until(p, () => !p.App.ActiveWindow.Menu.GetItem("View.FollowPP").Selected);
+                p.Until(() => !p.App.ActiveWindow.Menu.GetItem("View.FollowPP").Selected);
                 p.App.PressKey(enumKeys.F5);
-                Until(p, () => Task(p).ProgramPointer.Range.Start.Line == 47);
+                p.Until(() => Task(p).ProgramPointer.Range.Start.Line == 47);
                 p.App.WaitForIdle();
                 Assert.Equal(46, rp.SelectedLine);
             }
@@ -192,14 +182,14 @@ namespace PaintTpu.Tests
                 RapidProgram rp = Editor(p);
                 p.App.PressShortcut("Execution");
                 p.App.PressShortcut("Execution.SyntaxChk");
-                Until(p, () => p.App.ActivePopup is TpuPopupMessage);
+                p.Until(() => p.App.ActivePopup is TpuPopupMessage);
                 TpuPopupMessage list = (TpuPopupMessage)p.App.ActivePopup;
                 string[] errors = list.Message.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                 Assert.Equal(2, errors.Length);
                 Assert.StartsWith("MainModule (50,", errors[0]);
                 Assert.StartsWith("MainModule (73,", errors[1]);
                 list.Press(Buttons.OK);
-                Until(p, () => rp.SelectedLine == 50);
+                p.Until(() => rp.SelectedLine == 50);
                 Assert.Equal("bDone := ;", Selected(rp));
             }
         }
@@ -212,12 +202,12 @@ namespace PaintTpu.Tests
                 RapidProgram rp = Editor(p);
                 p.App.PressKey(enumKeys.DownArrowKey);
                 rp.Replace("nCycle := nCycle + 2;");
-                Until(p, () => rp.Module.IsChanged);
+                p.Until(() => rp.Module.IsChanged);
                 Assert.False(p.App.CloseActiveWindow());
                 TpuPopupMessage ask = (TpuPopupMessage)p.App.ActivePopup;
                 Assert.Equal("Module MainModule has changed. Save it?", ask.Message);
                 ask.Press(Buttons.Yes);
-                Until(p, () => p.App.ActiveWindow == null);
+                p.Until(() => p.App.ActiveWindow == null);
                 Assert.Contains("nCycle := nCycle + 2;", p.ProgramFile("MainModule.mod"));
                 Assert.DoesNotContain("nCycle := nCycle + 1;", p.ProgramFile("MainModule.mod"));
             }

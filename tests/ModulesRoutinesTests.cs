@@ -11,16 +11,6 @@ namespace PaintTpu.Tests
 {
     public class ModulesRoutinesTests
     {
-        static void Until(TpuApplication app, Func<bool> done)
-        {
-            for (int i = 0; i < 300 && !done(); i++)
-            {
-                app.WaitForIdle();
-                Thread.Sleep(10);
-            }
-            Assert.True(done());
-        }
-
         static string[] GridColumn0(Control window)
         {
             TpuGrid grid = window.Controls.OfType<TpuGrid>().Single();
@@ -47,7 +37,7 @@ namespace PaintTpu.Tests
 
                 string[] lines = p.ProgramFile("MainModule.mod").Split('\n');
                 int decl = Array.FindIndex(lines, l => l.Contains("PROC calib()")) + 1;
-                Until(p.App, () => editor.RapidProgram.SelectedLine >= decl);
+                p.Until(() => editor.RapidProgram.SelectedLine >= decl);
                 p.App.CloseActiveWindow();
                 p.App.WaitForIdle();
                 Assert.Same(editor, p.App.ActiveWindow);
@@ -75,7 +65,7 @@ namespace PaintTpu.Tests
                 p.App.PressShortcut("New");
                 p.App.WaitForIdle();
                 PressButton(p.App.ActivePopup, "btnOK");
-                Until(p.App, () => GridColumn0(modules).Length == 2);
+                p.Until(() => GridColumn0(modules).Length == 2);
                 Assert.Null(p.App.ActivePopup);
                 Assert.Equal(new[] { "M1 *", "MainModule" }, GridColumn0(modules));
             }
@@ -93,7 +83,7 @@ namespace PaintTpu.Tests
 
                 p.App.PressShortcut("New");
                 var popup = (TpuPopupNewRoutineDeclaration)p.App.ActivePopup;
-                Until(p.App, () => popup.NewName == "Routine1");
+                p.Until(() => popup.NewName == "Routine1");
                 PressButton(popup, "btnOK");
                 p.App.WaitForIdle();
 

@@ -13,16 +13,6 @@ namespace PaintTpu.Tests
     /// <summary>Program Editor > Program > Modules: load, unload, delete, save, system modules.</summary>
     public class ModulesWindowTests
     {
-        static void Until(TpuApplication app, Func<bool> done)
-        {
-            for (int i = 0; i < 300 && !done(); i++)
-            {
-                app.WaitForIdle();
-                Thread.Sleep(10);
-            }
-            Assert.True(done());
-        }
-
         static string[] Names(TpuWindowBase window)
         {
             TpuGrid grid = window.Controls.OfType<TpuGrid>().Single();
@@ -36,7 +26,7 @@ namespace PaintTpu.Tests
             editor = (TpuWndEditor)p.Open("ProgramEditor");
             p.App.PressShortcut("Modules");
             TpuWindowBase modules = p.App.ActiveWindow;
-            Until(p.App, () => Names(modules).Length > 0);
+            p.Until(() => Names(modules).Length > 0);
             return modules;
         }
 
@@ -53,7 +43,7 @@ namespace PaintTpu.Tests
                 p.App.WaitForIdle();
             }
             var browser = Assert.IsType<TpuPopupBrowser>(p.App.ActivePopup);
-            Until(p.App, () => browser.Controls.OfType<TpuListView>().Single().Items.Count > 0);
+            p.Until(() => browser.Controls.OfType<TpuListView>().Single().Items.Count > 0);
             TpuListView list = browser.Controls.OfType<TpuListView>().Single();
             while (list.Items[list.Cursor].Text != file)
             {
@@ -65,7 +55,7 @@ namespace PaintTpu.Tests
 
         static TpuPopupMessage Question(Pendant p)
         {
-            Until(p.App, () => p.App.ActivePopup is TpuPopupMessage);
+            p.Until(() => p.App.ActivePopup is TpuPopupMessage);
             return (TpuPopupMessage)p.App.ActivePopup;
         }
 
@@ -98,23 +88,23 @@ namespace PaintTpu.Tests
                 WriteModule(p, "Extra.mod", "MODULE Extra\r\n    VAR num nExtra := 1;\r\nENDMODULE\r\n");
 
                 Browse(p, "Load", "Extra.mod");
-                Until(p.App, () => Names(modules).Length == 2);
+                p.Until(() => Names(modules).Length == 2);
                 Assert.Equal(new[] { "Extra", "MainModule" }, Names(modules));
                 p.App.PressKey(enumKeys.UpArrowKey);
                 p.App.PressKey(enumKeys.EnterKey);
-                Until(p.App, () => p.App.ActiveWindow == editor);
+                p.Until(() => p.App.ActiveWindow == editor);
                 Assert.Equal("Extra", editor.RapidProgram.Module.Name);
 
                 WriteModule(p, "Extra.mod", "MODULE Extra\r\n    VAR num nExtra := 2;\r\nENDMODULE\r\n");
                 p.App.PressShortcut("Modules");
                 modules = p.App.ActiveWindow;
-                Until(p.App, () => Names(modules).Length == 2);
+                p.Until(() => Names(modules).Length == 2);
                 Browse(p, "Load", "Extra.mod");
                 TpuPopupMessage question = Question(p);
                 Assert.Contains("already exists", question.Message);
                 question.Press(Buttons.Yes);
                 Task task = p.Controller.Rapid.GetTask("T_ROB1");
-                Until(p.App, () => Text(task.GetModule("Extra")).Contains("nExtra := 2"));
+                p.Until(() => Text(task.GetModule("Extra")).Contains("nExtra := 2"));
                 Assert.Equal(2, task.Modules.Count);
             }
         }
@@ -133,7 +123,7 @@ namespace PaintTpu.Tests
                 TpuPopupMessage question = Question(p);
                 Assert.Contains("Module MainModule has changed", question.Message);
                 question.Press(Buttons.Yes);
-                Until(p.App, () => Names(modules).Length == 0);
+                p.Until(() => Names(modules).Length == 0);
                 Assert.Empty(p.Controller.Rapid.GetTask("T_ROB1").Modules);
                 Assert.Null(editor.RapidProgram.Module);
             }
@@ -152,7 +142,7 @@ namespace PaintTpu.Tests
                 TpuPopupMessage question = Question(p);
                 Assert.Equal("Delete module Old?", question.Message);
                 question.Press(Buttons.Yes);
-                Until(p.App, () => !File.Exists(Path.Combine(p.Home, "programs", "Old.mod")));
+                p.Until(() => !File.Exists(Path.Combine(p.Home, "programs", "Old.mod")));
                 Assert.Equal(new[] { "MainModule" }, Names(modules));
             }
         }
@@ -170,12 +160,12 @@ namespace PaintTpu.Tests
                 try
                 {
                     p.App.PressShortcut("SysMods");
-                    Until(p.App, () => Names(modules).Length == 2);
+                    p.Until(() => Names(modules).Length == 2);
                     Assert.Equal(new[] { "MainModule", "SysA" }, Names(modules));
 
                     p.App.PressKey(enumKeys.DownArrowKey);
                     p.App.PressShortcut("Unload");
-                    Until(p.App, () => p.App.MessageText != "");
+                    p.Until(() => p.App.MessageText != "");
                     Assert.Equal("A system module cannot be unloaded.", p.App.MessageText);
                     Assert.Equal(2, p.Controller.Rapid.GetTask("T_ROB1").Modules.Count);
                 }
@@ -197,7 +187,7 @@ namespace PaintTpu.Tests
                 Assert.Equal(new[] { "MainModule *" }, Names(modules));
 
                 p.App.PressShortcut("Save");
-                Until(p.App, () => Names(modules)[0] == "MainModule");
+                p.Until(() => Names(modules)[0] == "MainModule");
                 Assert.Contains("    ! changed\r\n", p.ProgramFile("MainModule.mod"));
             }
         }

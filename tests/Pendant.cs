@@ -37,6 +37,17 @@ namespace PaintTpu.Tests
             return window;
         }
 
+        /// <summary>Lets the GUI and the controller work until the condition holds (15 s at most).</summary>
+        public void Until(Func<bool> condition)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(15);
+            while (!condition() && DateTime.UtcNow < end)
+            {
+                App.WaitForIdle(50);
+            }
+            Assert.True(condition());
+        }
+
         /// <summary>The text of a module file in HOME/programs.</summary>
         public string ProgramFile(string name)
         {

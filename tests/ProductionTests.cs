@@ -28,21 +28,11 @@ namespace PaintTpu.Tests
                 Get(Get(view, "Module"), "Name") + ":" + Get(view, "SelectedLine");
         }
 
-        static void WaitUntil(Pendant p, Func<bool> condition)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(15);
-            while (!condition() && DateTime.UtcNow < end)
-            {
-                p.App.WaitForIdle(50);
-            }
-            Assert.True(condition());
-        }
-
         /// <summary>Presses an execution key and waits until the screen shows the expected place and every task has stopped.</summary>
         static void Step(Pendant p, TpuWindowBase production, enumKeys key, string expected)
         {
             p.App.PressKey(key);
-            WaitUntil(p, () => Shown(production) == expected &&
+            p.Until(() => Shown(production) == expected &&
                 p.Controller.Rapid.Tasks.All(t => t.ExecutionState == ExecutionState.Stopped));
         }
 
@@ -52,7 +42,7 @@ namespace PaintTpu.Tests
             using (Pendant p = new Pendant())
             {
                 TpuWindowBase production = p.Open("Production");
-                WaitUntil(p, () => ((TpuLabel)Get(production, "lblTaskName")).Text != "");
+                p.Until(() => ((TpuLabel)Get(production, "lblTaskName")).Text != "");
                 Assert.Equal("T_ROB1/MainModule/main MainModule:45", Shown(production));
                 Assert.Equal(45, p.Controller.Rapid.GetTask("T_ROB1").ProgramPointer.Range.Start.Line);
             }
@@ -92,7 +82,7 @@ namespace PaintTpu.Tests
                     Step(p, production, enumKeys.F5, "T_ROB1/MainModule/" + place.Replace(":", " MainModule:"));
                 }
                 p.App.PressShortcut("Cancel");
-                WaitUntil(p, () => Shown(production) == "T_ROB1/MainModule/main MainModule:45");
+                p.Until(() => Shown(production) == "T_ROB1/MainModule/main MainModule:45");
                 Assert.Same(production, p.App.ActiveWindow);
             }
         }
@@ -105,11 +95,11 @@ namespace PaintTpu.Tests
                 TpuWindowBase production = p.Open("Production");
                 Task task = p.Controller.Rapid.GetTask("T_ROB1");
                 p.App.PressKey(enumKeys.Play);
-                WaitUntil(p, () => task.ExecutionState == ExecutionState.Running);
-                WaitUntil(p, () => task.ExecutionState == ExecutionState.Stopped);
+                p.Until(() => task.ExecutionState == ExecutionState.Running);
+                p.Until(() => task.ExecutionState == ExecutionState.Stopped);
                 // the last move executed is main's final MoveJ; the PP is back on main for the next cycle
                 Assert.Equal("MainModule/main 49", task.MotionPointer.Module + "/" + task.MotionPointer.Routine + " " + task.MotionPointer.Range.Start.Line);
-                WaitUntil(p, () => Shown(production) == "T_ROB1/MainModule/main MainModule:45");
+                p.Until(() => Shown(production) == "T_ROB1/MainModule/main MainModule:45");
             }
         }
 
@@ -123,7 +113,7 @@ namespace PaintTpu.Tests
                 p.App.WaitForIdle();
                 TpuWndSelectTask select = Assert.IsType<TpuWndSelectTask>(p.App.ActiveWindow);
                 TpuGrid grid = (TpuGrid)Get(select, "gridTasks");
-                WaitUntil(p, () => grid.Items.Rows == 3);
+                p.Until(() => grid.Items.Rows == 3);
                 string rows = "";
                 for (int r = 0; r < 3; r++)
                 {
@@ -136,7 +126,7 @@ namespace PaintTpu.Tests
                 p.App.PressKey(enumKeys.EnterKey);
                 p.App.WaitForIdle();
                 Assert.Same(production, p.App.ActiveWindow);
-                WaitUntil(p, () => Shown(production) == "T_PLC/PlcModule/main PlcModule:10");
+                p.Until(() => Shown(production) == "T_PLC/PlcModule/main PlcModule:10");
             }
         }
 
@@ -150,10 +140,10 @@ namespace PaintTpu.Tests
                 p.App.PressShortcut("Speed.25%");
                 p.App.PressShortcut("Step.Over");
                 p.App.PressShortcut("Cycle.Forever");
-                WaitUntil(p, () => p.Controller.SpeedRatio == 25 && rapid.ExecutionMode == ExecutionMode.StepOver && rapid.CycleMode == ExecutionCycle.Forever);
-                WaitUntil(p, () => ((TpuLabel)Get(production, "lblSpeedValue")).Text == "25%" && production.Menu.GetItem("Step.Over").Selected && production.Menu.GetItem("Cycle.Forever").Selected);
+                p.Until(() => p.Controller.SpeedRatio == 25 && rapid.ExecutionMode == ExecutionMode.StepOver && rapid.CycleMode == ExecutionCycle.Forever);
+                p.Until(() => ((TpuLabel)Get(production, "lblSpeedValue")).Text == "25%" && production.Menu.GetItem("Step.Over").Selected && production.Menu.GetItem("Cycle.Forever").Selected);
                 p.App.PressShortcut("Step.Motion");
-                WaitUntil(p, () => rapid.ExecutionMode == ExecutionMode.StepIntoMotion && !production.Menu.GetItem("Step.Over").Selected);
+                p.Until(() => rapid.ExecutionMode == ExecutionMode.StepIntoMotion && !production.Menu.GetItem("Step.Over").Selected);
             }
         }
     }
