@@ -777,6 +777,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             TpuWindowBase window = ActiveWindow;
             if (window == null)
             {
+                // The message line belongs to the windows: the main menu starts without one.
+                HideMessage();
                 m_MainMenu.Visible = true;
                 m_MainMenu.BringToFront();
                 m_Title.Text = GetString("MainMenu");
