@@ -252,7 +252,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             return candidates[0];
         }
 
-        private static XmlDocument LoadXml(string path)
+        private static XmlElement LoadXml(string path)
         {
             if (!File.Exists(path))
             {
@@ -260,7 +260,24 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             }
             XmlDocument document = new XmlDocument();
             document.Load(path);
-            return document;
+            return document.DocumentElement;
+        }
+
+        /// <summary>The elements below the file's root element; none when the file is missing.</summary>
+        private static IEnumerable<XmlNode> Elements(string path)
+        {
+            XmlElement root = LoadXml(path);
+            if (root == null)
+            {
+                yield break;
+            }
+            foreach (XmlNode node in root.ChildNodes)
+            {
+                if (node.NodeType == XmlNodeType.Element)
+                {
+                    yield return node;
+                }
+            }
         }
 
         private static string Attribute(XmlNode node, string name)
@@ -277,17 +294,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
 
         private void LoadDataTypes(string path)
         {
-            XmlDocument document = LoadXml(path);
-            if (document == null || document.DocumentElement == null)
+            foreach (XmlNode node in Elements(path))
             {
-                return;
-            }
-            foreach (XmlNode node in document.DocumentElement.ChildNodes)
-            {
-                if (node.NodeType != XmlNodeType.Element)
-                {
-                    continue;
-                }
                 DataTypeDefinition type = new DataTypeDefinition();
                 type.Name = Attribute(node, "name");
                 if (string.IsNullOrEmpty(type.Name))
@@ -343,17 +351,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
 
         private void LoadInstructions(string path)
         {
-            XmlDocument document = LoadXml(path);
-            if (document == null || document.DocumentElement == null)
+            foreach (XmlNode node in Elements(path))
             {
-                return;
-            }
-            foreach (XmlNode node in document.DocumentElement.ChildNodes)
-            {
-                if (node.NodeType != XmlNodeType.Element)
-                {
-                    continue;
-                }
                 string name = Attribute(node, "name");
                 if (string.IsNullOrEmpty(name))
                 {
@@ -421,14 +420,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
 
         private void LoadPredefinedData(string path)
         {
-            XmlDocument document = LoadXml(path);
-            if (document == null || document.DocumentElement == null)
+            foreach (XmlNode node in Elements(path))
             {
-                return;
-            }
-            foreach (XmlNode node in document.DocumentElement.ChildNodes)
-            {
-                if (node.NodeType != XmlNodeType.Element || node.Name != "Data")
+                if (node.Name != "Data")
                 {
                     continue;
                 }
@@ -446,12 +440,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
 
         private void LoadKeywords(string path)
         {
-            XmlDocument document = LoadXml(path);
-            if (document == null || document.DocumentElement == null)
+            XmlElement root = LoadXml(path);
+            if (root == null)
             {
                 return;
             }
-            foreach (string word in document.DocumentElement.InnerText.Split(
+            foreach (string word in root.InnerText.Split(
                 new char[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 if (!_reservedWords.Contains(word))
@@ -463,14 +457,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
 
         private void LoadPickLists(string path)
         {
-            XmlDocument document = LoadXml(path);
-            if (document == null || document.DocumentElement == null)
+            foreach (XmlNode node in Elements(path))
             {
-                return;
-            }
-            foreach (XmlNode node in document.DocumentElement.ChildNodes)
-            {
-                if (node.NodeType != XmlNodeType.Element || node.Name != "PickList")
+                if (node.Name != "PickList")
                 {
                     continue;
                 }
