@@ -534,16 +534,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             else
             {
                 Take();
-                RapidToken name = Take();
-                if (name == null || name.Kind != TokenKind.Identifier)
-                {
-                    Error(name, "Module name expected");
-                }
-                else
-                {
-                    module.Name = name.Text;
-                    module.NameRange = name.Range;
-                }
+                TakeName(module, "Module name expected", false);
                 if (At("("))
                 {
                     Take();
@@ -710,10 +701,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
         }
 
         /// <summary>Takes the name of a declaration (an identifier or a placeholder), else reports it missing.</summary>
-        private void TakeName(RapidNode n, string missing)
+        /// <summary>Takes the name of n (an identifier, or a placeholder where allowed), else reports it missing.</summary>
+        private void TakeName(RapidNode n, string missing, bool placeholder = true)
         {
             RapidToken name = Take();
-            if (name == null || (name.Kind != TokenKind.Identifier && name.Kind != TokenKind.Placeholder))
+            if (name == null || (name.Kind != TokenKind.Identifier && !(placeholder && name.Kind == TokenKind.Placeholder)))
             {
                 Error(name, missing);
                 return;
@@ -1136,16 +1128,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                 {
                     RapidToken bs = Take();
                     RapidNode opt = new RapidNode(NodeKind.OptionalArgument, RobObjectType.OptionalArgument);
-                    RapidToken name = Take();
-                    if (name == null || name.Kind != TokenKind.Identifier)
-                    {
-                        Error(name, "Argument name expected");
-                    }
-                    else
-                    {
-                        opt.Name = name.Text;
-                        opt.NameRange = name.Range;
-                    }
+                    TakeName(opt, "Argument name expected", false);
                     if (Accept(":="))
                     {
                         RapidNode v = ParseExpression();
