@@ -2350,7 +2350,15 @@ ENDMODULE
         TextRange[] tr = _module.GetSymbolDecl( routine.Url );
         if ( tr != null && tr.Length > 0 )
         {
-          SetSelection( tr[0].Start.Line );
+          // The selection runs down from the declaration, past comments, to the first statement.
+          ClearRobObjects();
+          _selectedLine = tr[0].Start.Line;
+          do
+          {
+            SetSelection( _selectedLine + 1, false );
+          }
+          while ( _currentRobObject != null && _currentRobObject.ObjectType == RobObjectType.Comment && _selectedLine < tr[0].End.Line );
+          FireModelUpdated();
         }
       }
       finally

@@ -47,6 +47,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         private readonly Button m_CloseButton;
         private readonly Panel m_Content;
         private readonly Panel m_MainMenu;
+        private Control m_MainMenuFocus;
         private readonly Label m_MessageLine;
         private readonly TpuShortcutBarControl m_ShortcutBar;
 
@@ -366,6 +367,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 return null;
             }
             CloseAllWindows();
+            m_MainMenuFocus = m_MainMenu.Controls["screen_" + name];
             TpuWindowBase window = (TpuWindowBase)Activator.CreateInstance(type);
             if (!window.Initialize(this, element))
             {
@@ -781,6 +783,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 HideMessage();
                 m_MainMenu.Visible = true;
                 m_MainMenu.BringToFront();
+                // The focus goes back to the screen's button, or no key would reach the main menu.
+                if (m_MainMenuFocus != null)
+                {
+                    m_MainMenuFocus.Focus();
+                }
                 m_Title.Text = GetString("MainMenu");
                 m_CloseButton.Visible = false;
                 m_ShortcutBar.ShortcutMenu = null;

@@ -126,12 +126,13 @@ namespace PaintTpu.Tests
             using (Pendant p = new Pendant())
             {
                 RapidProgram rp = Editor(p);
-                EditPad(p, "Edit.GoTo", "66");
+                EditPad(p, "Edit.GoTo", "58");
                 p.App.PressShortcut("Execution");
                 p.App.PressShortcut("SetPP");
-                p.Until(() => Task(p).ProgramPointer.Range.Start.Line == 66);
-                Assert.Equal("calib", Task(p).ProgramPointer.Routine);
-                Assert.Equal(66, rp.SelectedLine);
+                p.Until(() => Task(p).ProgramPointer.Range.Start.Line == 58);
+                Assert.Equal("paintPanel", Task(p).ProgramPointer.Routine);
+                p.App.WaitForIdle();
+                Assert.Equal(58, rp.SelectedLine);
             }
         }
 
@@ -169,6 +170,9 @@ namespace PaintTpu.Tests
                 p.Until(() => Task(p).ProgramPointer.Range.Start.Line == 47);
                 p.App.WaitForIdle();
                 Assert.Equal(46, rp.SelectedLine);
+                // Follow PP is shared by every editor: it is turned on again.
+                p.App.PressShortcut("View");
+                p.App.PressShortcut("View.FollowPP");
             }
         }
 

@@ -23,7 +23,7 @@ namespace PaintTpu.Tests
         }
 
         [Fact]
-        public void EnterOnRoutineBringsItIntoTheEditor()
+        public void EnterOnRoutineSelectsItsFirstStatementInTheEditor()
         {
             using (Pendant p = new Pendant())
             {
@@ -31,18 +31,20 @@ namespace PaintTpu.Tests
                 p.App.PressShortcut("Routines");
                 p.App.WaitForIdle();
                 Assert.Equal(new[] { "main", "paintPanel", "calib" }, GridColumn0(p.App.ActiveWindow));
-                p.App.PressKey(enumKeys.DownArrowKey);
-                p.App.PressKey(enumKeys.DownArrowKey);
-                p.App.PressKey(enumKeys.EnterKey);
-
-                string[] lines = p.ProgramFile("MainModule.mod").Split('\n');
-                int decl = Array.FindIndex(lines, l => l.Contains("PROC calib()")) + 1;
-                p.Until(() => editor.RapidProgram.SelectedLine >= decl);
+                // calib lies below the selection; then paintPanel and main lie above it.
+                foreach (int[] keyAndLine in new[] { new[] { 2, 66 }, new[] { -1, 56 }, new[] { -1, 45 } })
+                {
+                    for (int i = 0; i < Math.Abs(keyAndLine[0]); i++)
+                    {
+                        p.App.PressKey(keyAndLine[0] > 0 ? enumKeys.DownArrowKey : enumKeys.UpArrowKey);
+                    }
+                    p.App.PressKey(enumKeys.EnterKey);
+                    p.Until(() => editor.RapidProgram.SelectedLine == keyAndLine[1]);
+                }
                 p.App.CloseActiveWindow();
                 p.App.WaitForIdle();
                 Assert.Same(editor, p.App.ActiveWindow);
-                Assert.InRange(editor.RapidProgram.SelectedLine, decl, decl + 1);
-                Assert.Contains("Tool: one point", editor.RapidProgram.GetSelectedText());
+                Assert.Equal("sStatus := \"Painting\";", editor.RapidProgram.GetSelectedText());
             }
         }
 

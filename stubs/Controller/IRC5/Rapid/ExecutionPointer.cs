@@ -47,7 +47,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         }
 
         /// <summary>
-        /// Raised after the pointer moved (from the thread that moved it).
+        /// Raised after the pointer moved: in order, on a pool thread, after the call that moved it returned.
         /// </summary>
         public event Handler<ExecutionPointer> Changed;
 

@@ -37,6 +37,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         internal const uint ExecutionSuccess = 0x48000;
         internal const uint ExecutionFailure = 0xC004FFFE;
         private const int ExecMaxCallDepth = 64;
+        private readonly EventQueue _execEvents = new EventQueue();
 
         private static readonly Regex s_execRoutineHeader = new Regex(
             @"^[ \t]*(?:(?:LOCAL|TASK)[ \t]+)?(?:PROC|TRAP|FUNC[ \t]+[A-Za-z_][A-Za-z0-9_]*)[ \t]+(?<name>[A-Za-z_][A-Za-z0-9_]*)",
@@ -846,18 +847,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             WatchExecModules();
         }
 
-        private static void FirePointerEvents( List<ExecutionPointer> changed )
+        /// <summary>Raises the events of the moved pointers in order, after the call that moved them returned.</summary>
+        private void FirePointerEvents( List<ExecutionPointer> changed )
         {
             foreach ( ExecutionPointer pointer in changed )
             {
-                try
-                {
-                    pointer.RaiseChanged();
-                }
-                catch ( Exception e )
-                {
-                    System.Diagnostics.Debug.WriteLine( "ExecutionPointer.Changed handler failed: " + e );
-                }
+                _execEvents.Post( pointer.RaiseChanged );
             }
         }
 

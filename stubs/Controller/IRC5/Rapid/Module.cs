@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
 using RI = DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
@@ -24,8 +23,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         private RI.Module _robSymbol;
 
         // Text change events are raised in order on a pool thread, as a controller sends them.
-        private readonly Queue<ulong> _pendingEvents = new Queue<ulong>();
-        private bool _raising;
+        private readonly EventQueue _events = new EventQueue();
 
         internal Module(Task task, string text, string filePath)
             : base(task.Rapid.Controller)
@@ -492,47 +490,25 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
         private void QueueTextChanged(ulong changeCount)
         {
-            lock (_pendingEvents)
-            {
-                _pendingEvents.Enqueue(changeCount);
-                if (_raising)
-                {
-                    return;
-                }
-                _raising = true;
-            }
-            ThreadPool.QueueUserWorkItem(RaiseTextChanged);
+            _events.Post(delegate { RaiseTextChanged(changeCount); });
         }
 
-        private void RaiseTextChanged(object state)
+        private void RaiseTextChanged(ulong cc)
         {
-            while (true)
+            Handler<Module, ulong> handler = TextChanged;
+            if (handler == null)
             {
-                ulong cc;
-                lock (_pendingEvents)
+                return;
+            }
+            foreach (Handler<Module, ulong> h in handler.GetInvocationList())
+            {
+                try
                 {
-                    if (_pendingEvents.Count == 0)
-                    {
-                        _raising = false;
-                        return;
-                    }
-                    cc = _pendingEvents.Dequeue();
+                    h(this, cc);
                 }
-                Handler<Module, ulong> handler = TextChanged;
-                if (handler == null)
+                catch (Exception e)
                 {
-                    continue;
-                }
-                foreach (Handler<Module, ulong> h in handler.GetInvocationList())
-                {
-                    try
-                    {
-                        h(this, cc);
-                    }
-                    catch (Exception e)
-                    {
-                        System.Diagnostics.Debug.WriteLine("Module.TextChanged handler failed: " + e);
-                    }
+                    System.Diagnostics.Debug.WriteLine("Module.TextChanged handler failed: " + e);
                 }
             }
         }
