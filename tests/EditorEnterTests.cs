@@ -45,6 +45,11 @@ namespace PaintTpu.Tests
             return p.Open("ProgramEditor");
         }
 
+        static RapidArguments Arguments(TpuWindowBase editor)
+        {
+            return (RapidArguments)editor.GetType().GetField("_rapidArguments", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
+        }
+
         static void Keys(Pendant p, params enumKeys[] keys)
         {
             foreach (enumKeys k in keys)
@@ -204,6 +209,40 @@ namespace PaintTpu.Tests
                 Assert.Equal("pHome", Selected(editor));
                 Keys(p, Enter, Down, Enter);
                 Assert.Contains("MoveJ pStart, v1000, z50, tool0\\WObj:=wobj0;", Text(p));
+            }
+        }
+
+        [Fact]
+        public void ArgumentListOffersThePredefinedDataOfTheType()
+        {
+            using (Pendant p = new Pendant())
+            {
+                RapidArguments list = Arguments(Editor(p));
+                Keys(p, Down, Down, Right, Right, Right, Right, Enter);
+                Assert.Equal("tGun tool0 tPen", string.Join(" ", list.Variables.Select(v => v.Name)));
+                Keys(p, enumKeys.Cancel, enumKeys.LeftArrowKey, enumKeys.LeftArrowKey, Enter);
+                Assert.Equal("v1000", list.GetSelectedVariable().Name);
+                for (int i = 0; i < 30 && list.GetSelectedVariable().Name != "v500"; i++)
+                {
+                    Keys(p, Down);
+                }
+                Keys(p, Enter);
+                Assert.Contains("MoveJ pHome, v500, z50, tool0\\WObj:=wobj0;", Text(p));
+            }
+        }
+
+        [Fact]
+        public void NumPlaceholderIsFilledWithTheNumPad()
+        {
+            using (Pendant p = new Pendant())
+            {
+                TpuWindowBase editor = Editor(p, "paintPanel;", "WaitTime <EXP>;");
+                Keys(p, Down, Down, Down, Right);
+                Assert.Equal("<EXP>", Selected(editor));
+                Keys(p, Enter);
+                Assert.Equal(0.0, Assert.IsType<TpuPopupNumPad>(p.App.ActivePopup).Value);
+                Type(p, "2.5");
+                Assert.Contains("WaitTime 2.5;", Text(p));
             }
         }
     }

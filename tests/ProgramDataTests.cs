@@ -50,11 +50,16 @@ namespace PaintTpu.Tests
             TpuWindowBase browser = p.Open("ProgramData");
             if (dataType != null)
             {
-                Shortcut(p, "DataTypes.Used");
-                p.App.ActivePopup.Controls.OfType<TpuListView>().Single().Select(dataType, StringComparison.Ordinal);
-                Key(p, enumKeys.EnterKey);
+                Choose(p, dataType);
             }
             return browser;
+        }
+
+        static void Choose(Pendant p, string dataType)
+        {
+            Shortcut(p, "DataTypes.Used");
+            p.App.ActivePopup.Controls.OfType<TpuListView>().Single().Select(dataType, StringComparison.Ordinal);
+            Key(p, enumKeys.EnterKey);
         }
 
         /// <summary>Moves the cursor to the row of the data and opens it with Enter.</summary>
@@ -116,9 +121,7 @@ namespace PaintTpu.Tests
                 Shortcut(p, "Ok");
                 Assert.Equal("nCycle 7 MainModule*", Rows(browser)[0]);
 
-                Shortcut(p, "DataTypes.Used");
-                p.App.ActivePopup.Controls.OfType<TpuListView>().Single().Select("tooldata", StringComparison.Ordinal);
-                Key(p, enumKeys.EnterKey);
+                Choose(p, "tooldata");
                 Edit(p, browser, "tPen");
                 Key(p, enumKeys.DownArrowKey, 5); // robhold, tframe, trans, x, y
                 Key(p, enumKeys.EnterKey);
@@ -133,6 +136,28 @@ namespace PaintTpu.Tests
                 Assert.Contains("VAR num nCycle := 7;", file);
                 Assert.Contains("PERS tooldata tPen := [TRUE,[[10,25,120],[1,0,0,0]],[0.5,[0,0,50],[1,0,0,0],0,0,0]];", file);
                 Assert.Contains("PERS tooldata tGun := [TRUE,[[0,0,100],", file);
+            }
+        }
+
+        [Fact]
+        public void AfterARunTheDataShowTheValuesItLeft()
+        {
+            using (Pendant p = new Pendant())
+            {
+                R.Task task = p.Controller.Rapid.GetTask("T_ROB1");
+                p.Open("Production");
+                Shortcut(p, "Cycle.Once");
+                Key(p, enumKeys.Play);
+                Until(p, () => task.MotionPointer.Range.Start.Line == 49 && task.ExecutionState == R.ExecutionState.Stopped);
+                Key(p, enumKeys.Cancel);
+                TpuWindowBase browser = Open(p, "num");
+                string rows = Rows(browser)[0];
+                Choose(p, "bool");
+                rows += ";" + Rows(browser)[0];
+                Choose(p, "string");
+                rows += ";" + Rows(browser)[1];
+                Assert.Equal("nCycle 1 MainModule;bDone TRUE MainModule;sStatus \"Done\" MainModule", rows);
+                Assert.Contains("VAR num nCycle := 0;", ModuleText(p));
             }
         }
 

@@ -228,22 +228,22 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     }
 
     /// <summary>
-    /// Evaluates the simple expressions that the stand-in executes: num expressions and robtarget
-    /// expressions (a literal, a data name, Offs, RelTool).
+    /// Evaluates the simple expressions that the stand-in executes: num expressions, bool and string
+    /// values (a literal or a data name) and robtarget expressions (a literal, a data name, Offs, RelTool).
     /// </summary>
     internal sealed class ExecutionEvaluator
     {
         private static readonly Regex s_pose = new Regex(
             @"^\s*\[\s*\[(?<pos>[^\[\]]*)\]\s*,\s*\[(?<rot>[^\[\]]*)\]", RegexOptions.Singleline );
 
-        private readonly Func<string, double?> _numData;
+        private readonly Func<string, string> _valueData;
         private readonly Func<string, double[]> _poseData;
 
-        /// <param name="numData">The value of a num data, or null.</param>
+        /// <param name="valueData">The value text of a data, or null.</param>
         /// <param name="poseData">The pose {x,y,z,q1,q2,q3,q4} of a robtarget data, or null.</param>
-        internal ExecutionEvaluator( Func<string, double?> numData, Func<string, double[]> poseData )
+        internal ExecutionEvaluator( Func<string, string> valueData, Func<string, double[]> poseData )
         {
-            _numData = numData;
+            _valueData = valueData;
             _poseData = poseData;
         }
 
@@ -339,6 +339,32 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             return complete ? Number( node ) : null;
         }
 
+        /// <summary>
+        /// The value text of a num, bool or string expression (a num as EvaluateNumber computes it,
+        /// TRUE or FALSE, a string literal, or the value of a bool or string data), or null.
+        /// </summary>
+        internal string EvaluateValue( string expression )
+        {
+            double? number = EvaluateNumber( expression );
+            if ( number != null ) return number.Value.ToString( "R", CultureInfo.InvariantCulture );
+            bool complete;
+            RapidNode node = RapidParser.ParseValue( expression ?? string.Empty, out complete );
+            if ( !complete ) return null;
+            string text = null;
+            if ( node.Kind == NodeKind.Literal )
+            {
+                text = node.Name;
+            }
+            else if ( node.Kind == NodeKind.Reference && node.Children.Count == 0 && node.Keyword == null )
+            {
+                text = _valueData( node.Name );
+            }
+            if ( text == null ) return null;
+            if ( text.StartsWith( "\"" ) ) return text;
+            string upper = text.ToUpperInvariant();
+            return upper == "TRUE" || upper == "FALSE" ? upper : null;
+        }
+
         private double? Number( RapidNode node )
         {
             double number;
@@ -348,7 +374,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     return node.DataType == "num" && TryParseNumber( node.Name, out number ) ? number : (double?)null;
                 case NodeKind.Reference:
                     // An array element or a record component is not a num data.
-                    return node.Children.Count == 0 && node.Keyword == null ? _numData( node.Name ) : null;
+                {
+                    string text = node.Children.Count == 0 && node.Keyword == null ? _valueData( node.Name ) : null;
+                    return text != null && TryParseNumber( text, out number ) ? number : (double?)null;
+                }
                 case NodeKind.Parenthesis:
                     return node.Children.Count == 1 ? Number( node.Children[ 0 ] ) : null;
                 case NodeKind.Unary:

@@ -77,8 +77,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         private ExecFrame _execMotionFrame;
         private RobExecutionType _execPointerType = RobExecutionType.Normal;
         private volatile ExecutionState _execExecutionState = ExecutionState.Stopped;
-        /// <summary>Values assigned while running (num and robtarget data), in front of the declared values.</summary>
-        private readonly Dictionary<string, double> _execRuntimeNums = new Dictionary<string, double>( StringComparer.OrdinalIgnoreCase );
+        /// <summary>
+        /// Values assigned while running to data other than PERS (value texts of num, bool and string
+        /// data; poses of robtarget data), in front of the declared values. They stay after the run.
+        /// </summary>
+        private readonly Dictionary<string, string> _execRuntimeValues = new Dictionary<string, string>( StringComparer.OrdinalIgnoreCase );
         private readonly Dictionary<string, double[]> _execRuntimePoses = new Dictionary<string, double[]>( StringComparer.OrdinalIgnoreCase );
         /// <summary>The last known text of the modules the pointers are in (to follow edits).</summary>
         private readonly Dictionary<Module, string[]> _execTextSnapshots = new Dictionary<Module, string[]>();
@@ -506,17 +509,21 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
         private void ExecuteAssignment( ExecutionStatement statement )
         {
-            double? number = ExecEvaluator.EvaluateNumber( statement.Value );
-            if ( number != null )
+            string value = ExecEvaluator.EvaluateValue( statement.Value );
+            if ( value != null )
             {
                 _execRuntimePoses.Remove( statement.Name );
-                if ( ExecWritePersistent( statement.Name, number.Value.ToString( "R", System.Globalization.CultureInfo.InvariantCulture ) ) )
+                bool persistent = ExecWritePersistent( statement.Name, value );
+                lock ( _execRuntimeValues )
                 {
-                    _execRuntimeNums.Remove( statement.Name );
-                }
-                else
-                {
-                    _execRuntimeNums[ statement.Name ] = number.Value;
+                    if ( persistent )
+                    {
+                        _execRuntimeValues.Remove( statement.Name );
+                    }
+                    else
+                    {
+                        _execRuntimeValues[ statement.Name ] = value;
+                    }
                 }
                 return;
             }
@@ -524,7 +531,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             if ( pose != null )
             {
                 _execRuntimePoses[ statement.Name ] = pose;
-                _execRuntimeNums.Remove( statement.Name );
+                ForgetExecRuntimeValue( statement.Name );
             }
         }
 
@@ -565,16 +572,31 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
         private ExecutionEvaluator ExecEvaluator
         {
-            get { return new ExecutionEvaluator( ExecNumData, ExecPoseData ); }
+            get { return new ExecutionEvaluator( ExecValueData, ExecPoseData ); }
         }
 
-        private double? ExecNumData( string name )
+        private string ExecValueData( string name )
         {
-            double value;
-            if ( _execRuntimeNums.TryGetValue( name, out value ) ) return value;
-            string text = GetDataValue( name );
-            if ( text != null && ExecutionEvaluator.TryParseNumber( text, out value ) ) return value;
-            return null;
+            return ExecRuntimeValue( name ) ?? GetDataValue( name );
+        }
+
+        /// <summary>The value text a run assigned to the data of that name (not a PERS), or null.</summary>
+        internal string ExecRuntimeValue( string name )
+        {
+            string value;
+            lock ( _execRuntimeValues )
+            {
+                return _execRuntimeValues.TryGetValue( name, out value ) ? value : null;
+            }
+        }
+
+        /// <summary>The data's declared value is its current one again (it was written).</summary>
+        internal void ForgetExecRuntimeValue( string name )
+        {
+            lock ( _execRuntimeValues )
+            {
+                _execRuntimeValues.Remove( name );
+            }
         }
 
         private double[] ExecPoseData( string name )
@@ -586,7 +608,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
         private void ClearExecRuntimeValues()
         {
-            _execRuntimeNums.Clear();
+            lock ( _execRuntimeValues )
+            {
+                _execRuntimeValues.Clear();
+            }
             _execRuntimePoses.Clear();
         }
 

@@ -374,6 +374,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 from = System.Math.Max(0, System.Math.Min(from, all.Length));
                 to = System.Math.Max(from, System.Math.Min(to, all.Length));
                 string now = all.Substring(0, from) + text.Replace("\r\n", "\n").Replace('\r', '\n') + all.Substring(to);
+                // An edit of a data declaration (a new value) makes its text the data's current value again.
+                foreach (RapidNode c in Tree.Children)
+                {
+                    if (c.Kind == NodeKind.DataDecl && c.Name != null && Task != null && c.Range.Contains(range.Start))
+                    {
+                        Task.ForgetExecRuntimeValue(c.Name);
+                    }
+                }
                 changeCount = Commit(now);
             }
             QueueTextChanged(changeCount);

@@ -214,6 +214,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     if (p != null)
                     {
                         dataType = p.DatType;
+                        // A placeholder of a num stands for a number still to be typed.
+                        if (Task.SameText(dataType, "num"))
+                        {
+                            expType = RobExpType.String;
+                        }
                     }
                     break;
                 }
@@ -825,9 +830,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
         /// <summary>
         /// The data objects visible at the position with the data type of the symbol (its "DatTyp") and one of
-        /// the storage kinds; with includeSystem also the predefined ones. Sorted by name.
+        /// the storage kinds, the predefined ones among them as every task knows them (the flag does not leave
+        /// them out). Sorted by name.
         /// </summary>
-        public List<Variable> GetVariables(RobSymbolBase symbol, TextPosition pos, SymbolType types, bool includeSystem)
+        public List<Variable> GetVariables(RobSymbolBase symbol, TextPosition pos, SymbolType types, bool flag)
         {
             List<Variable> list = new List<Variable>();
             if (symbol == null)
@@ -835,7 +841,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 return list;
             }
             string type = symbol.GetValue("DatTyp") ?? symbol.Name;
-            foreach (Symbol s in Task.GetSymbols(type, types, Url, pos, RobSymbolSearchMethod.AtPosition, includeSystem))
+            foreach (Symbol s in Task.GetSymbols(type, types, Url, pos, RobSymbolSearchMethod.AtPosition, true))
             {
                 Variable v = null;
                 if (!string.IsNullOrEmpty(s.ModuleName))

@@ -126,7 +126,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             get { return ValueText; }
         }
 
-        /// <summary>The current value text, read from the declaration.</summary>
+        /// <summary>The current value text: the one a run left in a module's VAR, else read from the declaration.</summary>
         internal string ValueText
         {
             get
@@ -134,6 +134,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 if (_predefined != null)
                 {
                     return _predefined.Value ?? string.Empty;
+                }
+                string runtime = _storage == "VAR" && _routine == null ? _task.ExecRuntimeValue(Name) : null;
+                if (runtime != null)
+                {
+                    return runtime;
                 }
                 Module m;
                 RapidNode decl;
