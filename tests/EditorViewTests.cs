@@ -131,7 +131,6 @@ namespace PaintTpu.Tests
                 p.App.PressShortcut("SetPP");
                 p.Until(() => Task(p).ProgramPointer.Range.Start.Line == 58);
                 Assert.Equal("paintPanel", Task(p).ProgramPointer.Routine);
-                p.App.WaitForIdle();
                 Assert.Equal(58, rp.SelectedLine);
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using DRAVEVIO.Robotics.Paint.TPU;
 using Xunit;
 using IRC5 = DRAVEVIO.Robotics.Paint.Controller.IRC5;
@@ -37,7 +38,10 @@ namespace PaintTpu.Tests
             return window;
         }
 
-        /// <summary>Lets the GUI and the controller work until the condition holds (15 s at most).</summary>
+        /// <summary>
+        /// Lets the GUI and the controller work until the condition holds (15 s at most), then lets
+        /// the controller's events, which come a little after its calls, arrive.
+        /// </summary>
         public void Until(Func<bool> condition)
         {
             DateTime end = DateTime.UtcNow.AddSeconds(15);
@@ -46,6 +50,8 @@ namespace PaintTpu.Tests
                 App.WaitForIdle(50);
             }
             Assert.True(condition());
+            Thread.Sleep(100);
+            App.WaitForIdle();
         }
 
         /// <summary>The text of a module file in HOME/programs.</summary>

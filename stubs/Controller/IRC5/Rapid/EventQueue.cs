@@ -11,7 +11,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     /// </summary>
     internal sealed class EventQueue
     {
-        private const int LinkDelayMilliseconds = 50;
+        private const int LinkDelayMilliseconds = 20;
 
         private readonly Queue<KeyValuePair<DateTime, Action>> _pending = new Queue<KeyValuePair<DateTime, Action>>();
         private bool _raising;
