@@ -52,14 +52,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         private readonly TpuShortcutBarControl m_ShortcutBar;
 
         private string m_MessageText = string.Empty;
-        private enumIndicatorType m_MessageType = enumIndicatorType.Info;
-        private bool m_Waiting;
-
-        /// <summary>The shell on the controller, with the configuration beside the program (TpuApplication.xml).</summary>
-        public TpuApplication(IRC5.Controller controller)
-            : this(controller, Path.Combine(ProgramFolder, "TpuApplication.xml"))
-        {
-        }
 
         /// <summary>The shell on the controller, with the given configuration file.</summary>
         public TpuApplication(IRC5.Controller controller, string configPath)
@@ -160,12 +152,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             get { return Path.GetDirectoryName(typeof(TpuApplication).Assembly.Location); }
         }
 
-        /// <summary>The shell created last.</summary>
-        public static TpuApplication Current
-        {
-            get { return s_Current; }
-        }
-
         /// <summary>The window on top in the current shell (a screen or a child window), or null.</summary>
         public static TpuWindowBase ActiveChildScreen
         {
@@ -174,18 +160,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 TpuApplication app = s_Current;
                 return app == null ? null : app.ActiveWindow;
             }
-        }
-
-        /// <summary>The controller of the shell.</summary>
-        public IRC5.Controller Controller
-        {
-            get { return m_Controller; }
-        }
-
-        /// <summary>The configuration document.</summary>
-        public XmlDocument Configuration
-        {
-            get { return m_Configuration; }
         }
 
         public DataManager DataManager
@@ -199,46 +173,16 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             get { return m_Windows.Count == 0 ? null : m_Windows[m_Windows.Count - 1]; }
         }
 
-        /// <summary>The open windows, the screen first.</summary>
-        public IList<TpuWindowBase> Windows
-        {
-            get { return m_Windows.AsReadOnly(); }
-        }
-
         /// <summary>The popup on top, or null.</summary>
         public TpuPopupBase ActivePopup
         {
             get { return m_Popups.Count == 0 ? null : m_Popups[m_Popups.Count - 1]; }
         }
 
-        /// <summary>The open popups, the first shown first.</summary>
-        public IList<TpuPopupBase> Popups
-        {
-            get { return m_Popups.AsReadOnly(); }
-        }
-
         /// <summary>The text of the message line.</summary>
         public string MessageText
         {
             get { return m_MessageText; }
-        }
-
-        /// <summary>The kind of the message in the message line.</summary>
-        public enumIndicatorType MessageType
-        {
-            get { return m_MessageType; }
-        }
-
-        /// <summary>True while the waiting indicator is shown.</summary>
-        public bool IsWaiting
-        {
-            get { return m_Waiting; }
-        }
-
-        /// <summary>The shortcut bar control.</summary>
-        public TpuShortcutBarControl ShortcutBar
-        {
-            get { return m_ShortcutBar; }
         }
 
         #endregion
@@ -707,9 +651,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 BeginInvoke(new MethodInvoker(delegate { ShowMessage(text, type); }));
                 return;
             }
-            m_Waiting = false;
             m_MessageText = text ?? string.Empty;
-            m_MessageType = type;
             m_MessageLine.Text = m_MessageText;
             switch (type)
             {
@@ -736,9 +678,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 BeginInvoke(new MethodInvoker(delegate { ShowWaitingMessage(text); }));
                 return;
             }
-            m_Waiting = true;
             m_MessageText = GetString("Indicator." + text.ToString());
-            m_MessageType = enumIndicatorType.Info;
             m_MessageLine.Text = m_MessageText;
             m_MessageLine.ForeColor = Color.Navy;
             Cursor = Cursors.WaitCursor;
@@ -751,7 +691,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 BeginInvoke(new MethodInvoker(HideMessage));
                 return;
             }
-            m_Waiting = false;
             m_MessageText = string.Empty;
             m_MessageLine.Text = string.Empty;
             Cursor = Cursors.Default;

@@ -3,8 +3,8 @@ using System;
 namespace DRAVEVIO.Robotics.Paint.TPU
 {
     /// <summary>
-    /// Result of a pendant window or popup. A struct rather than an enum so that it converts both ways
-    /// to System.Windows.Forms.DialogResult and compares with it.
+    /// Result of a pendant window or popup. A struct rather than an enum so that it converts from
+    /// System.Windows.Forms.DialogResult and compares with it.
     /// </summary>
     public struct DialogResult : IEquatable<DialogResult>
     {
@@ -19,16 +19,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         public DialogResult(System.Windows.Forms.DialogResult value)
         {
             m_Value = value;
-        }
-
-        public System.Windows.Forms.DialogResult Value
-        {
-            get { return m_Value; }
-        }
-
-        public static implicit operator System.Windows.Forms.DialogResult(DialogResult result)
-        {
-            return result.m_Value;
         }
 
         public static implicit operator DialogResult(System.Windows.Forms.DialogResult result)
@@ -67,11 +57,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         public override int GetHashCode()
         {
             return (int)m_Value;
-        }
-
-        public override string ToString()
-        {
-            return m_Value.ToString();
         }
     }
 }

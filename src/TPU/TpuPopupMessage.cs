@@ -104,12 +104,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             get { return m_Text; }
         }
 
-        /// <summary>The buttons offered.</summary>
-        public Buttons Buttons
-        {
-            get { return m_Buttons; }
-        }
-
         /// <summary>The button pressed (None until one is pressed; Cancel when cancelled by key).</summary>
         public Buttons Result
         {

@@ -87,7 +87,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                     XmlNode node = App.GetMenuConfiguration(GetType().Name);
                     if (node != null)
                     {
-                        m_Menu.Load(node, TpuResources.Default);
+                        m_Menu.Load(node);
                     }
                 }
                 return m_Menu;

@@ -91,11 +91,5 @@ namespace DRAVEVIO.Robotics.Paint.Math
         {
             return "[" + m_Translation.ToString(1) + "," + m_Rotation.ToString(6) + "]";
         }
-
-        /// <summary>"[[x,y,z],[q1,q2,q3,q4]]" with the given number of decimals for both parts.</summary>
-        public string ToString(int decimals)
-        {
-            return "[" + m_Translation.ToString(decimals) + "," + m_Rotation.ToString(decimals) + "]";
-        }
     }
 }

@@ -125,11 +125,6 @@ namespace DRAVEVIO.Robotics.Paint.Math
             return new Vector(a.m_X * s, a.m_Y * s, a.m_Z * s);
         }
 
-        public static Vector operator *(double s, Vector a)
-        {
-            return new Vector(a.m_X * s, a.m_Y * s, a.m_Z * s);
-        }
-
         public static Vector operator /(Vector a, double s)
         {
             return new Vector(a.m_X / s, a.m_Y / s, a.m_Z / s);

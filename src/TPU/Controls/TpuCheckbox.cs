@@ -10,8 +10,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         public enum TextAlignment
         {
             MiddleLeft,
-            MiddleCenter,
-            MiddleRight
+            MiddleCenter
         }
 
         private bool _checked;
@@ -117,7 +116,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             {
                 format.LineAlignment = StringAlignment.Center;
                 format.Alignment = _textAlign == TextAlignment.MiddleLeft ? StringAlignment.Near
-                    : _textAlign == TextAlignment.MiddleCenter ? StringAlignment.Center : StringAlignment.Far;
+                    : StringAlignment.Center;
                 format.Trimming = StringTrimming.EllipsisCharacter;
                 g.DrawString(Text ?? string.Empty, Font, brush, textRect, format);
             }

@@ -77,13 +77,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 {
                     _owner.RequestRepaint();
                 }
-            }
-
-            public override string ToString()
-            {
-                return _text;
-            }
-        }
+            }        }
 
         /// <summary>Width and text alignment of one column.</summary>
         public class TpuGridColumnInfo

@@ -33,13 +33,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         public object Tag
         {
             get { return _tag; }
-        }
-
-        public override string ToString()
-        {
-            return _text;
-        }
-    }
+        }    }
 
     /// <summary>
     /// A list of items with small icons, laid out in columns (SmallIcon) or one per line (List).

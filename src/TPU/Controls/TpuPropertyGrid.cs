@@ -70,12 +70,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             TpuInvalidate();
         }
 
-        /// <summary>Selects item (it must be shown in the tree).</summary>
-        public void Select(ITpuPropertyItem item)
-        {
-            SetSelection(item, false);
-        }
-
         internal void ItemsChanged()
         {
             if (_items.Count == 0)

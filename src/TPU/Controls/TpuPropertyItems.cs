@@ -265,11 +265,5 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 return f.ToString(null, CultureInfo.InvariantCulture);
             }
             return value.ToString();
-        }
-
-        public override string ToString()
-        {
-            return _name + " := " + GetValue(this);
-        }
-    }
+        }    }
 }

@@ -130,17 +130,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.TpuShortcutBar
             return item;
         }
 
-        /// <summary>Removes all child items.</summary>
-        public void Clear()
-        {
-            lock (Root.m_Lock)
-            {
-                m_Items.Clear();
-                m_ActiveMenu = null;
-            }
-            Invalidate();
-        }
-
         /// <summary>
         /// The submenu whose items the bar shows (the root when none is open). Setting it opens that
         /// submenu (null or an item without children returns to the top).
@@ -238,10 +227,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.TpuShortcutBar
 
         /// <summary>
         /// Reads child items from a configuration element: each child element &lt;Shortcut ID="Edit.Copy"
-        /// Text="..." Toggle="true" Selected="true" Enabled="false"/&gt;, nested for submenus. Without a
-        /// Text attribute, the text is the string-table entry "Shortcut.&lt;ID&gt;".
+        /// Text="..." Toggle="true" Selected="true" Enabled="false"/&gt;, nested for submenus.
         /// </summary>
-        public void Load(XmlNode node, TpuResources resources)
+        public void Load(XmlNode node)
         {
             if (node == null)
             {
@@ -254,14 +242,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.TpuShortcutBar
                 {
                     continue;
                 }
-                string id = element.GetAttribute("ID");
-                string text = element.HasAttribute("Text") ? element.GetAttribute("Text") : null;
-                if (text == null)
-                {
-                    string key = "Shortcut." + id;
-                    text = resources != null && resources.Contains(key) ? resources.GetString(key) : LastPart(id);
-                }
-                TpuShortcut item = new TpuShortcut(id, text);
+                TpuShortcut item = new TpuShortcut(element.GetAttribute("ID"), element.GetAttribute("Text"));
                 item.m_Toggle = IsTrue(element, "Toggle");
                 item.m_Selected = IsTrue(element, "Selected");
                 if (element.HasAttribute("Enabled"))
@@ -273,24 +254,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.TpuShortcutBar
                     item.m_Visible = IsTrue(element, "Visible");
                 }
                 Add(item);
-                item.Load(element, resources);
+                item.Load(element);
             }
         }
 
         private static bool IsTrue(XmlElement element, string attribute)
         {
             return element.HasAttribute(attribute) && string.Equals(element.GetAttribute(attribute), "true", StringComparison.OrdinalIgnoreCase);
-        }
-
-        private static string LastPart(string id)
-        {
-            int dot = id.LastIndexOf('.');
-            return dot >= 0 ? id.Substring(dot + 1) : id;
-        }
-
-        public override string ToString()
-        {
-            return m_ID;
         }
     }
 }
