@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
+using DRAVEVIO.Robotics.Paint.Math;
 
 namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 {
@@ -233,30 +235,28 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     /// </summary>
     internal sealed class ExecutionEvaluator
     {
-        private static readonly Regex s_pose = new Regex(
-            @"^\s*\[\s*\[(?<pos>[^\[\]]*)\]\s*,\s*\[(?<rot>[^\[\]]*)\]", RegexOptions.Singleline );
-
         private readonly Func<string, string> _valueData;
-        private readonly Func<string, double[]> _poseData;
+        private readonly Func<string, Transformation> _poseData;
 
         /// <param name="valueData">The value text of a data, or null.</param>
-        /// <param name="poseData">The pose {x,y,z,q1,q2,q3,q4} of a robtarget data, or null.</param>
-        internal ExecutionEvaluator( Func<string, string> valueData, Func<string, double[]> poseData )
+        /// <param name="poseData">The pose of a robtarget data, or null.</param>
+        internal ExecutionEvaluator( Func<string, string> valueData, Func<string, Transformation> poseData )
         {
             _valueData = valueData;
             _poseData = poseData;
         }
 
-        /// <summary>The pose {x,y,z,q1,q2,q3,q4} of a robtarget value text "[[x,y,z],[q1,q2,q3,q4],...]", or null.</summary>
-        internal static double[] ParsePose( string valueText )
+        /// <summary>The pose of a robtarget value text "[[x,y,z],[q1,q2,q3,q4],...]", or null.</summary>
+        internal static Transformation ParsePose( string valueText )
         {
-            if ( string.IsNullOrEmpty( valueText ) ) return null;
-            Match match = s_pose.Match( valueText );
-            if ( !match.Success ) return null;
-            double[] pos = ParseNumbers( match.Groups[ "pos" ].Value );
-            double[] rot = ParseNumbers( match.Groups[ "rot" ].Value );
-            if ( pos == null || rot == null || pos.Length != 3 || rot.Length != 4 ) return null;
-            return new[] { pos[ 0 ], pos[ 1 ], pos[ 2 ], rot[ 0 ], rot[ 1 ], rot[ 2 ], rot[ 3 ] };
+            try
+            {
+                return MechanicalUnit.ToPose( RecordText.Parse( valueText ) as List<object> );
+            }
+            catch ( Exception )
+            {
+                return null;
+            }
         }
 
         /// <summary>A num literal as RAPID writes it.</summary>
@@ -265,19 +265,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             return double.TryParse( text.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out value );
         }
 
-        private static double[] ParseNumbers( string text )
-        {
-            string[] parts = text.Split( ',' );
-            double[] values = new double[ parts.Length ];
-            for ( int i = 0; i < parts.Length; i++ )
-            {
-                if ( !TryParseNumber( parts[ i ], out values[ i ] ) ) return null;
-            }
-            return values;
-        }
-
         /// <summary>The pose of a robtarget expression, or null when it can't be evaluated.</summary>
-        internal double[] EvaluatePose( string expression )
+        internal Transformation EvaluatePose( string expression )
         {
             string text = ( expression ?? string.Empty ).Trim();
             if ( text.Length == 0 ) return null;
@@ -291,44 +280,22 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 bool relTool = string.Equals( function, "RelTool", StringComparison.OrdinalIgnoreCase );
                 if ( ( offs || relTool ) && arguments.Count >= 4 )
                 {
-                    double[] pose = EvaluatePose( arguments[ 0 ] );
+                    Transformation pose = EvaluatePose( arguments[ 0 ] );
                     double? dx = EvaluateNumber( arguments[ 1 ] );
                     double? dy = EvaluateNumber( arguments[ 2 ] );
                     // RelTool's last argument may carry \Rx:= ... \Rz:=, which are not applied.
                     double? dz = EvaluateNumber( ExecutionStatement.SplitTopLevel( arguments[ 3 ], '\\' )[ 0 ] );
                     if ( pose == null || dx == null || dy == null || dz == null ) return null;
-                    double[] delta = { dx.Value, dy.Value, dz.Value };
+                    Vector delta = new Vector( dx.Value, dy.Value, dz.Value );
                     if ( relTool )
                     {
-                        delta = Rotate( pose[ 3 ], pose[ 4 ], pose[ 5 ], pose[ 6 ], delta );
+                        delta = pose.Rotation.Rotate( delta );
                     }
-                    double[] result = (double[])pose.Clone();
-                    result[ 0 ] += delta[ 0 ];
-                    result[ 1 ] += delta[ 1 ];
-                    result[ 2 ] += delta[ 2 ];
-                    return result;
+                    return new Transformation( pose.Translation + delta, pose.Rotation );
                 }
                 return null;
             }
             return _poseData( text );
-        }
-
-        /// <summary>Rotates a vector by the unit quaternion (q1 = w).</summary>
-        private static double[] Rotate( double w, double x, double y, double z, double[] v )
-        {
-            double norm = System.Math.Sqrt( w * w + x * x + y * y + z * z );
-            if ( norm < 1e-12 ) return v;
-            w /= norm; x /= norm; y /= norm; z /= norm;
-            // t = 2 * (u x v); v' = v + w * t + u x t
-            double tx = 2 * ( y * v[ 2 ] - z * v[ 1 ] );
-            double ty = 2 * ( z * v[ 0 ] - x * v[ 2 ] );
-            double tz = 2 * ( x * v[ 1 ] - y * v[ 0 ] );
-            return new[]
-            {
-                v[ 0 ] + w * tx + ( y * tz - z * ty ),
-                v[ 1 ] + w * ty + ( z * tx - x * tz ),
-                v[ 2 ] + w * tz + ( x * ty - y * tx )
-            };
         }
 
         /// <summary>The value of a num expression (+ - * / DIV MOD, parentheses, num data), or null.</summary>

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Threading;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
 using DRAVEVIO.Robotics.Paint.Math;
 
 namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
@@ -39,15 +40,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         private const int ExecMaxCallDepth = 64;
         private readonly EventQueue _execEvents = new EventQueue();
 
-        private static readonly Regex s_execRoutineHeader = new Regex(
-            @"^[ \t]*(?:(?:LOCAL|TASK)[ \t]+)?(?:PROC|TRAP|FUNC[ \t]+[A-Za-z_][A-Za-z0-9_]*)[ \t]+(?<name>[A-Za-z_][A-Za-z0-9_]*)",
-            RegexOptions.Multiline | RegexOptions.IgnoreCase );
-        private static readonly Regex s_execNoStepInHeader = new Regex(
-            @"^\s*MODULE\s+[A-Za-z_][A-Za-z0-9_]*\s*\([^)]*\bNOSTEPIN\b", RegexOptions.IgnoreCase | RegexOptions.Multiline );
-        private static readonly Regex s_execProcHeader = new Regex(
-            @"^[ \t]*(?:LOCAL[ \t]+)?PROC[ \t]+(?<name>[A-Za-z_][A-Za-z0-9_]*)",
-            RegexOptions.Multiline | RegexOptions.IgnoreCase );
-
         /// <summary>A routine on the call stack and the statement it is at.</summary>
         private sealed class ExecFrame
         {
@@ -83,10 +75,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// data; poses of robtarget data), in front of the declared values. They stay after the run.
         /// </summary>
         private readonly Dictionary<string, string> _execRuntimeValues = new Dictionary<string, string>( StringComparer.OrdinalIgnoreCase );
-        private readonly Dictionary<string, double[]> _execRuntimePoses = new Dictionary<string, double[]>( StringComparer.OrdinalIgnoreCase );
+        private readonly Dictionary<string, Transformation> _execRuntimePoses = new Dictionary<string, Transformation>( StringComparer.OrdinalIgnoreCase );
         /// <summary>The last known text of the modules the pointers are in (to follow edits).</summary>
-        private readonly Dictionary<Module, string[]> _execTextSnapshots = new Dictionary<Module, string[]>();
-        private readonly Queue<KeyValuePair<Module, string>> _execTextChanges = new Queue<KeyValuePair<Module, string>>();
+        private readonly Dictionary<Module, List<string>> _execTextSnapshots = new Dictionary<Module, List<string>>();
+        private readonly Queue<KeyValuePair<Module, List<string>>> _execTextChanges = new Queue<KeyValuePair<Module, List<string>>>();
         private bool _execProcessingTextChanges;
 
         #region public members
@@ -230,8 +222,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 lock ( _execSync )
                 {
                     if ( _execFrames.Count == 0 ) return false;
-                    Module module = ExecFindModule( _execFrames[ _execFrames.Count - 1 ].Module );
-                    return module != null && s_execNoStepInHeader.IsMatch( module.Text ?? string.Empty );
+                    Module module = GetModule( _execFrames[ _execFrames.Count - 1 ].Module );
+                    return module != null && module.IsNoStepIn();
                 }
             }
         }
@@ -242,22 +234,23 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             uint result = ExecutionFailure;
             ChangeExecPointers( () =>
             {
-                Module module = ExecFindModule( moduleName );
+                Module module = GetModule( moduleName );
                 if ( module != null && _execExecutionState != ExecutionState.Running )
                 {
-                    string routine = ExecRoutineAt( module, position );
-                    TextRange[] statements = routine == null ? null : module.GetStatementRanges( routine );
+                    RapidNode routine = module.NodeAt( position );
+                    while ( routine != null && routine.Kind != NodeKind.Routine ) routine = routine.Parent;
+                    TextRange[] statements = routine == null || routine.Name == null ? null : module.GetStatementRanges( routine.Name );
                     if ( statements != null && statements.Length > 0 )
                     {
                         TextRange range = statements[ ExecIndexOfStatement( statements, position ) ];
                         ExecFrame top = _execFrames.Count > 0 ? _execFrames[ _execFrames.Count - 1 ] : null;
-                        if ( top != null && ExecSameName( top.Module, module.Name ) && ExecSameName( top.Routine, routine ) )
+                        if ( top != null && SameText( top.Module, module.Name ) && SameText( top.Routine, routine.Name ) )
                         {
                             top.Range = range;
                         }
                         else
                         {
-                            _execFrames = new List<ExecFrame> { new ExecFrame( module.Name, routine, range ) };
+                            _execFrames = new List<ExecFrame> { new ExecFrame( module.Name, routine.Name, range ) };
                             LeaveExecServiceRoutine();
                         }
                         result = ExecutionSuccess;
@@ -271,8 +264,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         internal uint SetProgramPointerUrl( string url )
         {
             List<string> parts = new List<string>( ( url ?? string.Empty ).Split( new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries ) );
-            if ( parts.Count > 0 && ExecSameName( parts[ 0 ], "RAPID" ) ) parts.RemoveAt( 0 );
-            if ( parts.Count < 2 || parts.Count > 3 || !ExecSameName( parts[ 0 ], Name ) ) return ExecutionFailure;
+            if ( parts.Count > 0 && SameText( parts[ 0 ], "RAPID" ) ) parts.RemoveAt( 0 );
+            if ( parts.Count < 2 || parts.Count > 3 || !SameText( parts[ 0 ], Name ) ) return ExecutionFailure;
             string moduleName = parts.Count == 3 ? parts[ 1 ] : null;
             string routineName = parts[ parts.Count - 1 ];
 
@@ -280,11 +273,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             ChangeExecPointers( () =>
             {
                 ExecFrame frame = _execExecutionState == ExecutionState.Running ? null : FindExecRoutineFrame( routineName, moduleName );
-                if ( frame != null && ( moduleName == null || ExecSameName( frame.Module, moduleName ) ) )
+                if ( frame != null && ( moduleName == null || SameText( frame.Module, moduleName ) ) )
                 {
                     _execFrames = new List<ExecFrame> { frame };
                     LeaveExecServiceRoutine();
-                    if ( ExecSameName( routineName, "main" ) )
+                    if ( SameText( routineName, "main" ) )
                     {
                         ClearExecRuntimeValues();
                     }
@@ -472,7 +465,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         private bool ExecuteMove( ExecutionStatement statement )
         {
-            double[] pose = ExecEvaluator.EvaluatePose( statement.MoveTarget );
+            Transformation pose = ExecEvaluator.EvaluatePose( statement.MoveTarget );
             if ( pose == null )
             {
                 // An undeclared target is an execution error. A joint target (MoveAbsJ) or an
@@ -486,7 +479,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             global::DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion.MechanicalUnit unit = null;
             foreach ( var candidate in Rapid.Controller.Motion.MechanicalUnits )
             {
-                if ( candidate != null && ExecSameName( candidate.Task, Name ) )
+                if ( candidate != null && SameText( candidate.Task, Name ) )
                 {
                     unit = candidate;
                     break;
@@ -495,10 +488,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             if ( unit == null ) return true;
             try
             {
-                Transformation target = new Transformation(
-                    new Vector( pose[ 0 ], pose[ 1 ], pose[ 2 ] ),
-                    new Rotation( pose[ 3 ], pose[ 4 ], pose[ 5 ], pose[ 6 ] ) );
-                unit.MoveTo( target, statement.MoveTool, statement.MoveWorkObject );
+                unit.MoveTo( pose, statement.MoveTool, statement.MoveWorkObject );
                 return true;
             }
             catch ( Exception e )
@@ -528,7 +518,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 }
                 return;
             }
-            double[] pose = ExecEvaluator.EvaluatePose( statement.Value );
+            Transformation pose = ExecEvaluator.EvaluatePose( statement.Value );
             if ( pose != null )
             {
                 _execRuntimePoses[ statement.Name ] = pose;
@@ -542,33 +532,19 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         private bool ExecWritePersistent( string dataName, string valueText )
         {
-            if ( !Regex.IsMatch( dataName, @"^[A-Za-z_][A-Za-z0-9_]*$" ) ) return false;
-            Regex declaration = new Regex(
-                @"^[ \t]*(?:(?:LOCAL|TASK)[ \t]+)?PERS[ \t]+[A-Za-z_][A-Za-z0-9_]*[ \t]+" + dataName + @"[ \t]*(?::=|;)",
-                RegexOptions.Multiline | RegexOptions.IgnoreCase );
-            List<Module> modules = ExecModules();
-            Module current = _execFrames.Count > 0 ? ExecFindModule( _execFrames[ _execFrames.Count - 1 ].Module ) : null;
-            if ( current != null )
+            Module module;
+            RapidNode declaration;
+            Module current = _execFrames.Count > 0 ? GetModule( _execFrames[ _execFrames.Count - 1 ].Module ) : null;
+            if ( !FindData( dataName, current, TextPosition.Empty, out module, out declaration ) || declaration.Keyword != "PERS" ) return false;
+            try
             {
-                modules.Remove( current );
-                modules.Insert( 0, current );
+                return module.SetDataValue( dataName, valueText ) == ExecutionSuccess;
             }
-            foreach ( Module module in modules )
+            catch ( Exception e )
             {
-                if ( module != null && declaration.IsMatch( module.Text ?? string.Empty ) )
-                {
-                    try
-                    {
-                        return module.SetDataValue( dataName, valueText ) == ExecutionSuccess;
-                    }
-                    catch ( Exception e )
-                    {
-                        System.Diagnostics.Debug.WriteLine( "RAPID execution: writing " + dataName + " failed: " + e.Message );
-                        return false;
-                    }
-                }
+                System.Diagnostics.Debug.WriteLine( "RAPID execution: writing " + dataName + " failed: " + e.Message );
+                return false;
             }
-            return false;
         }
 
         private ExecutionEvaluator ExecEvaluator
@@ -600,9 +576,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             }
         }
 
-        private double[] ExecPoseData( string name )
+        private Transformation ExecPoseData( string name )
         {
-            double[] pose;
+            Transformation pose;
             if ( _execRuntimePoses.TryGetValue( name, out pose ) ) return pose;
             return ExecutionEvaluator.ParsePose( GetDataValue( name ) );
         }
@@ -700,7 +676,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             statements = null;
             index = -1;
-            module = ExecFindModule( frame.Module );
+            module = GetModule( frame.Module );
             if ( module == null ) return false;
             statements = module.GetStatementRanges( frame.Routine );
             if ( statements == null || statements.Length == 0 ) return false;
@@ -714,135 +690,35 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             for ( int i = 0; i < statements.Length; i++ )
             {
-                if ( ExecCompare( statements[ i ].Start, position ) == 0 ) return i;
+                if ( statements[ i ].Start.CompareTo( position ) == 0 ) return i;
             }
             for ( int i = 0; i < statements.Length; i++ )
             {
-                if ( ExecCompare( statements[ i ].Start, position ) <= 0 && ExecCompare( position, statements[ i ].End ) <= 0 ) return i;
+                if ( statements[ i ].Contains( position ) ) return i;
             }
             for ( int i = 0; i < statements.Length; i++ )
             {
-                if ( ExecCompare( statements[ i ].Start, position ) > 0 ) return i;
+                if ( statements[ i ].Start.CompareTo( position ) > 0 ) return i;
             }
             return statements.Length - 1;
         }
 
-        private static int ExecCompare( TextPosition a, TextPosition b )
-        {
-            if ( a.Line != b.Line ) return a.Line < b.Line ? -1 : 1;
-            if ( a.Column != b.Column ) return a.Column < b.Column ? -1 : 1;
-            return 0;
-        }
-
-        private static bool ExecSameName( string a, string b )
-        {
-            return string.Equals( a, b, StringComparison.OrdinalIgnoreCase );
-        }
-
-        private List<Module> ExecModules()
-        {
-            for ( int attempt = 0; attempt < 3; attempt++ )
-            {
-                try
-                {
-                    IList<Module> modules = ModuleList;
-                    return modules == null ? new List<Module>() : new List<Module>( modules );
-                }
-                catch ( InvalidOperationException )
-                {
-                    // the list changed while it was copied
-                }
-            }
-            return new List<Module>();
-        }
-
-        private Module ExecFindModule( string moduleName )
-        {
-            if ( string.IsNullOrEmpty( moduleName ) ) return null;
-            foreach ( Module module in ExecModules() )
-            {
-                if ( module != null && ExecSameName( module.Name, moduleName ) ) return module;
-            }
-            return null;
-        }
-
-        /// <summary>The routine (PROC, FUNC, TRAP) of the module whose range holds the position, or null.</summary>
-        private static string ExecRoutineAt( Module module, TextPosition position )
-        {
-            foreach ( string routine in ExecRoutineNames( module, s_execRoutineHeader ) )
-            {
-                TextRange range = module.GetRoutineRange( routine );
-                if ( ExecCompare( range.Start, position ) <= 0 && ExecCompare( position, range.End ) <= 0 ) return routine;
-            }
-            return null;
-        }
-
-        private static List<string> ExecRoutineNames( Module module, Regex header )
-        {
-            List<string> names = new List<string>();
-            string text = module.Text ?? string.Empty;
-            foreach ( Match match in header.Matches( text ) )
-            {
-                names.Add( match.Groups[ "name" ].Value );
-            }
-            return names;
-        }
-
-        private ExecFrame FindExecRoutineFrame( string routineName, string moduleName )
-        {
-            return FindExecRoutineFrame( routineName, moduleName, false );
-        }
-
         /// <summary>
-        /// A frame at the first statement of the routine; the named module is searched first (or
-        /// only, when procedureOnly is false and a module is named). Null when there is no such
-        /// routine with statements.
+        /// A frame at the first statement of the routine as Task.FindRoutine finds it from the named
+        /// module (a PROC when procedureOnly). Null when there is no such routine with statements.
         /// </summary>
-        private ExecFrame FindExecRoutineFrame( string routineName, string moduleName, bool procedureOnly )
+        private ExecFrame FindExecRoutineFrame( string routineName, string moduleName, bool procedureOnly = false )
         {
-            if ( string.IsNullOrEmpty( routineName ) ) return null;
-            List<Module> modules = ExecModules();
-            if ( moduleName != null )
-            {
-                Module named = ExecFindModule( moduleName );
-                modules.Remove( named );
-                if ( named != null ) modules.Insert( 0, named );
-                if ( !procedureOnly ) modules = named == null ? new List<Module>() : new List<Module> { named };
-            }
-            foreach ( Module module in modules )
-            {
-                if ( module == null ) continue;
-                foreach ( string name in ExecRoutineNames( module, procedureOnly ? s_execProcHeader : s_execRoutineHeader ) )
-                {
-                    if ( !ExecSameName( name, routineName ) ) continue;
-                    TextRange[] statements = module.GetStatementRanges( name );
-                    if ( statements != null && statements.Length > 0 )
-                    {
-                        return new ExecFrame( module.Name, name, statements[ 0 ] );
-                    }
-                    if ( procedureOnly && statements != null )
-                    {
-                        // an empty procedure: the call has no effect
-                        return null;
-                    }
-                }
-            }
-            return null;
+            Module module;
+            RapidNode routine;
+            if ( !FindRoutine( routineName, GetModule( moduleName ), out module, out routine ) || procedureOnly && routine.Keyword != "PROC" ) return null;
+            TextRange[] statements = module.GetStatementRanges( routine.Name );
+            return statements.Length > 0 ? new ExecFrame( module.Name, routine.Name, statements[ 0 ] ) : null;
         }
 
         private ExecFrame FindExecMainFrame()
         {
             return FindExecRoutineFrame( "main", null );
-        }
-
-        private static string[] ExecSplitLines( string text )
-        {
-            string[] lines = ( text ?? string.Empty ).Split( '\n' );
-            for ( int i = 0; i < lines.Length; i++ )
-            {
-                lines[ i ] = lines[ i ].TrimEnd( '\r' );
-            }
-            return lines;
         }
 
         #endregion
@@ -889,10 +765,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             if ( _execMotionFrame != null ) frames.Add( _execMotionFrame );
             foreach ( ExecFrame frame in frames )
             {
-                Module module = ExecFindModule( frame.Module );
+                Module module = GetModule( frame.Module );
                 if ( module != null && !_execTextSnapshots.ContainsKey( module ) )
                 {
-                    _execTextSnapshots[ module ] = ExecSplitLines( module.Text );
+                    _execTextSnapshots[ module ] = module.Lines;
                     module.TextChanged += Module_TextChangedForExecution;
                 }
             }
@@ -920,10 +796,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         private void Module_TextChangedForExecution( Module sender, ulong changeCount )
         {
-            string text = sender.Text;
+            List<string> lines = sender.Lines;
             lock ( _execTextChanges )
             {
-                _execTextChanges.Enqueue( new KeyValuePair<Module, string>( sender, text ) );
+                _execTextChanges.Enqueue( new KeyValuePair<Module, List<string>>( sender, lines ) );
                 if ( _execProcessingTextChanges ) return;
                 _execProcessingTextChanges = true;
             }
@@ -934,7 +810,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             while ( true )
             {
-                KeyValuePair<Module, string> change;
+                KeyValuePair<Module, List<string>> change;
                 lock ( _execTextChanges )
                 {
                     if ( _execTextChanges.Count == 0 )
@@ -946,22 +822,22 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 }
                 ChangeExecPointers( () =>
                 {
-                    ApplyExecTextChange( change.Key, ExecSplitLines( change.Value ) );
+                    ApplyExecTextChange( change.Key, change.Value );
                 } );
             }
         }
 
-        private void ApplyExecTextChange( Module module, string[] now )
+        private void ApplyExecTextChange( Module module, List<string> now )
         {
-            string[] old;
+            List<string> old;
             if ( !_execTextSnapshots.TryGetValue( module, out old ) ) return;
             _execTextSnapshots[ module ] = now;
             int prefix = 0;
-            while ( prefix < old.Length && prefix < now.Length && old[ prefix ] == now[ prefix ] ) prefix++;
+            while ( prefix < old.Count && prefix < now.Count && old[ prefix ] == now[ prefix ] ) prefix++;
             int suffix = 0;
-            while ( suffix < old.Length - prefix && suffix < now.Length - prefix &&
-                old[ old.Length - 1 - suffix ] == now[ now.Length - 1 - suffix ] ) suffix++;
-            int delta = now.Length - old.Length;
+            while ( suffix < old.Count - prefix && suffix < now.Count - prefix &&
+                old[ old.Count - 1 - suffix ] == now[ now.Count - 1 - suffix ] ) suffix++;
+            int delta = now.Count - old.Count;
             if ( delta != 0 )
             {
                 List<ExecFrame> frames = new List<ExecFrame>( _execFrames );
@@ -969,9 +845,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 if ( _execMotionFrame != null ) frames.Add( _execMotionFrame );
                 foreach ( ExecFrame frame in frames )
                 {
-                    if ( !ExecSameName( frame.Module, module.Name ) ) continue;
+                    if ( !SameText( frame.Module, module.Name ) ) continue;
                     int line = frame.Range.Start.Line - 1;
-                    if ( line >= prefix && line >= old.Length - suffix )
+                    if ( line >= prefix && line >= old.Count - suffix )
                     {
                         frame.Range = new TextRange(
                             frame.Range.Start.Line + delta, frame.Range.Start.Column,
