@@ -7,20 +7,27 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 {
     /// <summary>
     /// Raises posted events one after another, in the order they were posted, on a pool thread,
-    /// each some time after the call that posted it has returned, as they come over a controller's link.
+    /// each at the soonest the given delay after the call that posted it.
     /// </summary>
     internal sealed class EventQueue
     {
-        private const int LinkDelayMilliseconds = 20;
+        /// <summary>How long a controller's events take to come over its link.</summary>
+        internal const int LinkDelayMilliseconds = 20;
 
         private readonly Queue<KeyValuePair<DateTime, Action>> _pending = new Queue<KeyValuePair<DateTime, Action>>();
+        private readonly int _delayMilliseconds;
         private bool _raising;
+
+        internal EventQueue(int delayMilliseconds)
+        {
+            _delayMilliseconds = delayMilliseconds;
+        }
 
         internal void Post(Action raise)
         {
             lock (_pending)
             {
-                _pending.Enqueue(new KeyValuePair<DateTime, Action>(DateTime.UtcNow.AddMilliseconds(LinkDelayMilliseconds), raise));
+                _pending.Enqueue(new KeyValuePair<DateTime, Action>(DateTime.UtcNow.AddMilliseconds(_delayMilliseconds), raise));
                 if (_raising)
                 {
                     return;

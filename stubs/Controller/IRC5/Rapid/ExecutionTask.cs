@@ -38,7 +38,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         internal const uint ExecutionSuccess = 0x48000;
         internal const uint ExecutionFailure = 0xC004FFFE;
         private const int ExecMaxCallDepth = 64;
-        private readonly EventQueue _execEvents = new EventQueue();
+        private readonly EventQueue _execEvents = new EventQueue( EventQueue.LinkDelayMilliseconds );
 
         /// <summary>A routine on the call stack and the statement it is at.</summary>
         private sealed class ExecFrame
@@ -78,8 +78,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         private readonly Dictionary<string, Transformation> _execRuntimePoses = new Dictionary<string, Transformation>( StringComparer.OrdinalIgnoreCase );
         /// <summary>The last known text of the modules the pointers are in (to follow edits).</summary>
         private readonly Dictionary<Module, List<string>> _execTextSnapshots = new Dictionary<Module, List<string>>();
-        private readonly Queue<KeyValuePair<Module, List<string>>> _execTextChanges = new Queue<KeyValuePair<Module, List<string>>>();
-        private bool _execProcessingTextChanges;
+        private readonly EventQueue _execTextChanges = new EventQueue( 0 );
 
         #region public members
 
@@ -797,34 +796,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         private void Module_TextChangedForExecution( Module sender, ulong changeCount )
         {
             List<string> lines = sender.Lines;
-            lock ( _execTextChanges )
-            {
-                _execTextChanges.Enqueue( new KeyValuePair<Module, List<string>>( sender, lines ) );
-                if ( _execProcessingTextChanges ) return;
-                _execProcessingTextChanges = true;
-            }
-            ThreadPool.QueueUserWorkItem( ProcessExecTextChanges );
-        }
-
-        private void ProcessExecTextChanges( object state )
-        {
-            while ( true )
-            {
-                KeyValuePair<Module, List<string>> change;
-                lock ( _execTextChanges )
-                {
-                    if ( _execTextChanges.Count == 0 )
-                    {
-                        _execProcessingTextChanges = false;
-                        return;
-                    }
-                    change = _execTextChanges.Dequeue();
-                }
-                ChangeExecPointers( () =>
-                {
-                    ApplyExecTextChange( change.Key, change.Value );
-                } );
-            }
+            _execTextChanges.Post( () => ChangeExecPointers( () => ApplyExecTextChange( sender, lines ) ) );
         }
 
         private void ApplyExecTextChange( Module module, List<string> now )

@@ -23,7 +23,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         private RI.Module _robSymbol;
 
         // Text change events are raised in order on a pool thread, as a controller sends them.
-        private readonly EventQueue _events = new EventQueue();
+        private readonly EventQueue _events = new EventQueue(EventQueue.LinkDelayMilliseconds);
 
         internal Module(Task task, string text, string filePath)
             : base(task.Rapid.Controller)
