@@ -88,18 +88,6 @@ namespace DRAVEVIO.Robotics.Paint.IO.FileServices
             return (uint)RobReturnCodes.Ok;
         }
 
-        /// <summary>Creates a directory (and its parents). Returns Ok, or InvalidArgument outside HOME.</summary>
-        public uint CreateDirectory(string path)
-        {
-            string local = ToLocal(path);
-            if (local == null)
-            {
-                return (uint)RobReturnCodes.InvalidArgument;
-            }
-            Directory.CreateDirectory(local);
-            return (uint)RobReturnCodes.Ok;
-        }
-
         /// <summary>
         /// The local path of a controller path ('/' separators, no trailing '/'), or null when the
         /// path is empty or lies outside HOME.
@@ -140,8 +128,6 @@ namespace DRAVEVIO.Robotics.Paint.IO.FileServices
         {
             Name = info.Name;
             FullPath = info.FullName.Replace('\\', '/');
-            Size = info.Length;
-            LastWriteTime = info.LastWriteTime;
         }
 
         /// <summary>The file name with its extension.</summary>
@@ -149,18 +135,6 @@ namespace DRAVEVIO.Robotics.Paint.IO.FileServices
 
         /// <summary>The full path of the file ('/' separators).</summary>
         public string FullPath { get; private set; }
-
-        /// <summary>The size in bytes.</summary>
-        public long Size { get; private set; }
-
-        /// <summary>The time of the last write.</summary>
-        public DateTime LastWriteTime { get; private set; }
-
-        /// <summary>The file name.</summary>
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     /// <summary>A directory of the controller's file system.</summary>
@@ -177,11 +151,5 @@ namespace DRAVEVIO.Robotics.Paint.IO.FileServices
 
         /// <summary>The full path of the directory ('/' separators).</summary>
         public string FullPath { get; private set; }
-
-        /// <summary>The directory name.</summary>
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 }

@@ -10,8 +10,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
     [Flags]
     public enum ControllerState
     {
-        /// <summary>Starting up.</summary>
-        Init = 0x01,
         /// <summary>Running, motors off.</summary>
         MotorsOff = 0x02,
         /// <summary>Running, motors on.</summary>
@@ -42,8 +40,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
         Auto,
         /// <summary>Manual mode, reduced speed.</summary>
         Manual,
-        /// <summary>Manual mode, full speed.</summary>
-        ManualFullSpeed,
     }
 
     /// <summary>Write access (mastership) held by the pendant.</summary>

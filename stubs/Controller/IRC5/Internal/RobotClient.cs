@@ -50,12 +50,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal
         /// <summary>The channel to the controller.</summary>
         public RobotCommunicationProtocol RCP { get; private set; }
 
-        /// <summary>The controller this client talks to.</summary>
-        internal IRC5.Controller RobotController
-        {
-            get { return RCP.Controller; }
-        }
-
         /// <summary>The client's URL on the controller, e.g. "/RAPID/T_ROB1/MainModule".</summary>
         public abstract string Url { get; }
     }

@@ -1,33 +1,20 @@
 // Part of the stand-in for the robot controller (a device): in memory, for the pendant screens.
-using System;
-using System.Collections.Generic;
-
 namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Paint
 {
     /// <summary>
-    /// The paint system: one paint mechanical unit per robot, each with its applicators, and
-    /// the colour (material) change unit.
+    /// The paint system: the paint mechanical unit of the robot, with its applicator, and the
+    /// colour (material) change unit.
     /// </summary>
     public class PaintController
     {
-        private readonly List<PaintMechanicalUnit> _units = new List<PaintMechanicalUnit>();
-
         internal PaintController(IRC5.Controller controller)
         {
             Controller = controller;
-            PaintMechanicalUnit robot = new PaintMechanicalUnit(this, "ROB_1", new string[] { "Gun1" });
-            _units.Add(robot);
-            ActiveMechanicalUnit = robot;
-            ActiveMaterialChange = new MaterialChange("CCV1");
+            ActiveMechanicalUnit = new PaintMechanicalUnit(this);
+            ActiveMaterialChange = new MaterialChange();
         }
 
         internal IRC5.Controller Controller { get; private set; }
-
-        /// <summary>All paint mechanical units.</summary>
-        public PaintMechanicalUnit[] MechanicalUnits
-        {
-            get { return _units.ToArray(); }
-        }
 
         /// <summary>The paint mechanical unit being worked with (the robot ROB_1).</summary>
         public PaintMechanicalUnit ActiveMechanicalUnit { get; private set; }
@@ -36,23 +23,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Paint
         public MaterialChange ActiveMaterialChange { get; private set; }
     }
 
-    /// <summary>A robot seen by the paint system: its applicators.</summary>
+    /// <summary>A robot seen by the paint system: its applicator.</summary>
     public class PaintMechanicalUnit
     {
-        private readonly List<Applicator> _applicators = new List<Applicator>();
-
-        internal PaintMechanicalUnit(PaintController paint, string name, string[] applicators)
+        internal PaintMechanicalUnit(PaintController paint)
         {
-            Name = name;
-            foreach (string applicator in applicators)
-            {
-                _applicators.Add(new Applicator(paint, applicator));
-            }
-            ActiveApplicator = _applicators.Count > 0 ? _applicators[0] : null;
+            ActiveApplicator = new Applicator(paint);
         }
-
-        /// <summary>The name of the mechanical unit, e.g. "ROB_1".</summary>
-        public string Name { get; private set; }
 
         /// <summary>The applicator in use.</summary>
         public Applicator ActiveApplicator { get; private set; }
@@ -68,14 +45,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Paint
         private readonly PaintController _paint;
         private bool _enabled;
 
-        internal Applicator(PaintController paint, string name)
+        internal Applicator(PaintController paint)
         {
             _paint = paint;
-            Name = name;
         }
-
-        /// <summary>The applicator's name, e.g. "Gun1".</summary>
-        public string Name { get; private set; }
 
         /// <summary>True if the applicator paints.</summary>
         public bool Enabled
@@ -128,12 +101,5 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Paint
     /// <summary>A colour (material) change unit.</summary>
     public class MaterialChange
     {
-        internal MaterialChange(string name)
-        {
-            Name = name;
-        }
-
-        /// <summary>The unit's name, e.g. "CCV1".</summary>
-        public string Name { get; private set; }
     }
 }

@@ -12,7 +12,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         internal string Kind;
         internal string Module;
         internal string Url;
-        internal bool Local;
         internal List<Parameter> Parameters;
     }
 
@@ -136,15 +135,15 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             Dictionary<string, bool> seen = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
             foreach (DataTypeDefinition definition in RapidDefinitions.Instance.DataTypes)
             {
-                types.Add(new RapidDataType(definition.Name, definition.Url, definition.Kind.ToString(), definition.AliasOf));
+                types.Add(new RapidDataType(definition.Name));
                 seen[definition.Name] = true;
             }
-            foreach (KeyValuePair<string, string> record in DefGetUserRecordTypes())
+            foreach (string record in DefGetUserRecordTypes())
             {
-                if (!seen.ContainsKey(record.Key))
+                if (!seen.ContainsKey(record))
                 {
-                    types.Add(new RapidDataType(record.Key, "RAPID/" + Name + "/" + record.Value + "/" + record.Key, "Record", null));
-                    seen[record.Key] = true;
+                    types.Add(new RapidDataType(record));
+                    seen[record] = true;
                 }
             }
             types.Sort(delegate(RapidDataType a, RapidDataType b)
@@ -154,10 +153,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             return types;
         }
 
-        /// <summary>The RECORD types declared in the task's modules: name and module.</summary>
-        private List<KeyValuePair<string, string>> DefGetUserRecordTypes()
+        /// <summary>The names of the RECORD types declared in the task's modules.</summary>
+        private List<string> DefGetUserRecordTypes()
         {
-            List<KeyValuePair<string, string>> records = new List<KeyValuePair<string, string>>();
+            List<string> records = new List<string>();
             foreach (Module module in DefGetModules())
             {
                 List<RapidToken> tokens = module.Parse.Tokens;
@@ -165,7 +164,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 {
                     if (tokens[i].Kind == TokenKind.Identifier && tokens[i].Is("RECORD"))
                     {
-                        records.Add(new KeyValuePair<string, string>(tokens[i + 1].Text, module.Name));
+                        records.Add(tokens[i + 1].Text);
                     }
                 }
             }
@@ -263,7 +262,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     routine.Kind = node.Keyword;
                     routine.Module = module.Name;
                     routine.Url = module.Url + "/" + node.Name;
-                    routine.Local = node.Local;
                     routine.Parameters = module.ParametersOf(node);
                     routines.Add(routine);
                 }

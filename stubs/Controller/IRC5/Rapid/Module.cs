@@ -420,24 +420,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             }
         }
 
-        /// <summary>
-        /// Inserts text before the range's start (InsertPreviousLine / ROB_REPLACE_MODE_INSERT_PRE), after
-        /// its end (InsertNextLine) or in its place (Replace).
-        /// </summary>
+        /// <summary>Inserts text before the range's start (the caller passes ROB_REPLACE_MODE_INSERT_PRE).</summary>
         public uint Insert(RobReplaceMode mode, TextRange range, string text, RobQueryMode queryMode, out ulong changeCount)
         {
-            switch (mode)
-            {
-                case RobReplaceMode.Replace:
-                    return Replace(range, text, queryMode, out changeCount);
-                case RobReplaceMode.InsertNextLine:
-                {
-                    TextPosition at = new TextPosition(range.End.Line, range.End.Column + 1);
-                    return Replace(new TextRange(at, range.End), text, queryMode, out changeCount);
-                }
-                default:
-                    return Replace(new TextRange(range.Start, new TextPosition(range.Start.Line, range.Start.Column - 1)), text, queryMode, out changeCount);
-            }
+            return Replace(new TextRange(range.Start, new TextPosition(range.Start.Line, range.Start.Column - 1)), text, queryMode, out changeCount);
         }
 
         /// <summary>The position just after the statement (or declaration) that holds the position, else the end of its line.</summary>
@@ -659,11 +645,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         public int CompareTo(object obj)
         {
             return CompareTo(obj as Module);
-        }
-
-        public override string ToString()
-        {
-            return Name;
         }
     }
 }

@@ -244,7 +244,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     }
                     break;
             }
-            return new RobObject(Name, type, node.Range, dataType, expType, node.ListNumber, node.ListLength, node.Name);
+            return new RobObject(Name, type, node.Range, dataType, expType, node.ListNumber, node.ListLength);
         }
 
         /// <summary>The data type a value must have where it stands: the declared type, the record component's or the parameter's.</summary>
@@ -360,7 +360,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         internal List<Parameter> ParametersOf(RapidNode routine)
         {
             List<Parameter> list = new List<Parameter>();
-            string url = Url + "/" + routine.Name;
             int parNum = 0;
             foreach (RapidNode c in routine.Children)
             {
@@ -392,7 +391,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     string name = w[w.Count - 1];
                     string type = w.Count >= 2 ? w[w.Count - 2] : "switch";
                     string access = w.Count >= 3 ? w[0] : null;
-                    list.Add(new Parameter(url, name, type, parNum, alt, !optional,
+                    list.Add(new Parameter(name, type, parNum, alt, !optional,
                         Parameter.ParseMode(access), text.Contains("{"), null, false));
                 }
             }
@@ -438,7 +437,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             {
                 if (c.Kind == NodeKind.Routine && c.Range.Contains(pos))
                 {
-                    return new Procedure(c.Name, Url + "/" + c.Name, c.Keyword, c.Range);
+                    return new Procedure(c.Name, Url + "/" + c.Name);
                 }
             }
             return null;

@@ -12,25 +12,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     public enum RobPickListType
     {
         ROB_PICK_LIST_NONE = 0,
-        ROB_PICK_LIST_COMMON = 1,
-        ROB_PICK_LIST_PROG_FLOW = 2,
-        ROB_PICK_LIST_VARIOUS = 3,
-        ROB_PICK_LIST_MOTION_SETTINGS = 4,
-        ROB_PICK_LIST_MOTION = 5,
-        ROB_PICK_LIST_IO = 6,
-        ROB_PICK_LIST_COMMUNICATE = 7,
-        ROB_PICK_LIST_MATH = 8,
-        ROB_PICK_LIST_PROCEDURES = 9,
-        ROB_PICK_LIST_USER_1 = 10,
-        ROB_PICK_LIST_USER_2 = 11,
-        ROB_PICK_LIST_USER_3 = 12,
-        ROB_PICK_LIST_USER_4 = 13,
-        ROB_PICK_LIST_USER_5 = 14,
-        ROB_PICK_LIST_USER_6 = 15,
-        ROB_PICK_LIST_USER_7 = 16,
-        ROB_PICK_LIST_USER_8 = 17,
-        ROB_PICK_LIST_USER_9 = 18,
-        ROB_PICK_LIST_USER_10 = 19,
         ROB_PICK_LIST_ALL = 20
     }
 
@@ -56,11 +37,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
         /// <summary>The entries in the order shown.</summary>
         public PickListEntry[] Instructions { get; private set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     /// <summary>
@@ -84,10 +60,5 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
         /// <summary>True for a keyword statement, false for an instruction.</summary>
         public bool Keyword { get; private set; }
-
-        public override string ToString()
-        {
-            return PickListName;
-        }
     }
 }

@@ -111,7 +111,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// <summary>Inserts after the statement at the position.</summary>
         InsertNextLine = 2,
         InsAfter = 2,
-        ROB_REPLACE_MODE_INSERT_POST = 2,
         OverWrite = 2,
     }
 
@@ -164,9 +163,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         Module = 128,
         Record = 256,
         Atomic = 512,
-        Alias = 1024,
-        Task = 2048,
-        Any = 4095,
     }
 
     /// <summary>Status of Module.GetText.</summary>

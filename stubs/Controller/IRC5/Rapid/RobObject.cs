@@ -11,7 +11,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     public class RobObject
     {
         internal RobObject(string moduleName, RobObjectType objectType, TextRange textRange, string dataType,
-            RobExpType expType, int listNumber, int listLength, string name)
+            RobExpType expType, int listNumber, int listLength)
         {
             ModuleName = moduleName ?? string.Empty;
             ObjectType = objectType;
@@ -20,7 +20,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             ExpType = expType;
             ListNumber = listNumber;
             ListLength = listLength;
-            Name = name ?? string.Empty;
         }
 
         /// <summary>The module the object is in.</summary>
@@ -42,9 +41,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// <summary>Length of its list.</summary>
         public int ListLength { get; private set; }
 
-        /// <summary>The declared, called or referenced name, if any.</summary>
-        public string Name { get; private set; }
-
         public override bool Equals(object obj)
         {
             RobObject other = obj as RobObject;
@@ -55,11 +51,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         public override int GetHashCode()
         {
             return TextRange.GetHashCode() ^ (int)ObjectType;
-        }
-
-        public override string ToString()
-        {
-            return ObjectType + " " + TextRange;
         }
     }
 
@@ -86,28 +77,16 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     /// <summary>A routine of a module (PROC, FUNC or TRAP).</summary>
     public class Procedure
     {
-        internal Procedure(string name, string url, string kind, TextRange textRange)
+        internal Procedure(string name, string url)
         {
             Name = name;
             Url = url;
-            Kind = kind;
-            TextRange = textRange;
         }
 
         public string Name { get; private set; }
 
         /// <summary>"/RAPID/T_ROB1/MainModule/main".</summary>
         public string Url { get; private set; }
-
-        /// <summary>"PROC", "FUNC" or "TRAP".</summary>
-        public string Kind { get; private set; }
-
-        public TextRange TextRange { get; private set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     /// <summary>A syntax error of a module, with its position.</summary>
@@ -137,11 +116,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     /// <summary>A data object found by a symbol search.</summary>
     public class Symbol : IComparable<Symbol>, IComparable
     {
-        internal Symbol(string name, SymbolType symbolType, string dataType, string url, string moduleName)
+        internal Symbol(string name, SymbolType symbolType, string url, string moduleName)
         {
             Name = name;
             SymbolType = symbolType;
-            DataType = dataType;
             Url = url;
             ModuleName = moduleName;
         }
@@ -150,8 +128,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
         /// <summary>CONST, VAR or PERS.</summary>
         public SymbolType SymbolType { get; private set; }
-
-        public string DataType { get; private set; }
 
         public string Url { get; private set; }
 
@@ -166,26 +142,17 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             return CompareTo(obj as Symbol);
         }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     /// <summary>Where a data object is declared.</summary>
     public class SymbolDecl
     {
-        internal SymbolDecl(TextRange decl, TextRange value)
+        internal SymbolDecl(TextRange decl)
         {
             Decl = decl;
-            Value = value;
         }
 
         /// <summary>The whole declaration (1-based; line 0 when unknown).</summary>
         public TextRange Decl { get; private set; }
-
-        /// <summary>The declaration's initial value (Default when it has none).</summary>
-        public TextRange Value { get; private set; }
     }
 }

@@ -1,6 +1,4 @@
 // Part of the stand-in for the robot controller (a device): one argument of a routine call in the program text.
-using System;
-
 namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 {
     /// <summary>
@@ -12,14 +10,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     /// </summary>
     public class RoutineArgument
     {
-        internal RoutineArgument(TextRange textRange, int parNo, int altNo, string dataType, string name, string text)
+        internal RoutineArgument(TextRange textRange, int parNo, int altNo, string dataType)
         {
             TextRange = textRange;
             ParNo = parNo;
             AltNo = altNo;
             DataType = dataType ?? string.Empty;
-            Name = name ?? string.Empty;
-            Text = text ?? string.Empty;
         }
 
         /// <summary>Where the argument is in the module text.</summary>
@@ -33,16 +29,5 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
         /// <summary>The data type of the parameter ("" if unknown).</summary>
         public string DataType { get; private set; }
-
-        /// <summary>The parameter's name ("" if unknown); the routine's name for ParNo 0.</summary>
-        public string Name { get; private set; }
-
-        /// <summary>The argument's text as written.</summary>
-        internal string Text { get; private set; }
-
-        public override string ToString()
-        {
-            return Text;
-        }
     }
 }

@@ -284,12 +284,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             return RapidCodes.Success;
         }
 
-        /// <summary>Same as DeleteModule.</summary>
-        public uint UnloadModule(string name)
-        {
-            return DeleteModule(name);
-        }
-
         /// <summary>The name of the module's file ("MainModule.mod"), or an empty string; Module.GetFullPath gives its folder.</summary>
         public string GetModuleFileName(string moduleName)
         {
@@ -623,7 +617,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     continue;
                 }
                 names[c.Name] = true;
-                list.Add(new Symbol(c.Name, kind, c.DataType, pair.Key.Url + "/" + c.Name, pair.Key.Name));
+                list.Add(new Symbol(c.Name, kind, pair.Key.Url + "/" + c.Name, pair.Key.Name));
             }
             if (includeSystem)
             {
@@ -639,7 +633,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                         continue;
                     }
                     names[p.Name] = true;
-                    list.Add(new Symbol(p.Name, kind, p.Type, p.Url, null));
+                    list.Add(new Symbol(p.Name, kind, p.Url, null));
                 }
             }
             list.Sort();
@@ -906,10 +900,5 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         }
 
         #endregion
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 }

@@ -13,14 +13,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     {
         private readonly string _text;
 
-        internal Template(string name, string text)
+        internal Template(string text)
         {
-            Name = name ?? string.Empty;
             _text = text ?? string.Empty;
         }
-
-        /// <summary>The RAPID name the template was made for (":=", "IF", "MoveL", ...).</summary>
-        public string Name { get; private set; }
 
         public override string ToString()
         {
@@ -37,7 +33,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         private readonly List<InstructionTemplateArgument> _arguments;
 
         internal InstructionTemplate(string name, List<InstructionTemplateArgument> arguments)
-            : base(name, BuildText(name, arguments))
+            : base(BuildText(name, arguments))
         {
             _arguments = arguments ?? new List<InstructionTemplateArgument>();
         }

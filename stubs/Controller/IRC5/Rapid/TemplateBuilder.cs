@@ -50,7 +50,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             {
                 return result;
             }
-            result.Add(new RoutineArgument(statement.NameRange, 0, 0, string.Empty, statement.Name, statement.Name));
+            result.Add(new RoutineArgument(statement.NameRange, 0, 0, string.Empty));
 
             List<Parameter> parameters = task.GetRoutineParameters(statement.Name);
             List<int> requiredNumbers = new List<int>();
@@ -91,14 +91,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                         }
                     }
                 }
-                string text = module.TextOf(argument.Range);
                 if (bound != null)
                 {
-                    result.Add(new RoutineArgument(argument.Range, bound.ParNum, bound.AltNum, bound.DatType, bound.Name, text));
+                    result.Add(new RoutineArgument(argument.Range, bound.ParNum, bound.AltNum, bound.DatType));
                 }
                 else
                 {
-                    result.Add(new RoutineArgument(argument.Range, unknown++, 1, string.Empty, argumentName, text));
+                    result.Add(new RoutineArgument(argument.Range, unknown++, 1, string.Empty));
                 }
             }
 
@@ -132,7 +131,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 {
                     return GenerateInstructionTemplate(module, rapidName, pos);
                 }
-                return new Template(rapidName, rapidName);
+                return new Template(rapidName);
             }
             string indent = new string(' ', System.Math.Max(0, pos.Column - 1));
             string[] lines = keyword.Template.Split('\n');
@@ -146,7 +145,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 }
                 text.Append(lines[i].TrimEnd('\r'));
             }
-            return new Template(keyword.Name, FillKeywordNames(module, text.ToString(), pos));
+            return new Template(FillKeywordNames(module, text.ToString(), pos));
         }
 
         /// <summary>
@@ -377,7 +376,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             internal TemplateContext(Module module, TextPosition pos, bool declareNew)
             {
-                Module = module;
                 Position = pos;
                 DeclareNew = declareNew;
                 UsedNames = module.Task.GetUsedNames();
@@ -391,7 +389,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 }
             }
 
-            internal Module Module;
             internal TextPosition Position;
             internal bool DeclareNew;
             internal Dictionary<string, bool> UsedNames;

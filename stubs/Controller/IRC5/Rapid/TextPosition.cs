@@ -49,40 +49,5 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             return (Line * 397) ^ Column;
         }
-
-        public static bool operator ==(TextPosition a, TextPosition b)
-        {
-            return a.Equals(b);
-        }
-
-        public static bool operator !=(TextPosition a, TextPosition b)
-        {
-            return !a.Equals(b);
-        }
-
-        public static bool operator <(TextPosition a, TextPosition b)
-        {
-            return a.CompareTo(b) < 0;
-        }
-
-        public static bool operator >(TextPosition a, TextPosition b)
-        {
-            return a.CompareTo(b) > 0;
-        }
-
-        public static bool operator <=(TextPosition a, TextPosition b)
-        {
-            return a.CompareTo(b) <= 0;
-        }
-
-        public static bool operator >=(TextPosition a, TextPosition b)
-        {
-            return a.CompareTo(b) >= 0;
-        }
-
-        public override string ToString()
-        {
-            return "(" + Line + "," + Column + ")";
-        }
     }
 }

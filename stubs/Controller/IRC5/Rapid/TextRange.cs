@@ -28,11 +28,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             End = end;
         }
 
-        public bool IsEmpty
-        {
-            get { return Start.IsEmpty && End.IsEmpty; }
-        }
-
         /// <summary>True when the range spans more than one line.</summary>
         public bool IsMultiLine()
         {
@@ -120,11 +115,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         public static bool operator !=(TextRange a, TextRange b)
         {
             return !a.Equals(b);
-        }
-
-        public override string ToString()
-        {
-            return Start + "-" + End;
         }
     }
 }

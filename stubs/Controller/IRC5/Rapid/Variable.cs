@@ -16,7 +16,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         private readonly Task _task;
         private readonly PredefinedDataDefinition _predefined;
         private readonly string _storage;
-        private readonly bool _local;
         private readonly string _routine;
 
         internal Variable(Task task, Module module, RapidNode decl)
@@ -26,7 +25,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             Module = module == null ? string.Empty : module.Name;
             Type = decl.DataType;
             _storage = decl.Kind == NodeKind.RoutineParameter ? (decl.Keyword == "PERS" ? "PERS" : "VAR") : decl.Keyword;
-            _local = decl.Local;
             RapidNode p = decl.Parent;
             while (p != null && p.Kind != NodeKind.Routine)
             {
@@ -58,17 +56,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
         /// <summary>The data type ("tooldata").</summary>
         public string Type { get; private set; }
-
-        /// <summary>VAR, PERS or CONST.</summary>
-        public string Storage
-        {
-            get { return _storage; }
-        }
-
-        public bool Local
-        {
-            get { return _local; }
-        }
 
         /// <summary>Variable, Persistent or Constant.</summary>
         public RobSymbolType DefinitionType
@@ -196,9 +183,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             RapidNode decl;
             if (_predefined == null && Find(out m, out decl))
             {
-                return new SymbolDecl(decl.Range, decl.ValueRange);
+                return new SymbolDecl(decl.Range);
             }
-            return new SymbolDecl(TextRange.Default, TextRange.Default);
+            return new SymbolDecl(TextRange.Default);
         }
 
         /// <summary>The data object as a record (its components by name), or null when its type is no record.</summary>
@@ -248,11 +235,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             return (Task + "/" + Module + "/" + Name).ToUpperInvariant().GetHashCode();
         }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     /// <summary>
@@ -277,12 +259,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
         /// <summary>The component's data type.</summary>
         public string Type { get; private set; }
-
-        /// <summary>The data object the record belongs to.</summary>
-        public Variable Variable
-        {
-            get { return _variable; }
-        }
 
         /// <summary>The component of that name (null when the record has none).</summary>
         public RecordVariable this[string component]
@@ -372,11 +348,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 offset += lines[i].Length + 2;
             }
             return offset + pos.Column - 1;
-        }
-
-        public override string ToString()
-        {
-            return Value;
         }
     }
 }

@@ -382,7 +382,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                     if (child.Name == "Param")
                     {
                         parNum++;
-                        routine.Parameters.Add(ReadParameter(routine, child, parNum, 1));
+                        routine.Parameters.Add(ReadParameter(child, parNum, 1));
                     }
                     else if (child.Name == "Alt")
                     {
@@ -393,7 +393,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                             if (alternative.NodeType == XmlNodeType.Element && alternative.Name == "Param")
                             {
                                 altNum++;
-                                routine.Parameters.Add(ReadParameter(routine, alternative, parNum, altNum));
+                                routine.Parameters.Add(ReadParameter(alternative, parNum, altNum));
                             }
                         }
                     }
@@ -402,11 +402,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             }
         }
 
-        private static Parameter ReadParameter(RoutineDefinition routine, XmlNode node, int parNum, int altNum)
+        private static Parameter ReadParameter(XmlNode node, int parNum, int altNum)
         {
             string access = Attribute(node, "access");
             return new Parameter(
-                routine.Url,
                 Attribute(node, "name") ?? string.Empty,
                 Attribute(node, "type") ?? string.Empty,
                 parNum,

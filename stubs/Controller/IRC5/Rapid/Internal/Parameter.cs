@@ -22,12 +22,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
     /// alternatives (\V | \T) share a ParNum and differ in AltNum (1, 2, ...). A parameter
     /// without alternatives has AltNum 1. Sorting orders by ParNum, then AltNum.
     /// </summary>
-    public class Parameter : IComparable<Parameter>, IComparable
+    public class Parameter : IComparable<Parameter>
     {
-        internal Parameter(string routineUrl, string name, string datType, int parNum, int altNum,
+        internal Parameter(string name, string datType, int parNum, int altNum,
             bool required, ParameterMode mode, bool isArray, string defaultValue, bool declareNew)
         {
-            RoutineUrl = routineUrl ?? string.Empty;
             Name = name ?? string.Empty;
             DatType = datType ?? string.Empty;
             ParNum = parNum;
@@ -56,15 +55,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
 
         /// <summary>What the argument must be (IN, VAR, PERS, INOUT, REF).</summary>
         public ParameterMode Mode { get; private set; }
-
-        /// <summary>The URL of the routine ("RAPID/MoveL" or the user routine's URL).</summary>
-        public string RoutineUrl { get; private set; }
-
-        /// <summary>The parameter's URL (routine URL + "/" + name).</summary>
-        public string Url
-        {
-            get { return RoutineUrl + "/" + Name; }
-        }
 
         /// <summary>True for an array parameter ({*}).</summary>
         public bool IsArray { get; private set; }
@@ -143,39 +133,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                 result = string.Compare(Name, other.Name, StringComparison.OrdinalIgnoreCase);
             }
             return result;
-        }
-
-        int IComparable.CompareTo(object obj)
-        {
-            return CompareTo(obj as Parameter);
-        }
-
-        /// <summary>The parameter as RAPID writes it in a declaration: "\VAR num Name".</summary>
-        public override string ToString()
-        {
-            string text = string.Empty;
-            if (!IsRequired())
-            {
-                text = "\\";
-            }
-            switch (Mode)
-            {
-                case ParameterMode.Var:
-                    text += "VAR ";
-                    break;
-                case ParameterMode.Pers:
-                    text += "PERS ";
-                    break;
-                case ParameterMode.InOut:
-                    text += "INOUT ";
-                    break;
-            }
-            text += DatType + " " + Name;
-            if (IsArray)
-            {
-                text += "{*}";
-            }
-            return text;
         }
 
         /// <summary>Reads an access mode word (IN, VAR, PERS, INOUT, REF); null or unknown gives In.</summary>

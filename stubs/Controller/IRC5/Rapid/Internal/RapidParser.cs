@@ -38,7 +38,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
         Operator,
         Comment,
         Placeholder,
-        End,
     }
 
     internal sealed class RapidToken
@@ -57,11 +56,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
         {
             return (Kind == TokenKind.Operator || Kind == TokenKind.Identifier) &&
                 string.Equals(Text, text, StringComparison.OrdinalIgnoreCase);
-        }
-
-        public override string ToString()
-        {
-            return Kind + " '" + Text + "' " + Start;
         }
     }
 
@@ -195,11 +189,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                 n = n.Parent;
             }
             return n;
-        }
-
-        public override string ToString()
-        {
-            return Kind + "/" + Type + " " + Name + " " + Range;
         }
     }
 

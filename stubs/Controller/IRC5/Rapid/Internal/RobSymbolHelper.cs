@@ -1,7 +1,6 @@
 // Part of the stand-in for the robot controller (a device): in-memory RAPID program model for the pendant screens.
 using System;
 using System.Collections.Generic;
-using System.Text.RegularExpressions;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal;
 
 namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
@@ -10,51 +9,27 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
     public static class RobSymbolHelper
     {
         /// <summary>
-        /// Searches symbols. With type Parameter (Param) and a routine URL (methodUrl: "RAPID/MoveL" or
-        /// "/RAPID/T_ROB1/Module1/proc1") it returns the routine's parameters, last first (the callers
-        /// reverse the list). Otherwise it returns the program symbols of the kinds in type (data, routines)
-        /// visible from the module at url whose name matches the regular expression (whole name; empty =
-        /// any); with ExactMatch methodUrl names the symbol itself.
+        /// Returns the parameters of the routine at methodUrl ("RAPID/MoveL" or
+        /// "/RAPID/T_ROB1/Module1/proc1"), last first (the callers reverse the list). The callers
+        /// always ask for parameters (type Parameter) with an empty expression.
         /// </summary>
         public static RobSymbolCollection SearchSymbolsByRegularExpression(RobotCommunicationProtocol rcp, string url, bool recursive,
             RobSymbolSearchOutput output, string regex, RobSymbolSearchMethod method, string methodUrl, SymbolType type)
         {
             RobSymbolCollection result = new RobSymbolCollection();
             Task task = TaskOf(rcp, url);
-            if (task == null)
+            if (task == null || string.IsNullOrEmpty(methodUrl))
             {
                 return result;
             }
-            IRC5.Rapid.Module module = ModuleOf(task, url);
-            if ((type & SymbolType.Parameter) != 0 && !string.IsNullOrEmpty(methodUrl))
+            List<Parameter> parameters = RoutineParameters(task, methodUrl);
+            if (parameters != null)
             {
-                List<Parameter> parameters = RoutineParameters(task, module, methodUrl);
-                if (parameters != null)
+                parameters.Sort();
+                parameters.Reverse();
+                foreach (Parameter p in parameters)
                 {
-                    parameters.Sort();
-                    parameters.Reverse();
-                    foreach (Parameter p in parameters)
-                    {
-                        if (string.IsNullOrEmpty(regex) || Matches(regex, p.Name))
-                        {
-                            result.Add(p);
-                        }
-                    }
-                }
-                return result;
-            }
-            if (method == RobSymbolSearchMethod.ExactMatch && !string.IsNullOrEmpty(methodUrl))
-            {
-                result.Add(task.GetSymbolPropertiesFromBase(methodUrl));
-                return result;
-            }
-            List<RobSymbolBase> symbols = task.GetRobSymbolsFromRegExp(module != null ? module.Url : task.Url,
-                string.IsNullOrEmpty(regex) ? ".*" : regex);
-            foreach (RobSymbolBase s in symbols)
-            {
-                if ((KindOf(s) & type) != 0)
-                {
-                    result.Add(s);
+                    result.Add(p);
                 }
             }
             return result;
@@ -74,49 +49,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             return task.GetSymbolPropertiesFromBase(url);
         }
 
-        private static SymbolType KindOf(RobSymbolBase symbol)
-        {
-            switch (symbol.Type)
-            {
-                case RobSymbolType.Variable:
-                    return SymbolType.Variable;
-                case RobSymbolType.Persistent:
-                    return SymbolType.Persistent;
-                case RobSymbolType.Constant:
-                    return SymbolType.Constant;
-                case RobSymbolType.PROCEDURE:
-                    return SymbolType.Procedure;
-                case RobSymbolType.FUNCTION:
-                    return SymbolType.Function;
-                case RobSymbolType.TRAP:
-                    return SymbolType.Trap;
-                case RobSymbolType.Record:
-                    return SymbolType.Record;
-                case RobSymbolType.Atomic:
-                    return SymbolType.Atomic;
-                case RobSymbolType.Module:
-                    return SymbolType.Module;
-                case RobSymbolType.Parameter:
-                    return SymbolType.Parameter;
-                default:
-                    return SymbolType.None;
-            }
-        }
-
-        private static bool Matches(string regex, string name)
-        {
-            try
-            {
-                return Regex.IsMatch(name ?? string.Empty, "^(?:" + regex + ")$", RegexOptions.IgnoreCase);
-            }
-            catch (ArgumentException)
-            {
-                return false;
-            }
-        }
-
         /// <summary>The parameters of an instruction/function ("RAPID/MoveL") or of a routine of the task.</summary>
-        private static List<Parameter> RoutineParameters(Task task, IRC5.Rapid.Module module, string methodUrl)
+        private static List<Parameter> RoutineParameters(Task task, string methodUrl)
         {
             RoutineDefinition def = null;
             string[] parts = methodUrl.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
@@ -161,23 +95,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             }
             IList<Task> tasks = rapid.Tasks;
             return tasks.Count > 0 ? tasks[0] : null;
-        }
-
-        private static IRC5.Rapid.Module ModuleOf(Task task, string url)
-        {
-            if (string.IsNullOrEmpty(url))
-            {
-                return null;
-            }
-            string[] parts = url.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-            for (int i = 0; i + 1 < parts.Length; i++)
-            {
-                if (string.Equals(parts[i], task.Name, StringComparison.OrdinalIgnoreCase))
-                {
-                    return task.GetModule(parts[i + 1]);
-                }
-            }
-            return null;
         }
     }
 }

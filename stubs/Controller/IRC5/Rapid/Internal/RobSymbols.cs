@@ -1,6 +1,5 @@
 // Part of the stand-in for the robot controller (a device): in-memory RAPID program model for the pendant screens.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
@@ -17,7 +16,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
         Record,
         RecordComponent,
         Atomic,
-        Alias,
         Module,
         Task,
         PROCEDURE,
@@ -53,8 +51,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
         MethodUrl = 1,
         /// <summary>Symbols visible at a position in a module.</summary>
         AtPosition = 2,
-        /// <summary>Symbols whose name matches a regular expression.</summary>
-        RegularExpression = 3,
     }
 
     /// <summary>
@@ -63,7 +59,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
     /// "RAPID/MoveL" for instructions and functions. Properties: "DatTyp" (data type name),
     /// "TypUrl" (data type URL), "Storage" (VAR/PERS/CONST), "Local" ("TRUE"/"FALSE"), "Value".
     /// </summary>
-    public class RobSymbolBase : IComparable<RobSymbolBase>, IComparable
+    public class RobSymbolBase : IComparable<RobSymbolBase>
     {
         private readonly Dictionary<string, string> _properties = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
@@ -106,27 +102,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             }
             int c = string.Compare(Name, other.Name, StringComparison.OrdinalIgnoreCase);
             return c != 0 ? c : string.Compare(Url, other.Url, StringComparison.OrdinalIgnoreCase);
-        }
-
-        public int CompareTo(object obj)
-        {
-            return CompareTo(obj as RobSymbolBase);
-        }
-
-        public override bool Equals(object obj)
-        {
-            RobSymbolBase other = obj as RobSymbolBase;
-            return other != null && other.Type == Type && string.Equals(other.Url, Url, StringComparison.OrdinalIgnoreCase);
-        }
-
-        public override int GetHashCode()
-        {
-            return Url.ToUpperInvariant().GetHashCode();
-        }
-
-        public override string ToString()
-        {
-            return Url;
         }
     }
 
@@ -228,7 +203,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
     }
 
     /// <summary>The result of a symbol search.</summary>
-    public class RobSymbolCollection : IEnumerable<object>
+    public class RobSymbolCollection
     {
         private readonly List<object> _items = new List<object>();
 
@@ -244,16 +219,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             }
         }
 
-        public int Count
-        {
-            get { return _items.Count; }
-        }
-
-        public object this[int index]
-        {
-            get { return _items[index]; }
-        }
-
         /// <summary>The results of type T, as a new list.</summary>
         public List<T> ToTypedList<T>()
         {
@@ -266,16 +231,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                 }
             }
             return list;
-        }
-
-        public IEnumerator<object> GetEnumerator()
-        {
-            return _items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return _items.GetEnumerator();
         }
     }
 }
