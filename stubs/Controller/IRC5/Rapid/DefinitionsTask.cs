@@ -340,12 +340,15 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         public IList<ServiceRoutine> GetServiceRoutines()
         {
-            RapidDefinitions definitions = RapidDefinitions.Instance;
+            string serviceModule = RapidDefinitions.Instance.ServiceModuleName;
             LoadServiceModule();
             List<ServiceRoutine> routines = new List<ServiceRoutine>();
-            foreach (ServiceRoutineDefinition routine in definitions.ServiceRoutines)
+            foreach (DefUserRoutine routine in GetUserRoutines())
             {
-                routines.Add(new ServiceRoutine(routine.Name, routine.Description, definitions.ServiceModuleName));
+                if (routine.Kind == "PROC" && routine.Module.Equals(serviceModule, StringComparison.OrdinalIgnoreCase))
+                {
+                    routines.Add(new ServiceRoutine(routine.Name, routine.Module));
+                }
             }
             return routines;
         }

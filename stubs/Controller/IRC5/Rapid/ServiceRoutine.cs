@@ -1,6 +1,4 @@
 // Part of the stand-in for the robot controller (a device): a service routine the operator can call.
-using System;
-
 namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 {
     /// <summary>
@@ -10,25 +8,16 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     /// </summary>
     public class ServiceRoutine
     {
-        internal ServiceRoutine(string name, string description, string moduleName)
+        internal ServiceRoutine(string name, string moduleName)
         {
             Name = name ?? string.Empty;
-            Description = description ?? string.Empty;
             ModuleName = moduleName ?? string.Empty;
         }
 
         /// <summary>The procedure's name.</summary>
         public string Name { get; private set; }
 
-        /// <summary>What the routine does.</summary>
-        public string Description { get; private set; }
-
         /// <summary>The name of the system module that holds the routine.</summary>
         public string ModuleName { get; private set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 }

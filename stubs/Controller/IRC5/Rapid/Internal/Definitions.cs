@@ -28,7 +28,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             new Dictionary<string, PredefinedDataDefinition>(StringComparer.OrdinalIgnoreCase);
         private readonly List<string> _reservedWords = new List<string>();
         private readonly List<PickListDefinition> _pickLists = new List<PickListDefinition>();
-        private readonly List<ServiceRoutineDefinition> _serviceRoutines = new List<ServiceRoutineDefinition>();
 
         /// <summary>URL prefix of every definition ("RAPID/MoveL", "RAPID/robtarget/trans").</summary>
         internal const string UrlRoot = "RAPID";
@@ -40,7 +39,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             LoadPredefinedData(Path.Combine(folder, "PredefinedData.xml"));
             LoadKeywords(Path.Combine(folder, "Keywords.xml"));
             LoadPickLists(Path.Combine(folder, "PickLists.xml"));
-            LoadServiceRoutines(Path.Combine(folder, "SrvRoutines.sys"));
+            ServiceModuleName = "SrvRoutines";
+            ServiceModulePath = Path.Combine(folder, "SrvRoutines.sys");
         }
 
         /// <summary>The definitions, read at the first use.</summary>
@@ -93,11 +93,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
         internal IList<PickListDefinition> PickLists
         {
             get { return _pickLists; }
-        }
-
-        internal IList<ServiceRoutineDefinition> ServiceRoutines
-        {
-            get { return _serviceRoutines; }
         }
 
         #region Look-ups
@@ -487,41 +482,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             }
         }
 
-        /// <summary>
-        /// Reads the service module (a RAPID system module): its name and, for each PROC, the
-        /// name and the description from the comment line that follows the PROC line.
-        /// </summary>
-        private void LoadServiceRoutines(string path)
-        {
-            ServiceModuleName = "SrvRoutines";
-            ServiceModulePath = path;
-            if (!File.Exists(path))
-            {
-                return;
-            }
-            string[] lines = File.ReadAllText(path).Replace("\r\n", "\n").Split('\n');
-            for (int i = 0; i < lines.Length; i++)
-            {
-                string line = lines[i].Trim();
-                string[] words = line.Split(new char[] { ' ', '\t', '(' }, StringSplitOptions.RemoveEmptyEntries);
-                if (words.Length >= 2 && words[0].Equals("MODULE", StringComparison.OrdinalIgnoreCase))
-                {
-                    ServiceModuleName = words[1];
-                }
-                else if (words.Length >= 2 && words[0].Equals("PROC", StringComparison.OrdinalIgnoreCase))
-                {
-                    ServiceRoutineDefinition routine = new ServiceRoutineDefinition();
-                    routine.Name = words[1];
-                    routine.Description = string.Empty;
-                    if (i + 1 < lines.Length && lines[i + 1].Trim().StartsWith("!"))
-                    {
-                        routine.Description = lines[i + 1].Trim().TrimStart('!').Trim();
-                    }
-                    _serviceRoutines.Add(routine);
-                }
-            }
-        }
-
         #endregion Loading
     }
 
@@ -654,12 +614,5 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
         {
             get { return _entries; }
         }
-    }
-
-    /// <summary>A service routine: a procedure of the service module, with its description.</summary>
-    internal sealed class ServiceRoutineDefinition
-    {
-        internal string Name { get; set; }
-        internal string Description { get; set; }
     }
 }
