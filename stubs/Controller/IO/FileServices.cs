@@ -82,10 +82,10 @@ namespace DRAVEVIO.Robotics.Paint.IO.FileServices
             string local = ToLocal(path);
             if (local == null || !File.Exists(local))
             {
-                return (uint)RobReturnCodes.InvalidArgument;
+                return RapidCodes.InvalidArgument;
             }
             File.Delete(local);
-            return (uint)RobReturnCodes.Ok;
+            return RapidCodes.Success;
         }
 
         /// <summary>

@@ -159,12 +159,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
             {
                 if (_isMaster)
                 {
-                    result = (uint)RobReturnCodes.Ok;
+                    result = RapidCodes.Success;
                     return true;
                 }
                 _isMaster = true;
             }
-            result = (uint)RobReturnCodes.Ok;
+            result = RapidCodes.Success;
             RaiseMasterChanged(Mastership.Master);
             return true;
         }

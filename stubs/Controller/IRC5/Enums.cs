@@ -51,18 +51,35 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5
         Master,
     }
 
-    /// <summary>Return codes of controller calls (as uint). Success is 0x48000.</summary>
+    /// <summary>Return codes of controller calls (as uint); their names build the pendant's messages. Success is 0x48000.</summary>
     public enum RobReturnCodes : uint
     {
         /// <summary>Success.</summary>
         Ok = 0x48000,
-        /// <summary>The call needs write access (mastership), which the caller does not hold.</summary>
-        NoMastership = 0xC004841D,
         /// <summary>The call is not allowed in the controller's present state (e.g. motors on).</summary>
         IllegalState = 0xC0048402,
         /// <summary>An argument is invalid (e.g. an unknown name).</summary>
         InvalidArgument = 0xC0048403,
         /// <summary>The edit touches the program pointer's statement: asked with RobQueryMode.Ask.</summary>
         QueryRequired = 0xC004900B,
+    }
+
+    /// <summary>The stand-in's return codes (the public enums name the ones the pendant uses).</summary>
+    internal static class RapidCodes
+    {
+        internal const uint Success = 0x00048000;
+        internal const uint MissingArgument = 0x00048006;
+        internal const uint Failure = 0xC004FFFE;
+        internal const uint NotDeletable = 0xC004841C;
+        internal const uint QueryRequired = 0xC004900B;
+        internal const uint SyntaxError = 0xC0048402;
+        internal const uint IllegalState = 0xC0048402;
+        internal const uint InvalidArgument = 0xC0048403;
+        internal const uint NotFound = 0xC0048409;
+        internal const uint ReadOnly = 0xC0048410;
+        internal const uint FileError = 0xC0048411;
+        internal const uint NameExists = 0xC0048412;
+        internal const uint InvalidValue = 0xC0048413;
+        internal const uint AmbiguousModule = 0xC0049003;
     }
 }

@@ -70,13 +70,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion
         {
             if (_controller.State == ControllerState.MotorsOn)
             {
-                return (uint)RobReturnCodes.IllegalState;
+                return RapidCodes.IllegalState;
             }
             lock (_lock)
             {
                 _nonMotionMode = mode;
             }
-            return (uint)RobReturnCodes.Ok;
+            return RapidCodes.Success;
         }
     }
 

@@ -54,13 +54,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             e3 = 0.0;
             if (points == null)
             {
-                return (uint)RobReturnCodes.InvalidArgument;
+                return RapidCodes.InvalidArgument;
             }
             foreach (Transformation point in points)
             {
                 if (point == null)
                 {
-                    return (uint)RobReturnCodes.InvalidArgument;
+                    return RapidCodes.InvalidArgument;
                 }
             }
             switch (mode)
@@ -70,17 +70,17 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 case TcpCalibrationMode.FourPoint:
                     if (points.Length != 3)
                     {
-                        return (uint)RobReturnCodes.InvalidArgument;
+                        return RapidCodes.InvalidArgument;
                     }
                     return CalibrateTcpOrientation(points[0].Translation, points[1], null, points[2], out tcp, out e1, out e2, out e3);
                 case TcpCalibrationMode.FivePoint:
                     if (points.Length != 4)
                     {
-                        return (uint)RobReturnCodes.InvalidArgument;
+                        return RapidCodes.InvalidArgument;
                     }
                     return CalibrateTcpOrientation(points[0].Translation, points[1], points[2], points[3], out tcp, out e1, out e2, out e3);
                 default:
-                    return (uint)RobReturnCodes.InvalidArgument;
+                    return RapidCodes.InvalidArgument;
             }
         }
 
@@ -106,13 +106,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             objectFrame = null;
             Transformation worldFrame;
             uint result = FrameFromPoints(points, out worldFrame);
-            if (result != (uint)RobReturnCodes.Ok)
+            if (result != RapidCodes.Success)
             {
                 return result;
             }
             Transformation user = userFrame ?? new Transformation();
             objectFrame = user.Inverse() * worldFrame;
-            return (uint)RobReturnCodes.Ok;
+            return RapidCodes.Success;
         }
 
         private static uint FrameFromPoints(Transformation[] points, out Transformation frame)
@@ -120,7 +120,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             frame = null;
             if (points == null || points.Length != 3 || points[0] == null || points[1] == null || points[2] == null)
             {
-                return (uint)RobReturnCodes.InvalidArgument;
+                return RapidCodes.InvalidArgument;
             }
             Vector x1 = points[0].Translation;
             Vector x2 = points[1].Translation;
@@ -128,17 +128,17 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             Vector xLine = x2 - x1;
             if (xLine.Length < MinPointDistance)
             {
-                return (uint)RsiErrCodes.E_FAIL;
+                return RapidCodes.Failure;
             }
             Vector xAxis = xLine.Normalized();
             Vector origin = x1 + xAxis * xAxis.Dot(y1 - x1);
             Vector yLine = y1 - origin;
             if (yLine.Length < MinPointDistance)
             {
-                return (uint)RsiErrCodes.E_FAIL;
+                return RapidCodes.Failure;
             }
             frame = new Transformation(origin, Rotation.FromAxes(xAxis, yLine));
-            return (uint)RobReturnCodes.Ok;
+            return RapidCodes.Success;
         }
 
         private static uint CalibrateTcpPosition(Transformation[] points, out Transformation tcp, out double e1, out double e2, out double e3)
@@ -150,7 +150,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             int n = points.Length;
             if (n < 3)
             {
-                return (uint)RobReturnCodes.InvalidArgument;
+                return RapidCodes.InvalidArgument;
             }
 
             // With c the fixed point, R_i * t + p_i = c for all i. c is the mean of the R_i * t + p_i,
@@ -212,7 +212,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             {
                 // The orientations turn about (nearly) one axis, or not at all: the TCP's position
                 // along that axis is not fixed by the poses.
-                return (uint)RsiErrCodes.E_FAIL;
+                return RapidCodes.Failure;
             }
 
             // t = V diag(1/lambda) V^T b
@@ -241,7 +241,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             }
             ErrorFigures(tips, mean, out e1, out e2, out e3);
             tcp = new Transformation(tool, new Rotation());
-            return (uint)RobReturnCodes.Ok;
+            return RapidCodes.Success;
         }
 
         private static uint CalibrateTcpOrientation(Vector tool, Transformation point3, Transformation elongatorX, Transformation elongatorZ,
@@ -256,7 +256,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             Vector zAxis = ElongatorAxis(tool, fixedPoint, elongatorZ);
             if (zAxis == null)
             {
-                return (uint)RsiErrCodes.E_FAIL;
+                return RapidCodes.Failure;
             }
             Vector xAxis;
             if (elongatorX != null)
@@ -264,13 +264,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 Vector xTaught = ElongatorAxis(tool, fixedPoint, elongatorX);
                 if (xTaught == null)
                 {
-                    return (uint)RsiErrCodes.E_FAIL;
+                    return RapidCodes.Failure;
                 }
                 xAxis = xTaught - zAxis * zAxis.Dot(xTaught);
                 if (xAxis.Length < 0.1)
                 {
                     // X and Z were taught (nearly) in the same direction.
-                    return (uint)RsiErrCodes.E_FAIL;
+                    return RapidCodes.Failure;
                 }
                 xAxis = xAxis.Normalized();
             }
@@ -301,7 +301,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             ErrorFigures(shifts, reference, out e1, out e2, out e3);
 
             tcp = new Transformation(tool, orientation);
-            return (uint)RobReturnCodes.Ok;
+            return RapidCodes.Success;
         }
 
         /// <summary>

@@ -86,7 +86,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         public virtual uint Set( string moduleName, TextPosition position )
         {
-            return Task.ExecutionFailure;
+            return RapidCodes.Failure;
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         public virtual uint SetUrl( string url )
         {
-            return Task.ExecutionFailure;
+            return RapidCodes.Failure;
         }
 
         /// <summary>

@@ -35,8 +35,6 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     /// </summary>
     public partial class Task
     {
-        internal const uint ExecutionSuccess = 0x48000;
-        internal const uint ExecutionFailure = 0xC004FFFE;
         private const int ExecMaxCallDepth = 64;
         private readonly EventQueue _execEvents = new EventQueue( EventQueue.LinkDelayMilliseconds );
 
@@ -124,7 +122,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         public uint ResetProgramPointer()
         {
-            uint result = ExecutionFailure;
+            uint result = RapidCodes.Failure;
             ChangeExecPointers( () =>
             {
                 ExecFrame main = FindExecMainFrame();
@@ -134,7 +132,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     _execSavedFrames = null;
                     _execPointerType = RobExecutionType.Normal;
                     ClearExecRuntimeValues();
-                    result = ExecutionSuccess;
+                    result = RapidCodes.Success;
                 }
             } );
             return result;
@@ -147,8 +145,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         public uint CallServiceRoutine( ServiceRoutine serviceRoutine )
         {
-            if ( serviceRoutine == null || string.IsNullOrEmpty( serviceRoutine.Name ) ) return ExecutionFailure;
-            uint result = ExecutionFailure;
+            if ( serviceRoutine == null || string.IsNullOrEmpty( serviceRoutine.Name ) ) return RapidCodes.Failure;
+            uint result = RapidCodes.Failure;
             ChangeExecPointers( () =>
             {
                 if ( _execExecutionState != ExecutionState.Running && _execPointerType != RobExecutionType.Service )
@@ -163,7 +161,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                         _execSavedFrames = CloneExecFrames( _execFrames );
                         _execFrames = new List<ExecFrame> { routine };
                         _execPointerType = RobExecutionType.Service;
-                        result = ExecutionSuccess;
+                        result = RapidCodes.Success;
                     }
                 }
             } );
@@ -176,7 +174,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         public uint CancelRoutine()
         {
-            if ( _execPointerType != RobExecutionType.Service ) return ExecutionFailure;
+            if ( _execPointerType != RobExecutionType.Service ) return RapidCodes.Failure;
             Rapid rapid = Rapid;
             if ( rapid != null ) rapid.Stop();
             ChangeExecPointers( () =>
@@ -186,7 +184,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     RestoreExecNormalProgram();
                 }
             } );
-            return ExecutionSuccess;
+            return RapidCodes.Success;
         }
 
         #endregion
@@ -230,7 +228,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// <summary>ProgramPointer.Set: the statement at (or following) the position, in the routine around it.</summary>
         internal uint SetProgramPointer( string moduleName, TextPosition position )
         {
-            uint result = ExecutionFailure;
+            uint result = RapidCodes.Failure;
             ChangeExecPointers( () =>
             {
                 Module module = GetModule( moduleName );
@@ -252,7 +250,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                             _execFrames = new List<ExecFrame> { new ExecFrame( module.Name, routine.Name, range ) };
                             LeaveExecServiceRoutine();
                         }
-                        result = ExecutionSuccess;
+                        result = RapidCodes.Success;
                     }
                 }
             } );
@@ -264,11 +262,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             List<string> parts = new List<string>( ( url ?? string.Empty ).Split( new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries ) );
             if ( parts.Count > 0 && SameText( parts[ 0 ], "RAPID" ) ) parts.RemoveAt( 0 );
-            if ( parts.Count < 2 || parts.Count > 3 || !SameText( parts[ 0 ], Name ) ) return ExecutionFailure;
+            if ( parts.Count < 2 || parts.Count > 3 || !SameText( parts[ 0 ], Name ) ) return RapidCodes.Failure;
             string moduleName = parts.Count == 3 ? parts[ 1 ] : null;
             string routineName = parts[ parts.Count - 1 ];
 
-            uint result = ExecutionFailure;
+            uint result = RapidCodes.Failure;
             ChangeExecPointers( () =>
             {
                 ExecFrame frame = _execExecutionState == ExecutionState.Running ? null : FindExecRoutineFrame( routineName, moduleName );
@@ -280,7 +278,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     {
                         ClearExecRuntimeValues();
                     }
-                    result = ExecutionSuccess;
+                    result = RapidCodes.Success;
                 }
             } );
             return result;
@@ -537,7 +535,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             if ( !FindData( dataName, current, TextPosition.Empty, out module, out declaration ) || declaration.Keyword != "PERS" ) return false;
             try
             {
-                return module.SetDataValue( dataName, valueText ) == ExecutionSuccess;
+                return module.SetDataValue( dataName, valueText ) == RapidCodes.Success;
             }
             catch ( Exception e )
             {

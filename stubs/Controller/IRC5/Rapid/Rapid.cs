@@ -220,21 +220,4 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             return true;
         }
     }
-
-    /// <summary>Return codes of the RAPID domain.</summary>
-    internal static class RapidCodes
-    {
-        internal const uint Success = 0x00048000;
-        internal const uint MissingArgument = 0x00048006;
-        internal const uint Failure = 0xC004FFFE;
-        internal const uint NotDeletable = 0xC004841C;
-        internal const uint QueryRequired = 0xC004900B;
-        internal const uint SyntaxError = 0xC0048402;
-        internal const uint NotFound = 0xC0048409;
-        internal const uint ReadOnly = 0xC0048410;
-        internal const uint FileError = 0xC0048411;
-        internal const uint NameExists = 0xC0048412;
-        internal const uint InvalidValue = 0xC0048413;
-        internal const uint AmbiguousModule = 0xC0049003;
-    }
 }

@@ -210,12 +210,5 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     public enum RsiErrCodes : uint
     {
         E_OK = 0x00048000,
-        E_FAIL = 0xC004FFFE,
-        E_MISSING_ARGUMENT = 0x00048006,
-        E_NOT_DELETABLE = 0xC004841C,
-        E_NO_MASTERSHIP = 0xC004841D,
-        E_QUERY_REQUIRED = 0xC004900B,
-        E_SYNTAX = 0xC0048402,
-        E_NOT_FOUND = 0xC0048409,
     }
 }
