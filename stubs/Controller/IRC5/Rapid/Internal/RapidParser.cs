@@ -691,16 +691,17 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
 
         /// <summary>Takes the name of a declaration (an identifier or a placeholder), else reports it missing.</summary>
         /// <summary>Takes the name of n (an identifier, or a placeholder where allowed), else reports it missing.</summary>
-        private void TakeName(RapidNode n, string missing, bool placeholder = true)
+        private bool TakeName(RapidNode n, string missing, bool placeholder = true)
         {
             RapidToken name = Take();
             if (name == null || (name.Kind != TokenKind.Identifier && !(placeholder && name.Kind == TokenKind.Placeholder)))
             {
                 Error(name, missing);
-                return;
+                return false;
             }
             n.Name = name.Text;
             n.NameRange = name.Range;
+            return true;
         }
 
         /// <summary>PROC name(params) ... ENDPROC, FUNC type name(params) ... ENDFUNC, TRAP name ... ENDTRAP.</summary>
@@ -957,16 +958,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
                 Take();
                 RapidNode g = new RapidNode(NodeKind.Goto, RobObjectType.GoToInstruction);
                 g.IsStatement = true;
-                RapidToken label = Take();
-                if (label == null || label.Kind != TokenKind.Identifier)
-                {
-                    Error(label, "Label expected");
-                }
-                else
-                {
-                    g.Name = label.Text;
-                    g.NameRange = label.Range;
-                }
+                TakeName(g, "Label expected", false);
                 Expect(";");
                 Finish(g, start);
                 return g;
@@ -1248,15 +1240,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
             RapidNode n = new RapidNode(NodeKind.For, RobObjectType.Statement);
             n.Keyword = "FOR";
             n.IsStatement = true;
-            RapidToken v = Take();
-            if (v == null || v.Kind != TokenKind.Identifier)
+            if (TakeName(n, "Loop variable expected", false))
             {
-                Error(v, "Loop variable expected");
-            }
-            else
-            {
-                n.Name = v.Text;
-                n.NameRange = v.Range;
                 n.DataType = "num";
             }
             Expect("FROM");
