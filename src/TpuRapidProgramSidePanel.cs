@@ -247,7 +247,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 ExecutionPointer motionPointer = _rapidProgram.Module.Task.MotionPointer;
                 
                 // print motion pointer if it is in the current module.
-                if (motionPointer != null && motionPointer.Module.Equals(_rapidProgram.Module.Name, StringComparison.OrdinalIgnoreCase) &&
+                if (IsPPInsideCurrentModule(motionPointer) &&
                     motionPointer.Range.Start.Line >= _rapidProgram.TopLine &&
                     motionPointer.Range.Start.Line <= _rapidProgram.TopLine + _rapidProgram.VisibleLines)
                 {
@@ -265,7 +265,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         }
         
         /// <summary>
-        /// Checks if the program pointer is inside the current module.
+        /// Checks if an execution pointer (program or motion pointer) is inside the current module.
         /// </summary>
         /// <param name="pp">The execution pointer to check.</param>
         /// <returns>True if inside, false otherwise.</returns>
