@@ -62,8 +62,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// </summary>
         private Dictionary<string, Brush> dictKeywords;
         /// <summary>
-        /// Set once, under a lock, so only one background build of the keyword dictionary is ever
-        /// started.
+        /// Set under a lock, so only one background build of the keyword dictionary is started per
+        /// program assigned.
         /// </summary>
         private bool _isBrushDictionaryInitialized;
         
@@ -121,6 +121,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 
             _rapidProgram = rapidProgram;
             _rapidVariable = rapidVariable;
+            // The keywords come from the program's task, so they are built again for this one.
+            _isBrushDictionaryInitialized = false;
 
             if (_rapidProgram != null)
             {
@@ -498,11 +500,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         private void InitTextBrush()
         {
             Dictionary<string, Brush> keywords = new Dictionary<string, Brush>();
-            // Runs on a thread-pool thread. With no task the dictionary stays null and all text
-            // keeps the default colour.
-            Task task = _rapidProgram.Task;
+            // Runs on a thread-pool thread, so the program is read once: it may be cleared
+            // meanwhile. With no task the dictionary is left as it is and the next paint builds it.
+            IRapidProgramView rapidProgram = _rapidProgram;
+            Task task = rapidProgram == null ? null : rapidProgram.Task;
             if (task == null)
             {
+                _isBrushDictionaryInitialized = false;
                 return;
             }
 
@@ -598,7 +602,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 
         /// <summary>
         /// Returns the default text brush until the keyword dictionary has been built. The first
-        /// call with a valid module starts that build.
+        /// call with a valid module after a program is assigned starts that build.
         /// </summary>
         private Brush GetTextBrush(string item)
         {
