@@ -300,8 +300,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                         }
                         selections.Add(selectRect);
                     }
-                    lineRectangles.Add(rect);
                 }
+                // Null lines get a rectangle too, so the drawing loop pairs each line with its row.
+                lineRectangles.Add(rect);
             }
 
             if (_rapidVariable != null && _rapidVariable.Enabled)
