@@ -220,12 +220,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 ExecutionPointer programPointer = _rapidProgram.Module.Task.ProgramPointer;
                 
                 // Program pointer (image 0) is drawn on the right edge, vertically centred in its
-                // row. Only lines TopLine through TopLine + VisibleLines inclusive are considered.
+                // row. Only the lines shown, TopLine to TopLine + VisibleLines - 1, are considered.
                 if(IsPPInsideCurrentModule(programPointer))
                 {
                     // print program pointer.
                     if(programPointer.Range.Start.Line >= _rapidProgram.TopLine && 
-                       programPointer.Range.Start.Line <= _rapidProgram.TopLine + _rapidProgram.VisibleLines)
+                       programPointer.Range.Start.Line < _rapidProgram.TopLine + _rapidProgram.VisibleLines)
                     {
                         pointer.X = rcClient.Right - _lstImages.Images[0].Width;
                         pointer.Y =
@@ -249,7 +249,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 // print motion pointer if it is in the current module.
                 if (IsPPInsideCurrentModule(motionPointer) &&
                     motionPointer.Range.Start.Line >= _rapidProgram.TopLine &&
-                    motionPointer.Range.Start.Line <= _rapidProgram.TopLine + _rapidProgram.VisibleLines)
+                    motionPointer.Range.Start.Line < _rapidProgram.TopLine + _rapidProgram.VisibleLines)
                 {
                     pointer.X = 0;
                     pointer.Y = (motionPointer.Range.Start.Line - _rapidProgram.TopLine) * _charSize.Height;
