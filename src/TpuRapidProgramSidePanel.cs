@@ -174,9 +174,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             {
                 return delegate 
                 {
-                    // The width returned here is discarded. Only _linenumbers is refreshed, and
-                    // Width is set only through FontSize.
-                    CalculateWidth();
+                    // Widens when the numbers shown gain a digit; never narrows below the width
+                    // the window laid the viewer out against.
+                    Width = System.Math.Max(Width, CalculateWidth());
                     Invalidate();
                 };
             }
