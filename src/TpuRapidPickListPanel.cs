@@ -281,12 +281,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 				Int32 visibleLines = _rapidPickList.VisibleLines * _charSize.Height;
 
 				scollbarPlacement.Width = _scrollBarSpacer / 2;
-				// Thumb height is the visible share of the track, e.g. 12 of 40 lines on a
-				// 168-pixel track gives 50. The integer divide runs before Math.Ceiling, so it
-				// rounds down.
-				scollbarPlacement.Height = (int)System.Math.Ceiling( (double) ( visibleLines * scollbar.Height / totalLines));
+				// Thumb height is the visible share of the track, rounded up, e.g. 12 of 40 lines on a
+				// 168-pixel track gives 51.
+				scollbarPlacement.Height = (int)System.Math.Ceiling( (double) visibleLines * scollbar.Height / totalLines);
 				// Thumb top follows TopLine in the same proportion, offset to the track's top.
-				scollbarPlacement.Y = (int)System.Math.Ceiling((double)(firstLine * scollbar.Height / totalLines + scollbar.Top));
+				scollbarPlacement.Y = (int)System.Math.Ceiling((double)firstLine * scollbar.Height / totalLines + scollbar.Top);
 
 				g.FillRectangle( _scrollBarFillBrush, scollbarPlacement );
 

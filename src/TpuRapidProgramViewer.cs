@@ -466,13 +466,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                         int currentTopLine = _rapidVariable.TopLine * _charSize.Height;
                         int currentVisibleLines = (_rapidVariable.VisibleLines) * _charSize.Height;
                         scrollBarFillRect.Width = _scrollBarSpacer / 2;
-                        // The thumb height is the visible fraction of the track. For 5 of 20
-                        // entries on an 80-pixel track that is 20 pixels. Integer division happens
-                        // before Ceiling, so this rounds down.
+                        // The thumb height is the visible fraction of the track, rounded up. For 5
+                        // of 20 entries on an 80-pixel track that is 20 pixels.
                         scrollBarFillRect.Height =
-                           (int)System.Math.Ceiling((double)(currentVisibleLines * scrollBarRect.Height / totalLength));
+                           (int)System.Math.Ceiling((double)currentVisibleLines * scrollBarRect.Height / totalLength);
                         scrollBarFillRect.Y =
-                            (int)System.Math.Ceiling((double)(((currentTopLine * scrollBarRect.Height / totalLength) + scrollBarRect.Top) ));
+                            (int)System.Math.Ceiling((double)currentTopLine * scrollBarRect.Height / totalLength + scrollBarRect.Top);
                         graphics.FillRectangle(_scrollBarFillBrush, scrollBarFillRect);
                         scrollBarRect.X -= 1;
                         scrollBarRect.Height -= 1;
