@@ -72,7 +72,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 			set
 			{
 				base.BackColor = value;
-				// A new brush is created on each change and the old one is not disposed.
+				// A new brush is created on each change; the old one is disposed unless it is the
+				// shared default.
+				if (_backgroundBrush != GdiProxy.WhiteSmokeBrush) _backgroundBrush.Dispose();
 				_backgroundBrush = new SolidBrush(value);
 			}
 		}
@@ -87,6 +89,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 			get { return _font.Size; }
 			set 
 			{
+				_font.Dispose();
 				_font = new Font("Courier New", value, FontStyle.Regular);
 
 				Graphics g = CreateGraphics();

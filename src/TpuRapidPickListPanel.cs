@@ -106,6 +106,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 			set 
 			{ 
 				base.BackColor = value;
+				if( _backgroundBrush != GdiProxy.WhiteSmokeBrush ) _backgroundBrush.Dispose();
 				_backgroundBrush = new SolidBrush( value );
 			}
 		}
@@ -121,6 +122,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 			get { return _font.Size; }
 			set 
 			{
+				_font.Dispose(); _fontBold.Dispose();
 				_font = new Font( "Courier New", value, System.Drawing.FontStyle.Regular );
 				_fontBold = new Font( "Courier New", value, System.Drawing.FontStyle.Bold );
 

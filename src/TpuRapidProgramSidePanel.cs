@@ -63,7 +63,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             {
                 base.BackColor = value;
                 // Painting uses this brush rather than BackColor, so it has to be replaced
-                // whenever the colour changes.
+                // whenever the colour changes. The shared default brush is not ours to dispose.
+                if (_backgroundBrush != GdiProxy.WhiteSmokeBrush) _backgroundBrush.Dispose();
                 _backgroundBrush = new SolidBrush(value);
             }
         }
@@ -82,6 +83,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             get { return _font.Size; }
             set
             {
+                _font.Dispose();
                 _font = new Font("Courier New", value);
                 
                 using (Graphics g = CreateGraphics())

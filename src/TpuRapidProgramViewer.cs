@@ -97,6 +97,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             set
             {
                 base.BackColor = value;
+                if (_backgroundBrush != null) _backgroundBrush.Dispose();
                 _backgroundBrush = new SolidBrush(value);
             }
         }
@@ -179,6 +180,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             get { return _font.Size; }
             set
             {
+                if (_font != null) _font.Dispose();
                 _font = new Font("Courier New", value);
                 using (Graphics g = CreateGraphics())
                 {
