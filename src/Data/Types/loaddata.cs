@@ -10,6 +10,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor.Data.Types
 		private pos m_cog;
 		private orient m_aom;
 		private num m_ix;
+		private num m_iy;
+		private num m_iz;
 
 		public loaddata( RecordVariable value )
 			:
@@ -26,9 +28,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor.Data.Types
 
 			// ix
 			this.m_ix = new num( value[ "ix" ] );
-			// Each line replaces m_ix, so ix ends up holding the iz value.
-			this.m_ix = new num( value[ "iy" ] );
-			this.m_ix = new num( value[ "iz" ] );
+			this.m_iy = new num( value[ "iy" ] );
+			this.m_iz = new num( value[ "iz" ] );
 		}
 
 		public num mass
@@ -46,6 +47,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor.Data.Types
 		public num ix
 		{
 			get { return this.m_ix; }
+		}
+		public num iy
+		{
+			get { return this.m_iy; }
+		}
+		public num iz
+		{
+			get { return this.m_iz; }
 		}
 	}
 }
