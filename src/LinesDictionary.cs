@@ -176,7 +176,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                         }
                 }
 
-                while ((indexLine <= this._moduleTextRange.End.Line) && (indexLine >= 0))
+                while ((indexLine <= this._moduleTextRange.End.Line) && (indexLine >= this._moduleTextRange.Start.Line))
                 {
                     string tempString = GetLine(indexLine);
                     while ((indexElement < tempString.Length) && (indexElement >= 0))
@@ -355,7 +355,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 
         private void ClearLines()
         {
-            _lines.Clear();
+            lock (_lockObject)
+            {
+                _lines.Clear();
+            }
         }
 
         #region ILines Members

@@ -78,6 +78,20 @@ namespace PaintTpu.Tests
         }
 
         [Fact]
+        public void UpAndLeftOnTheFirstLineStayThere()
+        {
+            using (Pendant p = new Pendant())
+            {
+                RapidProgram rp = Editor(p);
+                EditPad(p, "Edit.GoTo", "1");
+                p.Until(() => rp.SelectedLine == 1);
+                p.App.PressKey(enumKeys.UpArrowKey);
+                p.App.PressKey(enumKeys.LeftArrowKey);
+                Assert.Equal(1, rp.SelectedLine);
+            }
+        }
+
+        [Fact]
         public void FindJumpsToTheTextOrSaysItIsNotThere()
         {
             using (Pendant p = new Pendant())
