@@ -223,9 +223,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             _pickListIndex = 0;
             _topLine = 0;
 
-            // The list is fetched only when none is loaded. After that, SetPickListType changes
-            // only the field and reloads the same _pickList, because _pickList is never cleared
-            // here.
+            // The list is fetched only when none is loaded; SetPickListType clears _pickList so
+            // that the requested type is fetched.
             if (_pickList == null)
             {
                 _pickList = _task.GetPickList(_robPickListType);
@@ -285,6 +284,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         public void SetPickListType(RobPickListType robPickListType)
         {
             _robPickListType = robPickListType;
+            _pickList = null;
 
             UpdatePickListContent();
         }

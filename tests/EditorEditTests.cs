@@ -112,6 +112,18 @@ namespace PaintTpu.Tests
         }
 
         [Fact]
+        public void PickListTypeSetByTheProgramShowsThatList()
+        {
+            using (Pendant p = new Pendant())
+            {
+                RapidPickList list = Panel(p.Open("ProgramEditor")).RapidPickList;
+                list.SetPickListType((R.RobPickListType)2);
+                Assert.Equal("Prog.Flow", list.PickListHeader);
+                Assert.Equal((R.RobPickListType)2, list.RobPickListType);
+            }
+        }
+
+        [Fact]
         public void PickListInsertsAfterAndBeforeOnTheirLinesOfTheSavedFileWithNewDataDeclared()
         {
             using (Pendant p = new Pendant())
