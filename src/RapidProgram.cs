@@ -1209,9 +1209,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       {
         textRange = CurrentRobObject.TextRange;
       }
-      // The search starts one column past the end of the current object, so the current match is
-      // skipped. These are value copies of the range.
-      textRange.End.Column += 1;
+      // The search starts one column past the end of the current object (SearchText below adds
+      // it), so the current match is skipped.
       return SearchText( textRange, text );
     }
 
@@ -1344,7 +1343,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       if ( copiedRobObject == null || currentRobObject == null ) return false;
       if ( copiedRobObject.ObjectType == RobObjectType.Instruction )
       {
-        if ( Module.GetObject( currentRobObject.TextRange.Start, Destination.Parent ).ObjectType == RobObjectType.ArgumentList )
+        RobObject parent = Module.GetObject( currentRobObject.TextRange.Start, Destination.Parent );
+        if ( parent != null && parent.ObjectType == RobObjectType.ArgumentList )
         {
           return false;
         }
@@ -1395,7 +1395,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 
       TextRange tr = _currentRobObject.TextRange;
 
-      return ReplaceTextInRange( tr, text );
+      return ReplaceTextInRange( tr, text, robQueryMode );
     }
 
     /// <summary>
@@ -1419,7 +1419,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       // The change count is recorded before waiting, because _module_TextChanged may run on
       // another thread before WaitOne returns. If it has not been recorded yet, that callback
       // would fire a redundant ModelUpdated.
-      _changeCountToIgnore.Add( cc );
+      lock ( _lockObject )
+      {
+        _changeCountToIgnore.Add( cc );
+      }
       if ( result == 0x00048000 )
       {
         ClearRobObjects();
@@ -1494,7 +1497,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       result = Module.Insert( robReplaceMode, tpr,
                                        string.Format( buf.ToString(), text ), robQueryMode,
                                        out cc );
-      _changeCountToIgnore.Add( cc );
+      lock ( _lockObject )
+      {
+        _changeCountToIgnore.Add( cc );
+      }
 
       if ( result == 0x00048000 )
       {
@@ -1669,19 +1675,23 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 
       result = Module.Replace( tr, replacement, robQueryMode,
                                out cc );
-      _changeCountToIgnore.Add( cc );
+      lock ( _lockObject )
+      {
+        _changeCountToIgnore.Add( cc );
+      }
       if ( result == 0x00048000 )
       {
         ClearRobObjects();
         _changeCountEvent.WaitOne(4000, cc);
 
-        // After deleting the last element the selection goes to the line above the old end.
-        // Otherwise it re-finds the object at the current line.
+        // After deleting the only element the selection stays on its line (the placeholder);
+        // after deleting the last element it goes to the line above the old end. Otherwise it
+        // re-finds the object at the current line.
         if (IsLastRemainingObject(robObject))
         {
           SetSelection(cline, false);
         }
-        if (IsLastObject(robObject))
+        else if (IsLastObject(robObject))
         {
           SetSelection(cline - 1, false);
         }
@@ -1846,9 +1856,10 @@ ENDMODULE
     /// <param name="pickListEntry"></param>
     public uint Insert( PickListEntry pickListEntry )
     {
-      // Returns without setting Busy when there is no entry. Every later return path clears Busy
-      // again.
+      // Returns without setting Busy when there is no entry or nothing is selected. Every later
+      // return path clears Busy again.
       if ( pickListEntry == null ) return 0x00048006;
+      if ( CurrentRobObject == null ) return 0xC004FFFE;
       lock ( _lockObject )
       {
         if ( _busy == true ) return 0x00010000;
@@ -1899,7 +1910,10 @@ ENDMODULE
           uint success = _rapidDecleration.InsertDataDecl( Module, textRange, argument.GetDataDeclaration( ), out cc );
           if ( success == 0x00048000 )
           {
-            _changeCountToIgnore.Add( cc );
+            lock ( _lockObject )
+            {
+              _changeCountToIgnore.Add( cc );
+            }
             // Each successful declaration insert adds one line above the target. The insertion
             // range for the instruction is moved down to match. For example, two declarations move
             // a target on line 40 to line 42.

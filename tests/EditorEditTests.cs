@@ -124,6 +124,24 @@ namespace PaintTpu.Tests
         }
 
         [Fact]
+        public void PickListInsertWithNothingSelectedLeavesTheEditorFree()
+        {
+            using (Pendant p = new Pendant())
+            {
+                TpuWindowBase editor = p.Open("ProgramEditor");
+                RapidProgram rp = ((TpuWndEditor)editor).RapidProgram;
+                for (int i = 0; i < 60 && rp.SelectedLine > 1; i++)
+                {
+                    p.App.PressKey(enumKeys.UpArrowKey);
+                }
+                p.App.PressKey(enumKeys.LeftArrowKey); // left of MODULE: nothing selected
+                Assert.Null(rp.CurrentRobObject);
+                Assert.NotEqual(0x48000u, rp.Insert(Panel(editor).RapidPickList.GetSelectedPickListEntry()));
+                Assert.False(rp.Busy);
+            }
+        }
+
+        [Fact]
         public void PickListInsertsAfterAndBeforeOnTheirLinesOfTheSavedFileWithNewDataDeclared()
         {
             using (Pendant p = new Pendant())
