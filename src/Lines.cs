@@ -54,6 +54,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             {
                 _lines.Clear();
                 _selectedLine = selectedLine;
+                _visibleLines = visibleLines;
                 _module = module;
                 Initialize();
             }
@@ -99,23 +100,27 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             TextRange[] moduleTextRanges =
                 _module.GetRapidObjectListExt( _module.RobSymbol.Url + "/" + _module.GetMainProcName() ,
                 DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.ObjectListType.Instructions );
+            // Until a module range is found below, no line is known (not the previous module's).
+            _moduleTextRange = new TextRange( 1 , 1 , -1 , -1 );
 
-            // Element 1 of the instruction ranges is used to step outward through GetObject until
-            // the enclosing module object is found, giving the module's full range.
-            if( moduleTextRanges != null && moduleTextRanges.Length > 1 )
+            // Element 1 of the instruction ranges (element 0 when main has one) is used to step
+            // outward through GetObject until the enclosing module object is found, giving the
+            // module's full range.
+            if( moduleTextRanges != null && moduleTextRanges.Length > 0 )
             {
+                TextPosition start = moduleTextRanges[ moduleTextRanges.Length > 1 ? 1 : 0 ].Start;
                 RobObject obj = null;
-                obj = _module.GetObject( moduleTextRanges[ 1 ].Start , Destination.Front );
+                obj = _module.GetObject( start , Destination.Front );
                 if( obj != null )
                 {
                     if( obj.ObjectType != RobObjectType.Module )
                     {
-                        obj = _module.GetObject( moduleTextRanges[ 1 ].Start , Destination.Back );
+                        obj = _module.GetObject( start , Destination.Back ) ?? obj;
                     }
 
                     if( obj.ObjectType != RobObjectType.Module )
                     {
-                        obj = _module.GetObject( obj.TextRange.Start , Destination.Front );
+                        obj = _module.GetObject( obj.TextRange.Start , Destination.Front ) ?? obj;
                     }
 
                     if( obj.ObjectType != RobObjectType.Module )
@@ -293,7 +298,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             string lineText;
             lock( _lockObject )
             {
-                while( lineNumber <= _moduleTextRange.End.Line && lineNumber >= 0 )
+                while( lineNumber <= _moduleTextRange.End.Line && lineNumber >= 1 )
                 {
                     // Get the line
                     lineText = GetLine( lineNumber );
@@ -313,7 +318,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 
                     // Moving left wraps to the last character of the previous line; every other
                     // direction restarts at column 0 of the next line.
-                    if( direction == NavigationDirection.Left && lineNumber + lineInc >= 0 )
+                    if( direction == NavigationDirection.Left && lineNumber + lineInc >= 1 )
                     {
                         // String to the end of the previouse line
                         charNumber = GetLine( lineNumber + lineInc ).Length - 1;
