@@ -178,14 +178,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             {
                 ConnectToPpEvents();
             }
-            else
+
+            // The module and selection are read once from the new task's current pointer; with no
+            // listeners the pointer events stay unhooked.
+            if (_task != null && _task.ProgramPointer != null)
             {
-                // With no listeners the pointer events stay unhooked, so the module and selection
-                // are read once from the current pointer.
-                if (_task != null)
-                {
-                    ProgramPointer_Changed(_task.ProgramPointer);
-                }
+                ProgramPointer_Changed(_task.ProgramPointer);
             }
         }
 
