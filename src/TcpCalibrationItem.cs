@@ -68,7 +68,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 return -1;
             }
 
-            return ((TcpCalibrationMode)obj).CompareTo(m_Mode);
+            return m_Mode.CompareTo((TcpCalibrationMode)obj);
         }
     }
 }
