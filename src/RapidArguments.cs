@@ -243,9 +243,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// </summary>
         private void ReadData()
         {
-            // Both _maxLength and _variableLength are recomputed from the new list. The early
-            // return for a missing symbol leaves _variableLength at its old value even though the
-            // list is cleared.
+            // Both _maxLength and _variableLength are recomputed from the new list; a missing
+            // symbol empties the list.
             _maxLength = 0;
 
             lock (_variables)
@@ -258,6 +257,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 if (rsb == null)
                 {
                     _variables.Clear();
+                    _variableLength = 0;
                     return;
                 }
 
