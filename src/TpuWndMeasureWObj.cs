@@ -63,6 +63,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 			this._rapidVariable = variable;
 			this._first = true;
 			this._wobjdata = null;
+			this._userTrans = new Transformation[ 3 ];
+			this._objectTrans = new Transformation[ 3 ];
 			this.rectMeasureWObj.Text = variable.Name;
 			tpuWindowDataBrowser.TpuShowWindow( this );
 		}
@@ -116,16 +118,19 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 				if ( this.MoveableUserFrame )
 				{
 					// On the first build the user frame comes from the moving mechanical unit, so
-					// its checkbox is forced on and disabled; setting cbObject fires CheckChanged,
-					// which rebuilds the grid, so this pass returns early.
+					// its checkbox is forced on and disabled; checking an unchecked cbObject fires
+					// CheckChanged, which rebuilds the grid, so this pass then returns early.
 					if ( this._first )
 					{
 						this._first = false;
 						this.cbUser.Text = this.GetString( "UserFrameFrom" ) + this.Wobjdata.ufmec.Value.Replace( "\"", string.Empty );
 						this.cbUser.SetChecked( true );
 						this.cbUser.Enabled = false;
-						this.cbObject.Checked = true;
-						return;
+						if ( !this.cbObject.Checked )
+						{
+							this.cbObject.Checked = true;
+							return;
+						}
 					}
 				}
 				else
@@ -354,7 +359,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 						string ufmec = this.Wobjdata.ufmec.Value.Replace( "\"", string.Empty );
 						MechanicalUnit mechUnit = this.Controller.Motion.GetMechanicalUnit( ufmec );
 						Variable moveableWobj = this.Controller.Rapid.GetVariable( mechUnit.Workobject );
-						RecordVariable rv = Variable.AsRecord( this.Controller.Rapid, this._rapidVariable );
+						RecordVariable rv = Variable.AsRecord( this.Controller.Rapid, moveableWobj );
 						if ( rv != null )
 						{
 							Wobjdata moveableWobjdata = new Wobjdata( rv );
@@ -375,7 +380,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 						this.TpuShowRobReturnCode( value );
 
 						if ( value != 294912 )
+						{
+							this.TpuHideMessage();
 							return;
+						}
 					}
 
 					// get object frame
@@ -385,7 +393,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 						this.TpuShowRobReturnCode( value );
 
 						if ( value != 294912 )
+						{
+							this.TpuHideMessage();
 							return;
+						}
 					}
 					else
 					{

@@ -169,6 +169,65 @@ namespace PaintTpu.Tests
             }
         }
 
+        /// <summary>Program Data > wobjdata > wobjTable (the second in the list) > Edit.Define.</summary>
+        static void DefineWobjTable(Pendant p)
+        {
+            p.Open("ProgramData");
+            Press(p, "DataTypes.Used");
+            p.App.PressKey(enumKeys.DownArrowKey);
+            p.App.PressKey(enumKeys.EnterKey);
+            p.App.WaitForIdle();
+            p.App.PressKey(enumKeys.DownArrowKey);
+            p.App.WaitForIdle();
+            Press(p, "Edit.Define");
+            Assert.IsType<TpuWndMeasureWObj>(p.App.ActiveWindow);
+        }
+
+        [Fact]
+        public void MovedUserFrameOpenedAgainListsObjectPointsAndCalibratesInTheUnitsWobj()
+        {
+            using (Pendant p = new Pendant())
+            {
+                // wobjTable's user frame moved by ROB_1, whose last move (pStart of paintPanel) used wobjPanel.
+                Assert.Equal(Ok, p.Controller.Rapid.SetValue("wobjTable", "[FALSE,FALSE,\"ROB_1\",[[900,-400,300],[1,0,0,0]],[[0,0,0],[1,0,0,0]]]"));
+                Assert.Equal(Ok, Rob1(p).ProgramPointer.SetUrl("/RAPID/T_ROB1/MainModule/paintPanel"));
+                Step(p);
+                DefineWobjTable(p);
+                Press(p, "Cancel");
+                p.App.PressKey(enumKeys.DownArrowKey); // wobjTable, the last row, again
+                Press(p, "Edit.Define");
+                Assert.Equal(new[] { "Point", "Object point X 1", "Object point X 2", "Object point Y 1" }, Column(p.App.ActiveWindow, 0));
+                // pStroke1..3 of wobjPanel: world [1050,250,420], [1450,250,420], [1450,350,420].
+                for (int i = 0; i < 3; i++)
+                {
+                    Step(p);
+                    Press(p, "ModPos");
+                }
+                Press(p, "OK");
+                p.Until(() => p.App.ActivePopup is TpuPopupMeasuringResults);
+                p.App.PressKey(enumKeys.EnterKey);
+                p.App.WaitForIdle();
+                Near(new double[] { 1000, 200, 400, 1, 0, 0, 0, 450, 50, 20, 1, 0, 0, 0 }, Numbers(DeclarationOf(p, "wobjTable")).Skip(1).ToArray(), 0.01);
+            }
+        }
+
+        [Fact]
+        public void FailedCalibrationTakesTheWaitingMessageAway()
+        {
+            using (Pendant p = new Pendant())
+            {
+                DefineWobjTable(p);
+                // Three times the same point: no frame.
+                for (int i = 0; i < 3; i++)
+                {
+                    Press(p, "ModPos");
+                }
+                Press(p, "OK");
+                p.Until(() => p.App.ActivePopup is TpuPopupMessage);
+                Assert.Equal("", p.App.MessageText);
+            }
+        }
+
         [Fact]
         public void CalibrationsRecoverKnownToolUserFrameAndObjectFrame()
         {
