@@ -69,6 +69,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       tpuRapidProgramSidePanel.SetRapidProgram(_taskProgramView);
 
       UpdateInformations();
+      SetSpeedValueText(Controller.SpeedRatio);
 
     }
 

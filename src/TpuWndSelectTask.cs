@@ -120,8 +120,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 
         void gridTasks_OnEnter()
         {
-            // Yields null if the current row carries no task tag, such as the header row.
+            // Yields null if the current row carries no task tag, such as the header row before
+            // the tasks are listed; Enter then chooses nothing.
             _selection = gridTasks.Items[0, gridTasks.Row].Tag as Task;
+            if (_selection == null)
+                return;
             DialogResult = TPU.DialogResult.OK;
             TpuFinishWindow();
         }

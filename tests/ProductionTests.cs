@@ -131,6 +131,25 @@ namespace PaintTpu.Tests
         }
 
         [Fact]
+        public void SpeedIsShownWhenActivatedAndEnterBeforeTheTaskListChoosesNothing()
+        {
+            using (Pendant p = new Pendant())
+            {
+                TpuWindowBase production = p.Open("Production");
+                TpuLabel speed = (TpuLabel)Get(production, "lblSpeedValue");
+                Assert.Equal("100%", speed.Text);
+                p.App.PressShortcut("Task");
+                p.App.PressKey(enumKeys.EnterKey); // the list is not read yet
+                p.App.WaitForIdle();
+                Assert.IsType<TpuWndSelectTask>(p.App.ActiveWindow);
+                p.App.CloseActiveWindow();
+                p.App.WaitForIdle();
+                Assert.Same(production, p.App.ActiveWindow);
+                Assert.Equal("100%", speed.Text);
+            }
+        }
+
+        [Fact]
         public void SpeedStepAndCycleShortcutsSetTheController()
         {
             using (Pendant p = new Pendant())
