@@ -394,9 +394,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                         if (module == null)
                             break;
 
-                        // This is an exact equality test, so a module whose Type carries flags
-                        // besides System does not take this branch.
-                        if (module.Type == ModuleType.System)
+                        // A flag test, so a module whose Type carries flags besides System is
+                        // refused as well.
+                        if ((module.Type & ModuleType.System) != 0)
                         {
                             BeginInvoke(new Handler<string, enumIndicatorType>(TpuShowMessage), GetString("SystemModuleNotUnloaded"), enumIndicatorType.Error);
                         }
