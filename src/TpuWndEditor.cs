@@ -313,7 +313,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 );
 
                 if (PaintController != null &&
-                    PaintController.ActiveMaterialChange != null)
+                    PaintController.ActiveMechanicalUnit != null &&
+                    PaintController.ActiveMechanicalUnit.ActiveApplicator != null)
                 {
                     PaintController.ActiveMechanicalUnit.ActiveApplicator.EnabledChanged -= new Handler<Applicator, bool>( ActiveApplicator_EnabledChanged );
                 }
@@ -1546,9 +1547,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                             {
                                 Variable variable = _rapidArguments.GetSelectedVariable();
 
-                                // we have selected a variable marker, do nothing
+                                // we have selected a variable marker, do nothing but end the wait
                                 if (variable == null)
                                 {
+                                    _rapidProgram.IgnorePointer = false;
+                                    this.BeginInvoke(new Handler(TpuHideMessage));
                                     return;
                                 }
 
