@@ -80,8 +80,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         {
             base.TpuInitializeData();
 
-            // This dereferences Module without the null check the constructor makes, so a program
-            // without a module fails here.
+            // A program without a module, which the constructor allows, lists no routines.
+            if (_rapidProgram.Module == null)
+                return null;
             List<RobSymbolBase> routines = _rapidProgram.Module.GetRoutines(SymbolType.ALL_ROUTINES);
             // The routines are read off the UI thread and handed to AddRoutines through
             // BeginInvoke so the grid is only touched on its own thread.
