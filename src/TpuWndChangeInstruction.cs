@@ -500,6 +500,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 
         private void TpuShowTpuPopupNewDataDeclaration()
         {
+            // Without a selected argument (e.g. an instruction with none) there is no data type.
+            if (GetSelectedParameter() == null)
+            {
+                return;
+            }
             string value = GetSelectedRoutineArgumentValue();
 
             TpuPopupNewDataDeclaration window = new TpuPopupNewDataDeclaration(_rapidProgram, _rapidProgram.Module.Task, GetSelectedParameter().DatType, value);
@@ -572,10 +577,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         {
             #region check for optional parameter
             // The grid may raise OnEnter off the UI thread; the call is re-posted to the UI thread
-            // with a single null argument.
+            // with no argument, as the handler takes none.
             if (InvokeRequired)
             {
-                BeginInvoke(new TpuGrid.TpuGrid_OnEnter(gridData_OnEnter), new object[1]);
+                BeginInvoke(new TpuGrid.TpuGrid_OnEnter(gridData_OnEnter));
                 return;
             }
 
@@ -793,12 +798,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                         StringBuilder sb = new StringBuilder();
                         sb.Append(popup.Value);
                         // Quotes are added only where missing, so "abc" and "\"abc\"" both end up
-                        // as "\"abc\"".
+                        // as "\"abc\"". The length check makes an empty text (a lone ") become "".
                         if (parameter.IsString() && !sb.ToString().StartsWith("\""))
                         {
                             sb.Insert(0, "\"");
                         }
-                        if (parameter.IsString() && !sb.ToString().EndsWith("\""))
+                        if (parameter.IsString() && (sb.Length < 2 || !sb.ToString().EndsWith("\"")))
                         {
                             sb.Insert(sb.Length, "\"");
                         }

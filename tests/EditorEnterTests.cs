@@ -245,5 +245,27 @@ namespace PaintTpu.Tests
                 Assert.Contains("WaitTime 2.5;", Text(p));
             }
         }
+
+        [Fact]
+        public void EmptyTextGivesAnEmptyStringAndNewWithoutArgumentsOpensNothing()
+        {
+            using (Pendant p = new Pendant())
+            {
+                Editor(p, "paintPanel;", "TPWrite \"Hi\";\n        Stop;");
+                Keys(p, Down, Down, Down, Enter);
+                Assert.True(p.App.PressShortcut("Value"));
+                p.App.WaitForIdle();
+                Assert.IsAssignableFrom<TpuPopupPadBase>(p.App.ActivePopup).PadCommand("BACK");
+                Keys(p, Enter);
+                Assert.True(p.App.PressShortcut("Ok"));
+                p.App.WaitForIdle();
+                Assert.Contains("TPWrite \"\";", Text(p));
+                Keys(p, Down, Enter);
+                Assert.IsType<TpuWndChangeInstruction>(p.App.ActiveWindow);
+                Assert.True(p.App.PressShortcut("New"));
+                p.App.WaitForIdle();
+                Assert.Null(p.App.ActivePopup);
+            }
+        }
     }
 }
