@@ -89,7 +89,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 			base.TpuInitializeData();
 
             // Expression (or data value) path: the symbol is resolved only when the search returns
-            // exactly one match, otherwise _robSymbolBase stays null and later lookups of its Url will throw.
+            // exactly one match, otherwise _robSymbolBase stays null and the grid stays empty.
             if(_robSymbolBase == null && _robObject != null && (_robObject.ExpType == RobExpType.Expression || _robObject.ExpType == RobExpType.Data))
             {
                 List<RobSymbolBase> list = _controller.GetRobSymbolsFromRegExp("RAPID", _robObject.DataType);
@@ -128,9 +128,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 
 			string data_value = data as string;
 
-			// Handlers are attached only when there is data, so an empty or failed read gives a
-			// grid with no items; ApplyChanges then does nothing and ValidateData returns false.
-			if (!string.IsNullOrEmpty(data_value))
+			// Handlers are attached only when there is data and a symbol, so an empty or failed read
+			// gives a grid with no items; ApplyChanges then does nothing and ValidateData returns false.
+			if (!string.IsNullOrEmpty(data_value) && _robSymbolBase != null)
 			{
 				tpuRapidSymbolProperty.Add(_controller, _robSymbolBase.Url, data_value);
                 tpuRapidSymbolProperty.SelectionChanged += new Handler<TpuPropertyGrid, ITpuPropertyItem>(tpuRapidSymbolProperty_SelectionChanged);
@@ -217,10 +217,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 			else if (tpuPopup is TpuPopupAlphaPad)
 			{
 				TpuPopupAlphaPad popup_alphapad = tpuPopup as TpuPopupAlphaPad;
+				if (popup_alphapad.DialogResult != DialogResult.OK)
+					return;
 
 				TpuPropertyValueItem item = popup_alphapad.Tag as TpuPropertyValueItem;
-				if (!item.Value.Equals(popup_alphapad.Text))
-					Changed = true;
 				
 				StringBuilder sb = new StringBuilder(popup_alphapad.Value);
 
@@ -235,6 +235,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 						sb.Append("\"");
 				}
 				
+				if (!item.Value.Equals(sb.ToString()))
+					Changed = true;
 				item.Value = sb.ToString();
 			}
             else if (tpuPopup is TpuPopupMessage)
@@ -316,10 +318,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 					string rvValue = tpuRapidSymbolProperty.GetValue(tpuRapidSymbolProperty.Items[0]);
                     string value = string.Empty;
 
-					// The data type comes from the symbol's "DatTyp" property here, while
-					// ValidateData() falls back to the last Url segment when that property is
-					// missing.
-					hr = _controller.ValidateData(_controller.Module.Url, _robSymbolBase.GetValue("DatTyp").ToString(), rvValue, out value);
+					// The data type comes from the symbol's "DatTyp" property, or, as in
+					// ValidateData(), from the last Url segment when that property is missing.
+					hr = _controller.ValidateData(_controller.Module.Url, _robSymbolBase.GetValue("DatTyp") ?? _robSymbolBase.Url.Substring(_robSymbolBase.Url.LastIndexOf('/') + 1), rvValue, out value);
 
 					if (hr == ROB_E_NO_ERRORS)
 					{
@@ -440,11 +441,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 				case "Zero":
                 {
 					TpuPropertyValueItem item = tpuRapidSymbolProperty.Selection as TpuPropertyValueItem;
-                    // The check compares against the string "0", but the item is then given the
-                    // integer 0.
                     if (!item.Value.Equals("0"))
                         Changed = true;
-					item.Value = 0;
+					item.Value = "0";
 					tpuRapidSymbolProperty.Invalidate();
                 }
 				break;

@@ -267,5 +267,33 @@ namespace PaintTpu.Tests
                 Assert.Null(p.App.ActivePopup);
             }
         }
+
+        [Fact]
+        public void ValueOfATypeWithoutItsSymbolOpensWithoutAnException()
+        {
+            using (Pendant p = new Pendant())
+            {
+                TpuWindowBase editor = Editor(p, "CONST num nStrokes := 3;", "VAR stoppointdata spd := [1,2];");
+                System.IO.TextWriter error = Console.Error;
+                System.IO.StringWriter log = new System.IO.StringWriter();
+                Console.SetError(log);
+                try
+                {
+                    for (int i = 0; i < 19; i++)
+                    {
+                        Keys(p, enumKeys.UpArrowKey);
+                    }
+                    Keys(p, Right);
+                    Assert.Equal("[1,2]", Selected(editor));
+                    Keys(p, Enter);
+                    Assert.IsType<TpuWndEditValue>(p.App.ActiveWindow);
+                }
+                finally
+                {
+                    Console.SetError(error);
+                }
+                Assert.DoesNotContain("TpuWndEditValue", log.ToString());
+            }
+        }
     }
 }

@@ -235,5 +235,20 @@ namespace PaintTpu.Tests
                 Assert.DoesNotContain("VAR num nCycle", ModuleText(p));
             }
         }
+
+        [Fact]
+        public void ACancelledTextPadChangesNothing()
+        {
+            using (Pendant p = new Pendant())
+            {
+                TpuWindowBase browser = Open(p, "string");
+                Edit(p, browser, "sStatus");
+                Key(p, enumKeys.EnterKey);
+                Assert.IsType<TpuPopupAlphaPad>(p.App.ActivePopup).TypeText("Wet");
+                Key(p, enumKeys.Cancel, 2);
+                Assert.Same(browser, p.App.ActiveWindow);
+                Assert.Null(p.App.ActivePopup);
+            }
+        }
     }
 }
