@@ -567,14 +567,21 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                     if (tpuPopupNewDataDeclaration.DialogResult == DialogResult.OK)
                     {
                         // The declaration is created on a thread-pool thread so the UI thread
-                        // stays free while it runs. LoadVariables is then marshalled back with
-                        // _dataType as the selection, so after the reload the row whose name
-                        // equals the data type name is selected, if there is one.
+                        // stays free while it runs; a failure is logged. LoadVariables is then
+                        // marshalled back with the new name as the selection, so after the reload
+                        // the new declaration's row is selected, and it hides the busy message.
                         ThreadPool.QueueUserWorkItem((obj) =>
                         {
                             TpuShowMessage(GetString("Busy"));
-                            tpuPopupNewDataDeclaration.CreateNewDataDeclaration();
-                            BeginInvoke(new Handler<object>(LoadVariables), _dataType);
+                            try
+                            {
+                                tpuPopupNewDataDeclaration.CreateNewDataDeclaration();
+                            }
+                            catch (Exception error)
+                            {
+                                Log.Exception(error);
+                            }
+                            BeginInvoke(new Handler<object>(LoadVariables), tpuPopupNewDataDeclaration.DataTemplate.Name);
                         });
                     }
                     return;
