@@ -425,7 +425,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 }
                 else if (variable != null)
                 {
-                    result = Boolean.Parse(variable.Value);
+                    result = !Boolean.Parse(variable.Value);
                 }
                 else
                 {
