@@ -245,5 +245,55 @@ namespace PaintTpu.Tests
                 Assert.Contains("WaitTime 2.5;", Text(p));
             }
         }
+
+        [Fact]
+        public void EmptyTextGivesAnEmptyStringAndNewWithoutArgumentsOpensNothing()
+        {
+            using (Pendant p = new Pendant())
+            {
+                Editor(p, "paintPanel;", "TPWrite \"Hi\";\n        Stop;");
+                Keys(p, Down, Down, Down, Enter);
+                Assert.True(p.App.PressShortcut("Value"));
+                p.App.WaitForIdle();
+                Assert.IsAssignableFrom<TpuPopupPadBase>(p.App.ActivePopup).PadCommand("BACK");
+                Keys(p, Enter);
+                Assert.True(p.App.PressShortcut("Ok"));
+                p.App.WaitForIdle();
+                Assert.Contains("TPWrite \"\";", Text(p));
+                Keys(p, Down, Enter);
+                Assert.IsType<TpuWndChangeInstruction>(p.App.ActiveWindow);
+                Assert.True(p.App.PressShortcut("New"));
+                p.App.WaitForIdle();
+                Assert.Null(p.App.ActivePopup);
+            }
+        }
+
+        [Fact]
+        public void ValueOfATypeWithoutItsSymbolOpensWithoutAnException()
+        {
+            using (Pendant p = new Pendant())
+            {
+                TpuWindowBase editor = Editor(p, "CONST num nStrokes := 3;", "VAR stoppointdata spd := [1,2];");
+                System.IO.TextWriter error = Console.Error;
+                System.IO.StringWriter log = new System.IO.StringWriter();
+                Console.SetError(log);
+                try
+                {
+                    for (int i = 0; i < 19; i++)
+                    {
+                        Keys(p, enumKeys.UpArrowKey);
+                    }
+                    Keys(p, Right);
+                    Assert.Equal("[1,2]", Selected(editor));
+                    Keys(p, Enter);
+                    Assert.IsType<TpuWndEditValue>(p.App.ActiveWindow);
+                }
+                finally
+                {
+                    Console.SetError(error);
+                }
+                Assert.DoesNotContain("TpuWndEditValue", log.ToString());
+            }
+        }
     }
 }
