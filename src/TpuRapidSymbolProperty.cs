@@ -38,56 +38,66 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// <param name="value">Symbol value as a string</param>
         public void Add(EditValueController controller, string symbolUrl, string value)
         {
-            // Reset before each load so a read-only result from an earlier symbol does not carry
-            // over.
+            // Reset before each load so a read-only result or the item of an earlier symbol does
+            // not carry over.
             _readOnly = false;
+            _tpuPropertyItem = null;
             ThreadPool.QueueUserWorkItem(delegate(object e)
             {
-                System.Diagnostics.Debug.Assert(e == null);
-
-                _controller = controller;
-                _robSymbolBase = _controller.GetSymbolPropertiesFromBase(symbolUrl);
-
-                // would be strange to fail..
-                if (_robSymbolBase == null)
+                try
                 {
-                    // Thrown on a pool thread, so it is not caught by the caller of Add; the wait
-                    // below then runs to its timeout.
-                    throw new Exception("Failed to get symbol from base using followinf url: " + symbolUrl);
-                }
-                // The module URL is the symbol URL cut at its last slash, so a symbol URL without
-                // any slash makes Substring throw here.
-                Module rapidModule = RobSymbolHelper.GetSymbolProperties(_controller.RCP,
-                                                                         _controller.Module.Task.Rapid.Url,
-                                                                         _robSymbolBase.Url.Substring(0, _robSymbolBase.Url.LastIndexOf("/"))) as Module;
-                // Technically these are different things but if any of this is set we make module readonly
-                // since we have agreed to receive values to modify so these checks are just for safety.
-                if (rapidModule != null)
-                {
-                    // Any one of the three module flags makes every item read-only, whatever the
-                    // symbol's own flags say.
-                    if (rapidModule.ViewOnly || rapidModule.ReadOnly || rapidModule.NoView)
+                    System.Diagnostics.Debug.Assert(e == null);
+
+                    _controller = controller;
+                    _robSymbolBase = _controller.GetSymbolPropertiesFromBase(symbolUrl);
+
+                    // would be strange to fail..
+                    if (_robSymbolBase == null)
+                    {
+                        // Caught and logged below, so the grid stays empty.
+                        throw new Exception("Failed to get symbol from base using followinf url: " + symbolUrl);
+                    }
+                    // The module URL is the symbol URL cut at its last slash, so a symbol URL without
+                    // any slash makes Substring throw here (caught below).
+                    Module rapidModule = RobSymbolHelper.GetSymbolProperties(_controller.RCP,
+                                                                             _controller.Module.Task.Rapid.Url,
+                                                                             _robSymbolBase.Url.Substring(0, _robSymbolBase.Url.LastIndexOf("/"))) as Module;
+                    // Technically these are different things but if any of this is set we make module readonly
+                    // since we have agreed to receive values to modify so these checks are just for safety.
+                    if (rapidModule != null)
+                    {
+                        // Any one of the three module flags makes every item read-only, whatever the
+                        // symbol's own flags say.
+                        if (rapidModule.ViewOnly || rapidModule.ReadOnly || rapidModule.NoView)
+                        {
+                            _readOnly = true;
+                        }
+                    }
+                
+                    // a ProgramRef from a different module than the one we are editing is shown read-only
+                    if (_robSymbolBase != null
+                         && _robSymbolBase.ModuleName != _controller.Module.Name
+                         && (_robSymbolBase.Type == RobSymbolType.Program))
                     {
                         _readOnly = true;
                     }
-                }
-                
-                // a ProgramRef from a different module than the one we are editing is shown read-only
-                if (_robSymbolBase != null
-                     && _robSymbolBase.ModuleName != _controller.Module.Name
-                     && (_robSymbolBase.Type == RobSymbolType.Program))
-                {
-                    _readOnly = true;
-                }
 
-                _tpuPropertyItem = AddSymbol(null, _robSymbolBase, value);
-                _dataUpdated.Set();
+                    _tpuPropertyItem = AddSymbol(null, _robSymbolBase, value);
+                }
+                catch (Exception ex)
+                {
+                    Log.Exception(ex);
+                }
+                finally
+                {
+                    _dataUpdated.Set();
+                }
             });
-            // The symbol is loaded on a pool thread and this waits at most 4 seconds for it; the
-            // result of the wait is not checked, so after a timeout the item added below is
-            // whatever the previous call left, or null on the first call.
-            _dataUpdated.WaitOne(4000, false);
-            this.Items.Add(_tpuPropertyItem);
+            // The symbol is loaded on a pool thread and this waits until it has finished, so no
+            // later worker shares the fields; a failed load adds no item.
+            _dataUpdated.WaitOne();
+            if (_tpuPropertyItem != null)
+                this.Items.Add(_tpuPropertyItem);
             this.SelectRoot();
             this.Invalidate();
         }
@@ -187,7 +197,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 
                 // No children -> leave here
                 if (complList.Count == 0)
-                    return CreateNewPropertyItem(rsb, value);
+                    return parent;
 
                 // Components come in reverse order
                 complList.Reverse();

@@ -174,6 +174,21 @@ namespace PaintTpu.Tests
         }
 
         [Fact]
+        public void ANumOfAReadOnlyModuleCannotBeEdited()
+        {
+            using (Pendant p = new Pendant())
+            {
+                System.IO.File.WriteAllText(System.IO.Path.Combine(p.Home, "programs", "Locked.mod"),
+                    "MODULE Locked(READONLY)\n    VAR num nLocked := 5;\nENDMODULE\n");
+                p.Controller.Rapid.GetTask("T_ROB1").LoadModule("%HOME%/programs/Locked.mod", R.LoadMode.Add);
+                Edit(p, Open(p, "num"), "nLocked");
+                Assert.True(p.App.ActiveWindow.Controls.OfType<TpuPropertyGrid>().Single().Items[0].ReadOnly);
+                Key(p, enumKeys.EnterKey);
+                Assert.Null(p.App.ActivePopup);
+            }
+        }
+
+        [Fact]
         public void ARefusedValueShowsInvalidDataAndNothingChanges()
         {
             using (Pendant p = new Pendant())
