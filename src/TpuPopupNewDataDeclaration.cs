@@ -237,8 +237,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 padEditName.TpuInvalidate();
 
                 // The template name is kept in step with the pad text, so DataName and the
-                // inserted name agree.
-                DataTemplate.Name = poup.Value;
+                // inserted name agree; a template that arrives later brings its own name.
+                if (DataTemplate != null)
+                    DataTemplate.Name = poup.Value;
                 return;
             }
         }
@@ -291,6 +292,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 
         private void lbScope_OnCursorChanged(int cursor)
         {
+            // Before the first template arrives there is nothing to set; the template brings its
+            // own scope.
+            if (DataTemplate == null)
+                return;
             // Scope is compared by its localized text, the same text the items were added with,
             // ignoring case.
             if (lbScope.SelectedText.Equals(GetString("Local"), StringComparison.OrdinalIgnoreCase))
@@ -362,10 +367,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                     catch (Exception ex)
                     {
                         Log.Exception(ex);
+                        DataTemplate = null;
                     }
 
-                    // DataTemplate stays at its previous value when generation throws, so the GUI
-                    // is updated only when a template exists.
+                    // A failed generation leaves no template, so OK is disabled and the waiting
+                    // message hidden instead of applying a template.
                     if (DataTemplate != null)
                     {
                         guiTask = () =>
@@ -376,12 +382,17 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 
                         Invoke(guiTask);
                     }
+                    else
+                        Invoke(new GuiDelegate(() => { btnOK.Enabled = false; TpuHideMessage(); }));
                 });
         }
 
         private void lbStorageType_OnCursorChanged(int cursor)
         {
-            // The storage item's Tag holds the SymbolType the template is switched to.
+            // The storage item's Tag holds the SymbolType the template is switched to; before
+            // the first template arrives there is nothing to switch.
+            if (DataTemplate == null)
+                return;
             DataTemplate.SymbolType = (SymbolType) lbStorageType.SelectedItem.Tag;
         }
         #endregion

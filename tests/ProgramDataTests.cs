@@ -233,6 +233,25 @@ namespace PaintTpu.Tests
         }
 
         [Fact]
+        public void ScopeAndStorageTappedBeforeTheTemplateArrives()
+        {
+            using (Pendant p = new Pendant())
+            {
+                TpuWindowBase browser = Open(p, "num");
+                Assert.True(p.App.PressShortcut("New"));
+                TpuPopupBase popup = Assert.IsType<TpuPopupNewDataDeclaration>(p.App.ActivePopup);
+                // Taps on the arrows while the modules, and so the template, are still loading.
+                popup.Controls.OfType<TpuListBox>().Single(l => l.Name == "lbScope").SelectedIndex = 1;
+                popup.Controls.OfType<TpuListBox>().Single(l => l.Name == "lbStorageType").SelectedIndex = 2;
+                TpuButton ok = popup.Controls.OfType<TpuButton>().Single(b => b.Text == "OK");
+                Until(p, () => ok.Enabled);
+                ok.PerformPress();
+                Until(p, () => Rows(browser).Length == 3);
+                Assert.Equal(3, Rows(browser).Length);
+            }
+        }
+
+        [Fact]
         public void AnotherNumIsDeletedAfterThePPWarning()
         {
             using (Pendant p = new Pendant())
