@@ -65,8 +65,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 				_parameter.DatType.Equals("jointtarget", StringComparison.OrdinalIgnoreCase))
 			{
 				// An inline point is only offered for robtarget and jointtarget parameters whose
-				// current object is not a constant.
-				if (RobObject.ExpType != RobExpType.Constant)
+				// current object, if any, is not a constant.
+				if (RobObject == null || RobObject.ExpType != RobExpType.Constant)
 				{
 					BeginInvoke(new Handler(AddInLineItem));
 				}
@@ -94,7 +94,16 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             // thread afterwards.
             ThreadPool.QueueUserWorkItem(delegate(Object e)
             {
-                List<Symbol> items = _rapidProgram.Module.Task.GetSymbols(_parameter.GetDataTypeUrl(), Task.GetSearchSymbolTypes(_parameter.Mode), _rapidProgram.Module.Url, textPos, RobSymbolSearchMethod.AtPosition, true);
+                // A failed query is logged and lists no symbols, so loading still finishes.
+                List<Symbol> items = new List<Symbol>();
+                try
+                {
+                    items = _rapidProgram.Module.Task.GetSymbols(_parameter.GetDataTypeUrl(), Task.GetSearchSymbolTypes(_parameter.Mode), _rapidProgram.Module.Url, textPos, RobSymbolSearchMethod.AtPosition, true);
+                }
+                catch (Exception ex)
+                {
+                    DRAVEVIO.Robotics.Paint.Logging.Log.Exception(ex);
+                }
                 BeginInvoke(new Action(delegate
                 {
                     Symbol foundItem = null;
