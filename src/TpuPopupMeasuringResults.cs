@@ -90,8 +90,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 lineIndexMax++;
             }
 
-            // Label and unit columns are fixed at 50; the frame columns share the rest. For a
-            // 246-wide client: (246 - 100) >> 1 gives 73 each with two frames, or 146 with one.
+            // Label and unit columns are fixed at 50; the frame columns share the rest of the
+            // grid. For a 240-wide grid: (240 - 100) >> 1 gives 70 each with two frames, or 140
+            // with one.
             const int columnWidth = 50;
 
             gridResults.Items.GetColumnInfo(0).Width = columnWidth;
@@ -99,12 +100,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 
             if (gridResults.Items.Columns == 4)
             {
-                gridResults.Items.GetColumnInfo(1).Width = (ClientSize.Width - (columnWidth * 2)) >> 1;
-                gridResults.Items.GetColumnInfo(2).Width = (ClientSize.Width - (columnWidth * 2)) >> 1;
+                gridResults.Items.GetColumnInfo(1).Width = (gridResults.ClientSize.Width - (columnWidth * 2)) >> 1;
+                gridResults.Items.GetColumnInfo(2).Width = (gridResults.ClientSize.Width - (columnWidth * 2)) >> 1;
             }
             else
             {
-                gridResults.Items.GetColumnInfo(1).Width = ClientSize.Width - (columnWidth * 2);
+                gridResults.Items.GetColumnInfo(1).Width = gridResults.ClientSize.Width - (columnWidth * 2);
             }
 
             gridResults.Items[0, 1].Text = "X";
