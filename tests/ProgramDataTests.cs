@@ -174,6 +174,21 @@ namespace PaintTpu.Tests
         }
 
         [Fact]
+        public void ANumOfAReadOnlyModuleCannotBeEdited()
+        {
+            using (Pendant p = new Pendant())
+            {
+                System.IO.File.WriteAllText(System.IO.Path.Combine(p.Home, "programs", "Locked.mod"),
+                    "MODULE Locked(READONLY)\n    VAR num nLocked := 5;\nENDMODULE\n");
+                p.Controller.Rapid.GetTask("T_ROB1").LoadModule("%HOME%/programs/Locked.mod", R.LoadMode.Add);
+                Edit(p, Open(p, "num"), "nLocked");
+                Assert.True(p.App.ActiveWindow.Controls.OfType<TpuPropertyGrid>().Single().Items[0].ReadOnly);
+                Key(p, enumKeys.EnterKey);
+                Assert.Null(p.App.ActivePopup);
+            }
+        }
+
+        [Fact]
         public void ARefusedValueShowsInvalidDataAndNothingChanges()
         {
             using (Pendant p = new Pendant())
@@ -214,6 +229,25 @@ namespace PaintTpu.Tests
                 Until(p, () => Rows(browser).Length == 3);
                 Assert.Contains("nCount 0 MainModule*", Rows(browser));
                 Assert.Contains("VAR num nCount:=0;", ModuleText(p));
+            }
+        }
+
+        [Fact]
+        public void ScopeAndStorageTappedBeforeTheTemplateArrives()
+        {
+            using (Pendant p = new Pendant())
+            {
+                TpuWindowBase browser = Open(p, "num");
+                Assert.True(p.App.PressShortcut("New"));
+                TpuPopupBase popup = Assert.IsType<TpuPopupNewDataDeclaration>(p.App.ActivePopup);
+                // Taps on the arrows while the modules, and so the template, are still loading.
+                popup.Controls.OfType<TpuListBox>().Single(l => l.Name == "lbScope").SelectedIndex = 1;
+                popup.Controls.OfType<TpuListBox>().Single(l => l.Name == "lbStorageType").SelectedIndex = 2;
+                TpuButton ok = popup.Controls.OfType<TpuButton>().Single(b => b.Text == "OK");
+                Until(p, () => ok.Enabled);
+                ok.PerformPress();
+                Until(p, () => Rows(browser).Length == 3);
+                Assert.Equal(3, Rows(browser).Length);
             }
         }
 
