@@ -1,4 +1,4 @@
 // Namespaces that src/ imports and uses no type from: they only have to exist.
-namespace DRAVEVIO.Robotics.Paint.TPU.Editor { class P1{} }
-namespace DRAVEVIO.Robotics.Paint.TPU.RobApi2 { class P1{} }
-namespace DRAVEVIO.Robotics.Paint.TPU.Img { class P1{} }
+namespace DRAVEVIO.Robotics.Paint.TPU.Editor { class NamespacePlaceholder{} }
+namespace DRAVEVIO.Robotics.Paint.TPU.RobApi2 { class NamespacePlaceholder{} }
+namespace DRAVEVIO.Robotics.Paint.TPU.Img { class NamespacePlaceholder{} }
