@@ -8,7 +8,7 @@ using R = DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 
 namespace PaintTpu.Tests
 {
-    /// <summary>Enter in Program Editor edits the selected object (issue 5).</summary>
+    /// <summary>Enter in Program Editor edits the selected object.</summary>
     public class EditorEnterTests
     {
         const string MoveJ = "MoveJ pHome, v1000, z50, tool0\\WObj:=wobj0;";
