@@ -28,7 +28,6 @@ namespace PaintTpu.Tests
             return m.GetText(m.TextRange).Replace("\r", "").Split('\n');
         }
 
-        /// <summary>Lets the GUI run until the condition holds (edits run on pool threads).</summary>
         /// <summary>Waits for an edit run on a pool thread: the text changed and the editor is no longer busy.</summary>
         static void UntilEdited(Pendant p, ulong changeCount)
         {

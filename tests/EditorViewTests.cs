@@ -22,7 +22,6 @@ namespace PaintTpu.Tests
             return p.Controller.Rapid.GetTask("T_ROB1");
         }
 
-        /// <summary>Lets the GUI run until the condition holds (the editor works on pool threads).</summary>
         static string Selected(RapidProgram rp)
         {
             return rp.GetLine(rp.SelectedLine).Trim();
