@@ -8,7 +8,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
     public class TpuWindowBaseRobot : TpuWindowBase
     {
         /// <summary>The controller's success return code.</summary>
-        public const uint RobReturnSuccess = 0x48000;
+        public const uint RobReturnSuccess = (uint)IRC5.RobReturnCodes.Ok;
 
         private static IRC5.Controller s_DefaultController;
         private IRC5.Controller m_Controller;
