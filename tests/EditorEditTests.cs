@@ -5,6 +5,7 @@ using System.Threading;
 using DRAVEVIO.Robotics.Paint.TPU;
 using DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor;
 using Xunit;
+using IRC5 = DRAVEVIO.Robotics.Paint.Controller.IRC5;
 using R = DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 
 namespace PaintTpu.Tests
@@ -135,7 +136,7 @@ namespace PaintTpu.Tests
                 }
                 p.App.PressKey(enumKeys.LeftArrowKey); // left of MODULE: nothing selected
                 Assert.Null(rp.CurrentRobObject);
-                Assert.NotEqual(0x48000u, rp.Insert(Panel(editor).RapidPickList.GetSelectedPickListEntry()));
+                Assert.NotEqual((uint)IRC5.RobReturnCodes.Ok, rp.Insert(Panel(editor).RapidPickList.GetSelectedPickListEntry()));
                 Assert.False(rp.Busy);
             }
         }

@@ -5,6 +5,7 @@ using System.Threading;
 using DRAVEVIO.Robotics.Paint.TPU;
 using DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor;
 using Xunit;
+using IRC5 = DRAVEVIO.Robotics.Paint.Controller.IRC5;
 using R = DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 
 namespace PaintTpu.Tests
@@ -44,7 +45,7 @@ namespace PaintTpu.Tests
         {
             string file = Path.Combine(p.Home, "programs", "MainModule.mod");
             File.WriteAllText(file, p.ProgramFile("MainModule.mod").Replace(oldText, newText));
-            Assert.Equal(0x48000u, Task(p).LoadModule(file, R.LoadMode.Replace));
+            Assert.Equal((uint)IRC5.RobReturnCodes.Ok, Task(p).LoadModule(file, R.LoadMode.Replace));
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using DRAVEVIO.Robotics.Paint.TPU;
 using DRAVEVIO.Robotics.Paint.TPU.Controls;
 using DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor;
 using Xunit;
+using IRC5 = DRAVEVIO.Robotics.Paint.Controller.IRC5;
 
 namespace PaintTpu.Tests
 {
@@ -69,7 +70,7 @@ namespace PaintTpu.Tests
         {
             Module main = p.Controller.Rapid.GetTask("T_ROB1").GetModule("MainModule");
             ulong count;
-            Assert.Equal(0x48000u, main.Replace(new TextRange(2, 1, 2, -1), "    ! changed", RobQueryMode.Ask, out count));
+            Assert.Equal((uint)IRC5.RobReturnCodes.Ok, main.Replace(new TextRange(2, 1, 2, -1), "    ! changed", RobQueryMode.Ask, out count));
             return main;
         }
 

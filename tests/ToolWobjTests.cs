@@ -18,7 +18,7 @@ namespace PaintTpu.Tests
     /// </summary>
     public class ToolWobjTests
     {
-        const uint Ok = 0x48000;
+        const uint Ok = (uint)IRC5.RobReturnCodes.Ok;
 
         static IRC5.Rapid.Task Rob1(Pendant p)
         {
