@@ -160,7 +160,7 @@ namespace PaintTpu.Tests
                 Editor(p);
                 Keys(p, Down, Down);
                 Keys(p, Enter);
-                TpuWndChangeInstruction window = Assert.IsType<TpuWndChangeInstruction>(p.App.ActiveWindow);
+                Assert.IsType<TpuWndChangeInstruction>(p.App.ActiveWindow);
                 Assert.True(p.App.PressShortcut("Optional"));
                 p.App.WaitForIdle();
                 Keys(p, Down, Down, Enter, enumKeys.Cancel);
