@@ -15,7 +15,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
     /// </summary>
     public class TpuPopupBrowser : TpuPopupListBase
     {
-        private const int ImageFolder = -1;
+        private const int NoImage = -1;
 
         private readonly FileServices _fileServices;
         private readonly string _root;
@@ -62,7 +62,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             Subtitle.Text = DisplayPath(_current);
             if (!string.Equals(_current, _root, StringComparison.Ordinal))
             {
-                List.Items.Add(new TpuListViewItem("..", ImageFolder, new Entry { Path = Parent(_current), IsUp = true }));
+                List.Items.Add(new TpuListViewItem("..", NoImage, new Entry { Path = Parent(_current), IsUp = true }));
             }
             if (_fileServices != null)
             {
@@ -71,7 +71,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 {
                     foreach (DirectoryEntry dir in dirs)
                     {
-                        List.Items.Add(new TpuListViewItem("[" + dir.Name + "]", ImageFolder, new Entry { Path = Normalize(dir.FullPath) }));
+                        List.Items.Add(new TpuListViewItem("[" + dir.Name + "]", NoImage, new Entry { Path = Normalize(dir.FullPath) }));
                     }
                 }
                 ICollection<FileEntry> files = _fileServices.GetFiles(_current, null);
@@ -79,7 +79,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 {
                     foreach (FileEntry file in files)
                     {
-                        List.Items.Add(new TpuListViewItem(file.Name, ImageFolder, new Entry { Path = file.FullPath, File = file }));
+                        List.Items.Add(new TpuListViewItem(file.Name, NoImage, new Entry { Path = file.FullPath, File = file }));
                     }
                 }
             }
