@@ -252,7 +252,7 @@ namespace PaintTpu.Tests
         }
 
         [Fact]
-        public void AnotherNumIsDeletedAfterThePPWarning()
+        public void ANumIsDeletedAfterThePPWarning()
         {
             using (Pendant p = new Pendant())
             {
