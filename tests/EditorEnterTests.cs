@@ -8,7 +8,7 @@ using R = DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 
 namespace PaintTpu.Tests
 {
-    /// <summary>Enter in Program Editor edits the selected object (issue 5).</summary>
+    /// <summary>Enter in Program Editor edits the selected object.</summary>
     public class EditorEnterTests
     {
         const string MoveJ = "MoveJ pHome, v1000, z50, tool0\\WObj:=wobj0;";
@@ -160,7 +160,7 @@ namespace PaintTpu.Tests
                 Editor(p);
                 Keys(p, Down, Down);
                 Keys(p, Enter);
-                TpuWndChangeInstruction window = Assert.IsType<TpuWndChangeInstruction>(p.App.ActiveWindow);
+                Assert.IsType<TpuWndChangeInstruction>(p.App.ActiveWindow);
                 Assert.True(p.App.PressShortcut("Optional"));
                 p.App.WaitForIdle();
                 Keys(p, Down, Down, Enter, enumKeys.Cancel);
