@@ -11,16 +11,16 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     /// </summary>
     public partial class Rapid
     {
-        /// <summary>ExecPause between two statements while running, so that the pendant can follow.</summary>
-        private const int ExecStatementDelayMs = 150;
+        /// <summary>Pause between two statements while running, so that the pendant can follow.</summary>
+        private const int StatementDelayMs = 150;
         /// <summary>Most statements one step (over, out, to motion) may execute.</summary>
-        private const int ExecMaxStatementsPerStep = 100000;
+        private const int MaxStatementsPerStep = 100000;
 
-        private readonly object _execRunSync = new object();
-        private ExecutionMode _execMode = ExecutionMode.StepIn;
-        private ExecutionCycle _execCycleMode = ExecutionCycle.Once;
-        private bool _execRunning;
-        private volatile bool _execStopRequested;
+        private readonly object _runSync = new object();
+        private ExecutionMode _executionMode = ExecutionMode.StepIn;
+        private ExecutionCycle _cycleMode = ExecutionCycle.Once;
+        private bool _running;
+        private volatile bool _stopRequested;
 
         /// <summary>Raised after ExecutionMode was set.</summary>
         public event Handler<Rapid, ExecutionMode> ExecutionModeChanged;
@@ -31,10 +31,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// <summary>How far a step (F5) runs: in, over, out, or to the next motion.</summary>
         public ExecutionMode ExecutionMode
         {
-            get { return _execMode; }
+            get { return _executionMode; }
             set
             {
-                _execMode = value;
+                _executionMode = value;
                 Handler<Rapid, ExecutionMode> handler = ExecutionModeChanged;
                 if ( handler != null ) handler( this, value );
             }
@@ -43,10 +43,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// <summary>Once: the execution stops at the end of main; Forever: it goes on from main's start.</summary>
         public ExecutionCycle CycleMode
         {
-            get { return _execCycleMode; }
+            get { return _cycleMode; }
             set
             {
-                _execCycleMode = value;
+                _cycleMode = value;
                 Handler<Rapid, ExecutionCycle> handler = ExecutionCycleChanged;
                 if ( handler != null ) handler( this, value );
             }
@@ -57,9 +57,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             get
             {
-                lock ( _execRunSync )
+                lock ( _runSync )
                 {
-                    return _execRunning;
+                    return _running;
                 }
             }
         }
@@ -70,9 +70,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         public void Start()
         {
-            List<Task> tasks = BeginExecRun();
+            List<Task> tasks = BeginRun();
             if ( tasks == null ) return;
-            Thread thread = new Thread( () => ExecRunContinuous( tasks ) );
+            Thread thread = new Thread( () => RunContinuous( tasks ) );
             thread.IsBackground = true;
             thread.Name = "RAPID execution";
             thread.Start();
@@ -81,7 +81,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// <summary>Stop key: the running execution stops after the current statement.</summary>
         public void Stop()
         {
-            _execStopRequested = true;
+            _stopRequested = true;
         }
 
         /// <summary>
@@ -89,10 +89,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         public void StepForward()
         {
-            List<Task> tasks = BeginExecRun();
+            List<Task> tasks = BeginRun();
             if ( tasks == null ) return;
-            ExecutionMode mode = _execMode;
-            ThreadPool.QueueUserWorkItem( state => ExecRunStep( tasks, mode ) );
+            ExecutionMode mode = _executionMode;
+            ThreadPool.QueueUserWorkItem( state => RunStep( tasks, mode ) );
         }
 
         /// <summary>
@@ -102,13 +102,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         public void StepBackward()
         {
             if ( IsExecuting ) return;
-            foreach ( Task task in ExecTasksWithProgramPointer() )
+            foreach ( Task task in TasksWithProgramPointer() )
             {
                 task.StepBack();
             }
         }
 
-        private List<Task> ExecTasksWithProgramPointer()
+        private List<Task> TasksWithProgramPointer()
         {
             List<Task> result = new List<Task>();
             IList<Task> tasks = Tasks;
@@ -121,15 +121,15 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         }
 
         /// <summary>The tasks to execute, marked Running; null when already executing or no task has a program pointer.</summary>
-        private List<Task> BeginExecRun()
+        private List<Task> BeginRun()
         {
-            lock ( _execRunSync )
+            lock ( _runSync )
             {
-                if ( _execRunning ) return null;
-                List<Task> tasks = ExecTasksWithProgramPointer();
+                if ( _running ) return null;
+                List<Task> tasks = TasksWithProgramPointer();
                 if ( tasks.Count == 0 ) return null;
-                _execRunning = true;
-                _execStopRequested = false;
+                _running = true;
+                _stopRequested = false;
                 foreach ( Task task in tasks )
                 {
                     task.SetExecutionState( ExecutionState.Running );
@@ -138,31 +138,31 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             }
         }
 
-        private void EndExecRun( List<Task> tasks )
+        private void EndRun( List<Task> tasks )
         {
-            lock ( _execRunSync )
+            lock ( _runSync )
             {
                 foreach ( Task task in tasks )
                 {
                     task.SetExecutionState( ExecutionState.Stopped );
                 }
-                _execRunning = false;
+                _running = false;
             }
         }
 
-        private void ExecRunContinuous( List<Task> tasks )
+        private void RunContinuous( List<Task> tasks )
         {
             try
             {
                 List<Task> active = new List<Task>( tasks );
-                while ( active.Count > 0 && !_execStopRequested )
+                while ( active.Count > 0 && !_stopRequested )
                 {
                     int waitMs = 0;
                     foreach ( Task task in active.ToArray() )
                     {
-                        if ( _execStopRequested ) break;
+                        if ( _stopRequested ) break;
                         ExecutionStepReport report = task.ExecuteNext();
-                        if ( report.StopRequested ) _execStopRequested = true;
+                        if ( report.StopRequested ) _stopRequested = true;
                         if ( report.NoPointer || ( report.ProgramEnded && report.EndStops ) )
                         {
                             active.Remove( task );
@@ -170,7 +170,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                         }
                         waitMs = System.Math.Max( waitMs, report.WaitMs );
                     }
-                    if ( active.Count > 0 ) ExecPause( ExecStatementDelayMs + waitMs );
+                    if ( active.Count > 0 ) Pause( StatementDelayMs + waitMs );
                 }
             }
             catch ( Exception e )
@@ -179,18 +179,18 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             }
             finally
             {
-                EndExecRun( tasks );
+                EndRun( tasks );
             }
         }
 
-        private void ExecRunStep( List<Task> tasks, ExecutionMode mode )
+        private void RunStep( List<Task> tasks, ExecutionMode mode )
         {
             try
             {
                 foreach ( Task task in tasks )
                 {
-                    if ( _execStopRequested ) break;
-                    ExecStepTask( task, mode );
+                    if ( _stopRequested ) break;
+                    StepTask( task, mode );
                 }
             }
             catch ( Exception e )
@@ -199,7 +199,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             }
             finally
             {
-                EndExecRun( tasks );
+                EndRun( tasks );
             }
         }
 
@@ -208,14 +208,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// also runs a called routine whole; StepOut runs to the end of the current routine (in
         /// main: to the end of main); StepIntoMotion runs until a move instruction was executed.
         /// </summary>
-        private void ExecStepTask( Task task, ExecutionMode mode )
+        private void StepTask( Task task, ExecutionMode mode )
         {
             int startDepth = task.CallDepth;
             bool startedInNoStepIn = task.ProgramPointerInNoStepInModule;
             ExecutionStepReport report = task.ExecuteNext();
-            for ( int count = 1; count < ExecMaxStatementsPerStep; count++ )
+            for ( int count = 1; count < MaxStatementsPerStep; count++ )
             {
-                if ( report.NoPointer || report.ProgramEnded || report.StopRequested || _execStopRequested ) return;
+                if ( report.NoPointer || report.ProgramEnded || report.StopRequested || _stopRequested ) return;
                 bool done;
                 switch ( mode )
                 {
@@ -237,17 +237,17 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     // a routine of a NOSTEPIN module is not entered: it runs whole
                     done = false;
                 }
-                if ( report.WaitMs > 0 ) ExecPause( report.WaitMs );
+                if ( report.WaitMs > 0 ) Pause( report.WaitMs );
                 if ( done ) return;
                 report = task.ExecuteNext();
             }
         }
 
         /// <summary>Sleeps, waking early on Stop.</summary>
-        private void ExecPause( int milliseconds )
+        private void Pause( int milliseconds )
         {
             DateTime end = DateTime.UtcNow.AddMilliseconds( milliseconds );
-            while ( !_execStopRequested )
+            while ( !_stopRequested )
             {
                 int left = (int)( end - DateTime.UtcNow ).TotalMilliseconds;
                 if ( left <= 0 ) return;
