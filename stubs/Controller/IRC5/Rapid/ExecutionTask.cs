@@ -35,48 +35,48 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     /// </summary>
     public partial class Task
     {
-        private const int ExecMaxCallDepth = 64;
-        private readonly EventQueue _execEvents = new EventQueue( EventQueue.LinkDelayMilliseconds );
+        private const int MaxCallDepth = 64;
+        private readonly EventQueue _pointerEvents = new EventQueue( EventQueue.LinkDelayMilliseconds );
 
         /// <summary>A routine on the call stack and the statement it is at.</summary>
-        private sealed class ExecFrame
+        private sealed class CallFrame
         {
             internal string Module;
             internal string Routine;
             internal TextRange Range;
 
-            internal ExecFrame( string module, string routine, TextRange range )
+            internal CallFrame( string module, string routine, TextRange range )
             {
                 Module = module;
                 Routine = routine;
                 Range = range;
             }
 
-            internal ExecFrame Clone()
+            internal CallFrame Clone()
             {
-                return new ExecFrame( Module, Routine, Range );
+                return new CallFrame( Module, Routine, Range );
             }
         }
 
-        private readonly object _execSync = new object();
-        private ProgramPointer _execProgramPointer;
-        private ExecutionPointer _execMotionPointer;
+        private readonly object _executionSync = new object();
+        private ProgramPointer _programPointer;
+        private ExecutionPointer _motionPointer;
         /// <summary>The call stack; the last frame is the program pointer.</summary>
-        private List<ExecFrame> _execFrames = new List<ExecFrame>();
+        private List<CallFrame> _frames = new List<CallFrame>();
         /// <summary>The normal program's call stack while a service routine is called.</summary>
-        private List<ExecFrame> _execSavedFrames;
-        private ExecFrame _execMotionFrame;
-        private RobExecutionType _execPointerType = RobExecutionType.Normal;
-        private volatile ExecutionState _execExecutionState = ExecutionState.Stopped;
+        private List<CallFrame> _savedFrames;
+        private CallFrame _motionFrame;
+        private RobExecutionType _pointerType = RobExecutionType.Normal;
+        private volatile ExecutionState _executionState = ExecutionState.Stopped;
         /// <summary>
         /// Values assigned while running to data other than PERS (value texts of num, bool and string
         /// data; poses of robtarget data), in front of the declared values. They stay after the run.
         /// </summary>
-        private readonly Dictionary<string, string> _execRuntimeValues = new Dictionary<string, string>( StringComparer.OrdinalIgnoreCase );
-        private readonly Dictionary<string, Transformation> _execRuntimePoses = new Dictionary<string, Transformation>( StringComparer.OrdinalIgnoreCase );
+        private readonly Dictionary<string, string> _runtimeValues = new Dictionary<string, string>( StringComparer.OrdinalIgnoreCase );
+        private readonly Dictionary<string, Transformation> _runtimePoses = new Dictionary<string, Transformation>( StringComparer.OrdinalIgnoreCase );
         /// <summary>The last known text of the modules the pointers are in (to follow edits).</summary>
-        private readonly Dictionary<Module, List<string>> _execTextSnapshots = new Dictionary<Module, List<string>>();
-        private readonly EventQueue _execTextChanges = new EventQueue( 0 );
+        private readonly Dictionary<Module, List<string>> _textSnapshots = new Dictionary<Module, List<string>>();
+        private readonly EventQueue _textChanges = new EventQueue( 0 );
 
         #region public members
 
@@ -87,8 +87,8 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             get
             {
-                EnsureExecPointers();
-                return _execProgramPointer;
+                EnsurePointers();
+                return _programPointer;
             }
         }
 
@@ -99,15 +99,15 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             get
             {
-                EnsureExecPointers();
-                return _execMotionPointer;
+                EnsurePointers();
+                return _motionPointer;
             }
         }
 
         /// <summary>Running while the task executes statements (Start or a step).</summary>
         public ExecutionState ExecutionState
         {
-            get { return _execExecutionState; }
+            get { return _executionState; }
         }
 
         /// <summary>Normal, or Service while a service routine is called.</summary>
@@ -123,15 +123,15 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         public uint ResetProgramPointer()
         {
             uint result = RapidCodes.Failure;
-            ChangeExecPointers( () =>
+            ChangePointers( () =>
             {
-                ExecFrame main = FindExecMainFrame();
-                if ( _execExecutionState != ExecutionState.Running && main != null )
+                CallFrame main = FindMainFrame();
+                if ( _executionState != ExecutionState.Running && main != null )
                 {
-                    _execFrames = new List<ExecFrame> { main };
-                    _execSavedFrames = null;
-                    _execPointerType = RobExecutionType.Normal;
-                    ClearExecRuntimeValues();
+                    _frames = new List<CallFrame> { main };
+                    _savedFrames = null;
+                    _pointerType = RobExecutionType.Normal;
+                    ClearRuntimeValues();
                     result = RapidCodes.Success;
                 }
             } );
@@ -147,20 +147,20 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             if ( serviceRoutine == null || string.IsNullOrEmpty( serviceRoutine.Name ) ) return RapidCodes.Failure;
             uint result = RapidCodes.Failure;
-            ChangeExecPointers( () =>
+            ChangePointers( () =>
             {
-                if ( _execExecutionState != ExecutionState.Running && _execPointerType != RobExecutionType.Service )
+                if ( _executionState != ExecutionState.Running && _pointerType != RobExecutionType.Service )
                 {
-                    ExecFrame routine = FindExecRoutineFrame( serviceRoutine.Name, serviceRoutine.ModuleName, true );
+                    CallFrame routine = FindRoutineFrame( serviceRoutine.Name, serviceRoutine.ModuleName, true );
                     if ( routine == null && LoadServiceModule() )
                     {
-                        routine = FindExecRoutineFrame( serviceRoutine.Name, serviceRoutine.ModuleName, true );
+                        routine = FindRoutineFrame( serviceRoutine.Name, serviceRoutine.ModuleName, true );
                     }
                     if ( routine != null )
                     {
-                        _execSavedFrames = CloneExecFrames( _execFrames );
-                        _execFrames = new List<ExecFrame> { routine };
-                        _execPointerType = RobExecutionType.Service;
+                        _savedFrames = CloneFrames( _frames );
+                        _frames = new List<CallFrame> { routine };
+                        _pointerType = RobExecutionType.Service;
                         result = RapidCodes.Success;
                     }
                 }
@@ -174,14 +174,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         public uint CancelRoutine()
         {
-            if ( _execPointerType != RobExecutionType.Service ) return RapidCodes.Failure;
+            if ( _pointerType != RobExecutionType.Service ) return RapidCodes.Failure;
             Rapid rapid = Rapid;
             if ( rapid != null ) rapid.Stop();
-            ChangeExecPointers( () =>
+            ChangePointers( () =>
             {
-                if ( _execPointerType == RobExecutionType.Service )
+                if ( _pointerType == RobExecutionType.Service )
                 {
-                    RestoreExecNormalProgram();
+                    RestoreNormalProgram();
                 }
             } );
             return RapidCodes.Success;
@@ -193,7 +193,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
         internal void SetExecutionState( ExecutionState state )
         {
-            _execExecutionState = state;
+            _executionState = state;
         }
 
         /// <summary>Number of routines on the call stack.</summary>
@@ -201,9 +201,9 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             get
             {
-                lock ( _execSync )
+                lock ( _executionSync )
                 {
-                    return _execFrames.Count;
+                    return _frames.Count;
                 }
             }
         }
@@ -216,10 +216,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             get
             {
-                lock ( _execSync )
+                lock ( _executionSync )
                 {
-                    if ( _execFrames.Count == 0 ) return false;
-                    Module module = GetModule( _execFrames[ _execFrames.Count - 1 ].Module );
+                    if ( _frames.Count == 0 ) return false;
+                    Module module = GetModule( _frames[ _frames.Count - 1 ].Module );
                     return module != null && module.IsNoStepIn();
                 }
             }
@@ -229,26 +229,26 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         internal uint SetProgramPointer( string moduleName, TextPosition position )
         {
             uint result = RapidCodes.Failure;
-            ChangeExecPointers( () =>
+            ChangePointers( () =>
             {
                 Module module = GetModule( moduleName );
-                if ( module != null && _execExecutionState != ExecutionState.Running )
+                if ( module != null && _executionState != ExecutionState.Running )
                 {
                     RapidNode routine = module.NodeAt( position );
                     while ( routine != null && routine.Kind != NodeKind.Routine ) routine = routine.Parent;
                     TextRange[] statements = routine == null || routine.Name == null ? null : module.GetStatementRanges( routine.Name );
                     if ( statements != null && statements.Length > 0 )
                     {
-                        TextRange range = statements[ ExecIndexOfStatement( statements, position ) ];
-                        ExecFrame top = _execFrames.Count > 0 ? _execFrames[ _execFrames.Count - 1 ] : null;
+                        TextRange range = statements[ IndexOfStatement( statements, position ) ];
+                        CallFrame top = _frames.Count > 0 ? _frames[ _frames.Count - 1 ] : null;
                         if ( top != null && SameText( top.Module, module.Name ) && SameText( top.Routine, routine.Name ) )
                         {
                             top.Range = range;
                         }
                         else
                         {
-                            _execFrames = new List<ExecFrame> { new ExecFrame( module.Name, routine.Name, range ) };
-                            LeaveExecServiceRoutine();
+                            _frames = new List<CallFrame> { new CallFrame( module.Name, routine.Name, range ) };
+                            LeaveServiceRoutine();
                         }
                         result = RapidCodes.Success;
                     }
@@ -267,16 +267,16 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             string routineName = parts[ parts.Count - 1 ];
 
             uint result = RapidCodes.Failure;
-            ChangeExecPointers( () =>
+            ChangePointers( () =>
             {
-                ExecFrame frame = _execExecutionState == ExecutionState.Running ? null : FindExecRoutineFrame( routineName, moduleName );
+                CallFrame frame = _executionState == ExecutionState.Running ? null : FindRoutineFrame( routineName, moduleName );
                 if ( frame != null && ( moduleName == null || SameText( frame.Module, moduleName ) ) )
                 {
-                    _execFrames = new List<ExecFrame> { frame };
-                    LeaveExecServiceRoutine();
+                    _frames = new List<CallFrame> { frame };
+                    LeaveServiceRoutine();
                     if ( SameText( routineName, "main" ) )
                     {
-                        ClearExecRuntimeValues();
+                        ClearRuntimeValues();
                     }
                     result = RapidCodes.Success;
                 }
@@ -292,22 +292,22 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         internal ExecutionStepReport ExecuteNext()
         {
             ExecutionStepReport report = new ExecutionStepReport();
-            ChangeExecPointers( () =>
+            ChangePointers( () =>
             {
                 Module module;
                 TextRange[] statements;
                 int index;
-                if ( !ValidateExecFrames() || !ExecResolve( _execFrames[ _execFrames.Count - 1 ], out module, out statements, out index ) )
+                if ( !ValidateFrames() || !ResolveFrame( _frames[ _frames.Count - 1 ], out module, out statements, out index ) )
                 {
                     report.NoPointer = true;
                 }
                 else
                 {
-                    ExecFrame top = _execFrames[ _execFrames.Count - 1 ];
+                    CallFrame top = _frames[ _frames.Count - 1 ];
                     ExecutionStatement statement = ExecutionStatement.Of( module, statements[ index ] );
                     ExecuteStatement( statement, top, module, report );
                 }
-                report.Depth = _execFrames.Count;
+                report.Depth = _frames.Count;
             } );
             return report;
         }
@@ -315,20 +315,20 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// <summary>Moves the program pointer to the previous statement (or back to the caller's call).</summary>
         internal void StepBack()
         {
-            ChangeExecPointers( () =>
+            ChangePointers( () =>
             {
                 Module module;
                 TextRange[] statements;
                 int index;
-                if ( ValidateExecFrames() && ExecResolve( _execFrames[ _execFrames.Count - 1 ], out module, out statements, out index ) )
+                if ( ValidateFrames() && ResolveFrame( _frames[ _frames.Count - 1 ], out module, out statements, out index ) )
                 {
                     if ( index > 0 )
                     {
-                        _execFrames[ _execFrames.Count - 1 ].Range = statements[ index - 1 ];
+                        _frames[ _frames.Count - 1 ].Range = statements[ index - 1 ];
                     }
-                    else if ( _execFrames.Count > 1 )
+                    else if ( _frames.Count > 1 )
                     {
-                        _execFrames.RemoveAt( _execFrames.Count - 1 );
+                        _frames.RemoveAt( _frames.Count - 1 );
                     }
                 }
             } );
@@ -338,24 +338,24 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
         #region execution of one statement
 
-        private void ExecuteStatement( ExecutionStatement statement, ExecFrame top, Module module, ExecutionStepReport report )
+        private void ExecuteStatement( ExecutionStatement statement, CallFrame top, Module module, ExecutionStepReport report )
         {
             switch ( statement.Kind )
             {
                 case ExecutionStatementKind.Call:
-                    ExecFrame callee = FindExecRoutineFrame( statement.Name, module.Name, true );
+                    CallFrame callee = FindRoutineFrame( statement.Name, module.Name, true );
                     if ( callee == null )
                     {
-                        ExecAdvance( report );
+                        Advance( report );
                     }
-                    else if ( _execFrames.Count >= ExecMaxCallDepth )
+                    else if ( _frames.Count >= MaxCallDepth )
                     {
                         // too deep (a recursion): the execution stops at the call
                         report.StopRequested = true;
                     }
                     else
                     {
-                        _execFrames.Add( callee );
+                        _frames.Add( callee );
                     }
                     break;
                 case ExecutionStatementKind.Move:
@@ -365,70 +365,70 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                         report.StopRequested = true;
                         break;
                     }
-                    _execMotionFrame = top.Clone();
+                    _motionFrame = top.Clone();
                     report.WasMove = true;
-                    ExecAdvance( report );
+                    Advance( report );
                     break;
                 case ExecutionStatementKind.Assign:
                     ExecuteAssignment( statement );
-                    ExecAdvance( report );
+                    Advance( report );
                     break;
                 case ExecutionStatementKind.WaitTime:
                     List<ExecutionArgument> arguments = statement.RequiredArguments;
-                    double? seconds = arguments.Count > 0 ? ExecEvaluator.EvaluateNumber( arguments[ 0 ].Value ) : null;
+                    double? seconds = arguments.Count > 0 ? Evaluator.EvaluateNumber( arguments[ 0 ].Value ) : null;
                     if ( seconds != null && seconds.Value > 0 )
                     {
                         report.WaitMs = (int)System.Math.Min( seconds.Value * 1000.0, int.MaxValue );
                     }
-                    ExecAdvance( report );
+                    Advance( report );
                     break;
                 case ExecutionStatementKind.Return:
-                    ExecEndOfRoutine( report );
+                    EndOfRoutine( report );
                     break;
                 case ExecutionStatementKind.Exit:
-                    ExecProgramEnd( report, true );
+                    EndOfProgram( report, true );
                     break;
                 case ExecutionStatementKind.ExitCycle:
-                    ExecProgramEnd( report, false );
+                    EndOfProgram( report, false );
                     break;
                 case ExecutionStatementKind.Stop:
-                    ExecAdvance( report );
+                    Advance( report );
                     report.StopRequested = true;
                     break;
                 default:
-                    ExecAdvance( report );
+                    Advance( report );
                     break;
             }
         }
 
         /// <summary>Moves the top frame to its next statement, or ends its routine.</summary>
-        private void ExecAdvance( ExecutionStepReport report )
+        private void Advance( ExecutionStepReport report )
         {
             Module module;
             TextRange[] statements;
             int index;
-            ExecFrame top = _execFrames[ _execFrames.Count - 1 ];
-            if ( ExecResolve( top, out module, out statements, out index ) && index + 1 < statements.Length )
+            CallFrame top = _frames[ _frames.Count - 1 ];
+            if ( ResolveFrame( top, out module, out statements, out index ) && index + 1 < statements.Length )
             {
                 top.Range = statements[ index + 1 ];
             }
             else
             {
-                ExecEndOfRoutine( report );
+                EndOfRoutine( report );
             }
         }
 
         /// <summary>Returns to the caller (after its call statement), or ends the program.</summary>
-        private void ExecEndOfRoutine( ExecutionStepReport report )
+        private void EndOfRoutine( ExecutionStepReport report )
         {
-            if ( _execFrames.Count > 1 )
+            if ( _frames.Count > 1 )
             {
-                _execFrames.RemoveAt( _execFrames.Count - 1 );
-                ExecAdvance( report );
+                _frames.RemoveAt( _frames.Count - 1 );
+                Advance( report );
             }
             else
             {
-                ExecProgramEnd( report, false );
+                EndOfProgram( report, false );
             }
         }
 
@@ -436,22 +436,22 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// The end of the program: a service routine returns to the normal program; otherwise the
         /// program pointer goes to the first statement of main (the execution stops for cycle Once).
         /// </summary>
-        private void ExecProgramEnd( ExecutionStepReport report, bool exit )
+        private void EndOfProgram( ExecutionStepReport report, bool exit )
         {
             report.ProgramEnded = true;
-            if ( _execPointerType == RobExecutionType.Service )
+            if ( _pointerType == RobExecutionType.Service )
             {
-                RestoreExecNormalProgram();
+                RestoreNormalProgram();
                 report.EndStops = true;
                 return;
             }
-            ExecFrame restart = FindExecMainFrame();
-            if ( restart == null && _execFrames.Count > 0 )
+            CallFrame restart = FindMainFrame();
+            if ( restart == null && _frames.Count > 0 )
             {
                 // no main: the routine the program pointer was set to starts over
-                restart = FindExecRoutineFrame( _execFrames[ 0 ].Routine, _execFrames[ 0 ].Module );
+                restart = FindRoutineFrame( _frames[ 0 ].Routine, _frames[ 0 ].Module );
             }
-            _execFrames = restart == null ? new List<ExecFrame>() : new List<ExecFrame> { restart };
+            _frames = restart == null ? new List<CallFrame>() : new List<CallFrame> { restart };
             Rapid rapid = Rapid;
             report.EndStops = exit || rapid == null || rapid.CycleMode == ExecutionCycle.Once;
         }
@@ -462,7 +462,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         private bool ExecuteMove( ExecutionStatement statement )
         {
-            Transformation pose = ExecEvaluator.EvaluatePose( statement.MoveTarget );
+            Transformation pose = Evaluator.EvaluatePose( statement.MoveTarget );
             if ( pose == null )
             {
                 // An undeclared target is an execution error. A joint target (MoveAbsJ) or an
@@ -497,29 +497,29 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 
         private void ExecuteAssignment( ExecutionStatement statement )
         {
-            string value = ExecEvaluator.EvaluateValue( statement.Value );
+            string value = Evaluator.EvaluateValue( statement.Value );
             if ( value != null )
             {
-                _execRuntimePoses.Remove( statement.Name );
-                bool persistent = ExecWritePersistent( statement.Name, value );
-                lock ( _execRuntimeValues )
+                _runtimePoses.Remove( statement.Name );
+                bool persistent = WritePersistent( statement.Name, value );
+                lock ( _runtimeValues )
                 {
                     if ( persistent )
                     {
-                        _execRuntimeValues.Remove( statement.Name );
+                        _runtimeValues.Remove( statement.Name );
                     }
                     else
                     {
-                        _execRuntimeValues[ statement.Name ] = value;
+                        _runtimeValues[ statement.Name ] = value;
                     }
                 }
                 return;
             }
-            Transformation pose = ExecEvaluator.EvaluatePose( statement.Value );
+            Transformation pose = Evaluator.EvaluatePose( statement.Value );
             if ( pose != null )
             {
-                _execRuntimePoses[ statement.Name ] = pose;
-                ForgetExecRuntimeValue( statement.Name );
+                _runtimePoses[ statement.Name ] = pose;
+                ForgetRuntimeValue( statement.Name );
             }
         }
 
@@ -527,11 +527,11 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// A PERS data keeps its value in the program: the new value is written into its
         /// declaration. False for other data (their values live only while the program runs).
         /// </summary>
-        private bool ExecWritePersistent( string dataName, string valueText )
+        private bool WritePersistent( string dataName, string valueText )
         {
             Module module;
             RapidNode declaration;
-            Module current = _execFrames.Count > 0 ? GetModule( _execFrames[ _execFrames.Count - 1 ].Module ) : null;
+            Module current = _frames.Count > 0 ? GetModule( _frames[ _frames.Count - 1 ].Module ) : null;
             if ( !FindData( dataName, current, TextPosition.Empty, out module, out declaration ) || declaration.Keyword != "PERS" ) return false;
             try
             {
@@ -544,49 +544,49 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             }
         }
 
-        private ExecutionEvaluator ExecEvaluator
+        private ExecutionEvaluator Evaluator
         {
-            get { return new ExecutionEvaluator( ExecValueData, ExecPoseData ); }
+            get { return new ExecutionEvaluator( ValueData, PoseData ); }
         }
 
-        private string ExecValueData( string name )
+        private string ValueData( string name )
         {
-            return ExecRuntimeValue( name ) ?? GetDataValue( name );
+            return RuntimeValue( name ) ?? GetDataValue( name );
         }
 
         /// <summary>The value text a run assigned to the data of that name (not a PERS), or null.</summary>
-        internal string ExecRuntimeValue( string name )
+        internal string RuntimeValue( string name )
         {
             string value;
-            lock ( _execRuntimeValues )
+            lock ( _runtimeValues )
             {
-                return _execRuntimeValues.TryGetValue( name, out value ) ? value : null;
+                return _runtimeValues.TryGetValue( name, out value ) ? value : null;
             }
         }
 
         /// <summary>The data's declared value is its current one again (it was written).</summary>
-        internal void ForgetExecRuntimeValue( string name )
+        internal void ForgetRuntimeValue( string name )
         {
-            lock ( _execRuntimeValues )
+            lock ( _runtimeValues )
             {
-                _execRuntimeValues.Remove( name );
+                _runtimeValues.Remove( name );
             }
         }
 
-        private Transformation ExecPoseData( string name )
+        private Transformation PoseData( string name )
         {
             Transformation pose;
-            if ( _execRuntimePoses.TryGetValue( name, out pose ) ) return pose;
+            if ( _runtimePoses.TryGetValue( name, out pose ) ) return pose;
             return ExecutionEvaluator.ParsePose( GetDataValue( name ) );
         }
 
-        private void ClearExecRuntimeValues()
+        private void ClearRuntimeValues()
         {
-            lock ( _execRuntimeValues )
+            lock ( _runtimeValues )
             {
-                _execRuntimeValues.Clear();
+                _runtimeValues.Clear();
             }
-            _execRuntimePoses.Clear();
+            _runtimePoses.Clear();
         }
 
         #endregion
@@ -594,82 +594,82 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         #region call stack helpers
 
         /// <summary>Runs a change of the call stack under the lock, then raises the events of the pointers it moved.</summary>
-        private void ChangeExecPointers( Action change )
+        private void ChangePointers( Action change )
         {
             List<ExecutionPointer> changed = new List<ExecutionPointer>();
-            lock ( _execSync )
+            lock ( _executionSync )
             {
-                EnsureExecPointers();
+                EnsurePointers();
                 change();
-                SyncExecPointers( changed );
+                SyncPointers( changed );
             }
             FirePointerEvents( changed );
         }
 
-        private void EnsureExecPointers()
+        private void EnsurePointers()
         {
-            if ( _execProgramPointer != null ) return;
-            lock ( _execSync )
+            if ( _programPointer != null ) return;
+            lock ( _executionSync )
             {
-                if ( _execProgramPointer != null ) return;
-                _execMotionPointer = new ExecutionPointer( this );
-                _execProgramPointer = new ProgramPointer( this );
+                if ( _programPointer != null ) return;
+                _motionPointer = new ExecutionPointer( this );
+                _programPointer = new ProgramPointer( this );
                 Changed += Task_ChangedForExecution;
             }
         }
 
-        private static List<ExecFrame> CloneExecFrames( List<ExecFrame> frames )
+        private static List<CallFrame> CloneFrames( List<CallFrame> frames )
         {
-            List<ExecFrame> copy = new List<ExecFrame>();
-            foreach ( ExecFrame frame in frames ) copy.Add( frame.Clone() );
+            List<CallFrame> copy = new List<CallFrame>();
+            foreach ( CallFrame frame in frames ) copy.Add( frame.Clone() );
             return copy;
         }
 
-        private void RestoreExecNormalProgram()
+        private void RestoreNormalProgram()
         {
-            _execFrames = _execSavedFrames ?? new List<ExecFrame>();
-            _execSavedFrames = null;
-            _execPointerType = RobExecutionType.Normal;
-            ValidateExecFrames();
+            _frames = _savedFrames ?? new List<CallFrame>();
+            _savedFrames = null;
+            _pointerType = RobExecutionType.Normal;
+            ValidateFrames();
         }
 
         /// <summary>The program pointer was moved by the user out of a called service routine.</summary>
-        private void LeaveExecServiceRoutine()
+        private void LeaveServiceRoutine()
         {
-            _execSavedFrames = null;
-            _execPointerType = RobExecutionType.Normal;
+            _savedFrames = null;
+            _pointerType = RobExecutionType.Normal;
         }
 
         /// <summary>
         /// Checks every frame against the current program text (snapping it to a statement); a frame
         /// whose module or routine is gone drops it and the frames above it. False when no frame is left.
         /// </summary>
-        private bool ValidateExecFrames()
+        private bool ValidateFrames()
         {
             Module module;
             TextRange[] statements;
             int index;
-            for ( int i = 0; i < _execFrames.Count; i++ )
+            for ( int i = 0; i < _frames.Count; i++ )
             {
-                if ( !ExecResolve( _execFrames[ i ], out module, out statements, out index ) )
+                if ( !ResolveFrame( _frames[ i ], out module, out statements, out index ) )
                 {
-                    _execFrames.RemoveRange( i, _execFrames.Count - i );
+                    _frames.RemoveRange( i, _frames.Count - i );
                     break;
                 }
             }
-            if ( _execFrames.Count == 0 && _execPointerType == RobExecutionType.Service )
+            if ( _frames.Count == 0 && _pointerType == RobExecutionType.Service )
             {
-                RestoreExecNormalProgram();
+                RestoreNormalProgram();
             }
-            if ( _execMotionFrame != null && !ExecResolve( _execMotionFrame, out module, out statements, out index ) )
+            if ( _motionFrame != null && !ResolveFrame( _motionFrame, out module, out statements, out index ) )
             {
-                _execMotionFrame = null;
+                _motionFrame = null;
             }
-            return _execFrames.Count > 0;
+            return _frames.Count > 0;
         }
 
         /// <summary>Finds the frame's statement in the current text and snaps the frame's range to it.</summary>
-        private bool ExecResolve( ExecFrame frame, out Module module, out TextRange[] statements, out int index )
+        private bool ResolveFrame( CallFrame frame, out Module module, out TextRange[] statements, out int index )
         {
             statements = null;
             index = -1;
@@ -677,13 +677,13 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             if ( module == null ) return false;
             statements = module.GetStatementRanges( frame.Routine );
             if ( statements == null || statements.Length == 0 ) return false;
-            index = ExecIndexOfStatement( statements, frame.Range.Start );
+            index = IndexOfStatement( statements, frame.Range.Start );
             frame.Range = statements[ index ];
             return true;
         }
 
         /// <summary>The statement starting at the position, else containing it, else the first after it, else the last.</summary>
-        private static int ExecIndexOfStatement( TextRange[] statements, TextPosition position )
+        private static int IndexOfStatement( TextRange[] statements, TextPosition position )
         {
             for ( int i = 0; i < statements.Length; i++ )
             {
@@ -704,18 +704,18 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// A frame at the first statement of the routine as Task.FindRoutine finds it from the named
         /// module (a PROC when procedureOnly). Null when there is no such routine with statements.
         /// </summary>
-        private ExecFrame FindExecRoutineFrame( string routineName, string moduleName, bool procedureOnly = false )
+        private CallFrame FindRoutineFrame( string routineName, string moduleName, bool procedureOnly = false )
         {
             Module module;
             RapidNode routine;
             if ( !FindRoutine( routineName, GetModule( moduleName ), out module, out routine ) || procedureOnly && routine.Keyword != "PROC" ) return null;
             TextRange[] statements = module.GetStatementRanges( routine.Name );
-            return statements.Length > 0 ? new ExecFrame( module.Name, routine.Name, statements[ 0 ] ) : null;
+            return statements.Length > 0 ? new CallFrame( module.Name, routine.Name, statements[ 0 ] ) : null;
         }
 
-        private ExecFrame FindExecMainFrame()
+        private CallFrame FindMainFrame()
         {
-            return FindExecRoutineFrame( "main", null );
+            return FindRoutineFrame( "main", null );
         }
 
         #endregion
@@ -723,26 +723,26 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         #region pointer events and following edits
 
         /// <summary>Copies the call stack to the pointers; collects the pointers that moved.</summary>
-        private void SyncExecPointers( List<ExecutionPointer> changed )
+        private void SyncPointers( List<ExecutionPointer> changed )
         {
-            ExecFrame top = _execFrames.Count > 0 ? _execFrames[ _execFrames.Count - 1 ] : null;
+            CallFrame top = _frames.Count > 0 ? _frames[ _frames.Count - 1 ] : null;
             if ( top == null )
             {
-                if ( _execProgramPointer.Update( null, null, new TextRange(), _execPointerType ) ) changed.Add( _execProgramPointer );
+                if ( _programPointer.Update( null, null, new TextRange(), _pointerType ) ) changed.Add( _programPointer );
             }
-            else if ( _execProgramPointer.Update( top.Module, top.Routine, top.Range, _execPointerType ) )
+            else if ( _programPointer.Update( top.Module, top.Routine, top.Range, _pointerType ) )
             {
-                changed.Add( _execProgramPointer );
+                changed.Add( _programPointer );
             }
-            if ( _execMotionFrame == null )
+            if ( _motionFrame == null )
             {
-                if ( _execMotionPointer.Update( null, null, new TextRange(), RobExecutionType.Normal ) ) changed.Add( _execMotionPointer );
+                if ( _motionPointer.Update( null, null, new TextRange(), RobExecutionType.Normal ) ) changed.Add( _motionPointer );
             }
-            else if ( _execMotionPointer.Update( _execMotionFrame.Module, _execMotionFrame.Routine, _execMotionFrame.Range, RobExecutionType.Normal ) )
+            else if ( _motionPointer.Update( _motionFrame.Module, _motionFrame.Routine, _motionFrame.Range, RobExecutionType.Normal ) )
             {
-                changed.Add( _execMotionPointer );
+                changed.Add( _motionPointer );
             }
-            WatchExecModules();
+            WatchModules();
         }
 
         /// <summary>Raises the events of the moved pointers in order, after the call that moved them returned.</summary>
@@ -750,22 +750,22 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             foreach ( ExecutionPointer pointer in changed )
             {
-                _execEvents.Post( pointer.RaiseChanged );
+                _pointerEvents.Post( pointer.RaiseChanged );
             }
         }
 
         /// <summary>Keeps a copy of the text of each module a pointer is in, to move the pointers with edits.</summary>
-        private void WatchExecModules()
+        private void WatchModules()
         {
-            List<ExecFrame> frames = new List<ExecFrame>( _execFrames );
-            if ( _execSavedFrames != null ) frames.AddRange( _execSavedFrames );
-            if ( _execMotionFrame != null ) frames.Add( _execMotionFrame );
-            foreach ( ExecFrame frame in frames )
+            List<CallFrame> frames = new List<CallFrame>( _frames );
+            if ( _savedFrames != null ) frames.AddRange( _savedFrames );
+            if ( _motionFrame != null ) frames.Add( _motionFrame );
+            foreach ( CallFrame frame in frames )
             {
                 Module module = GetModule( frame.Module );
-                if ( module != null && !_execTextSnapshots.ContainsKey( module ) )
+                if ( module != null && !_textSnapshots.ContainsKey( module ) )
                 {
-                    _execTextSnapshots[ module ] = module.Lines;
+                    _textSnapshots[ module ] = module.Lines;
                     module.TextChanged += Module_TextChangedForExecution;
                 }
             }
@@ -779,10 +779,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         {
             ThreadPool.QueueUserWorkItem( state =>
             {
-                ChangeExecPointers( () =>
+                ChangePointers( () =>
                 {
-                    ValidateExecFrames();
-                    if ( _execSavedFrames != null ) ValidateSavedExecFrames();
+                    ValidateFrames();
+                    if ( _savedFrames != null ) ValidateSavedFrames();
                 } );
             } );
         }
@@ -794,14 +794,14 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         private void Module_TextChangedForExecution( Module sender, ulong changeCount )
         {
             List<string> lines = sender.Lines;
-            _execTextChanges.Post( () => ChangeExecPointers( () => ApplyExecTextChange( sender, lines ) ) );
+            _textChanges.Post( () => ChangePointers( () => ApplyTextChange( sender, lines ) ) );
         }
 
-        private void ApplyExecTextChange( Module module, List<string> now )
+        private void ApplyTextChange( Module module, List<string> now )
         {
             List<string> old;
-            if ( !_execTextSnapshots.TryGetValue( module, out old ) ) return;
-            _execTextSnapshots[ module ] = now;
+            if ( !_textSnapshots.TryGetValue( module, out old ) ) return;
+            _textSnapshots[ module ] = now;
             int prefix = 0;
             while ( prefix < old.Count && prefix < now.Count && old[ prefix ] == now[ prefix ] ) prefix++;
             int suffix = 0;
@@ -810,10 +810,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             int delta = now.Count - old.Count;
             if ( delta != 0 )
             {
-                List<ExecFrame> frames = new List<ExecFrame>( _execFrames );
-                if ( _execSavedFrames != null ) frames.AddRange( _execSavedFrames );
-                if ( _execMotionFrame != null ) frames.Add( _execMotionFrame );
-                foreach ( ExecFrame frame in frames )
+                List<CallFrame> frames = new List<CallFrame>( _frames );
+                if ( _savedFrames != null ) frames.AddRange( _savedFrames );
+                if ( _motionFrame != null ) frames.Add( _motionFrame );
+                foreach ( CallFrame frame in frames )
                 {
                     if ( !SameText( frame.Module, module.Name ) ) continue;
                     int line = frame.Range.Start.Line - 1;
@@ -825,23 +825,23 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     }
                 }
             }
-            ValidateExecFrames();
-            if ( _execSavedFrames != null ) ValidateSavedExecFrames();
+            ValidateFrames();
+            if ( _savedFrames != null ) ValidateSavedFrames();
         }
 
         /// <summary>The normal program's stack (kept during a service routine) is checked as well; its lost frames are dropped.</summary>
-        private void ValidateSavedExecFrames()
+        private void ValidateSavedFrames()
         {
-            List<ExecFrame> current = _execFrames;
-            RobExecutionType type = _execPointerType;
-            ExecFrame motion = _execMotionFrame;
-            _execFrames = _execSavedFrames;
-            _execPointerType = RobExecutionType.Normal;
-            ValidateExecFrames();
-            _execSavedFrames = _execFrames;
-            _execFrames = current;
-            _execPointerType = type;
-            _execMotionFrame = motion;
+            List<CallFrame> current = _frames;
+            RobExecutionType type = _pointerType;
+            CallFrame motion = _motionFrame;
+            _frames = _savedFrames;
+            _pointerType = RobExecutionType.Normal;
+            ValidateFrames();
+            _savedFrames = _frames;
+            _frames = current;
+            _pointerType = type;
+            _motionFrame = motion;
         }
 
         #endregion

@@ -377,7 +377,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 {
                     if (c.Kind == NodeKind.DataDecl && c.Name != null && Task != null && c.Range.Contains(range.Start))
                     {
-                        Task.ForgetExecRuntimeValue(c.Name);
+                        Task.ForgetRuntimeValue(c.Name);
                     }
                 }
                 changeCount = Commit(now);

@@ -122,7 +122,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 {
                     return _predefined.Value ?? string.Empty;
                 }
-                string runtime = _storage == "VAR" && _routine == null ? _task.ExecRuntimeValue(Name) : null;
+                string runtime = _storage == "VAR" && _routine == null ? _task.RuntimeValue(Name) : null;
                 if (runtime != null)
                 {
                     return runtime;
