@@ -18,7 +18,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         public List<RoutineArgument> GetRoutineArguments(TextPosition pos, int first, int count)
         {
-            return DefTemplateBuilder.GetRoutineArguments(this, pos, first, count);
+            return TemplateBuilder.GetRoutineArguments(this, pos, first, count);
         }
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         public Template GenerateKeywordTemplate(string rapidName, TextPosition pos)
         {
-            return DefTemplateBuilder.GenerateKeywordTemplate(this, rapidName, pos);
+            return TemplateBuilder.GenerateKeywordTemplate(this, rapidName, pos);
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         public Template GenerateInstructionTemplate(string rapidName, TextPosition pos)
         {
-            return DefTemplateBuilder.GenerateInstructionTemplate(this, rapidName, pos);
+            return TemplateBuilder.GenerateInstructionTemplate(this, rapidName, pos);
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         public InstructionTemplate GetInstructionRules(string instructionText, TextPosition pos, int parNum, int altNum)
         {
-            return DefTemplateBuilder.GetInstructionRules(this, instructionText, pos, parNum, altNum);
+            return TemplateBuilder.GetInstructionRules(this, instructionText, pos, parNum, altNum);
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         public DataTemplate GenerateDataTemplate(string dataType, TextPosition pos)
         {
-            return DefTemplateBuilder.GenerateDataTemplate(this, dataType, pos);
+            return TemplateBuilder.GenerateDataTemplate(this, dataType, pos);
         }
     }
 }

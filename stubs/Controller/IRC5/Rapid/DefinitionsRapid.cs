@@ -66,12 +66,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             }
             for (int i = type.Components.Count - 1; i >= 0; i--)
             {
-                components.Add(DefCreateComponentSymbol(type.Components[i]));
+                components.Add(CreateComponentSymbol(type.Components[i]));
             }
             return components;
         }
 
-        private static RobSymbolBase DefCreateComponentSymbol(ComponentDefinition component)
+        private static RobSymbolBase CreateComponentSymbol(ComponentDefinition component)
         {
             return new Internal.RecordComponent(component.Name, component.Url, component.Type, component.TypeUrl);
         }

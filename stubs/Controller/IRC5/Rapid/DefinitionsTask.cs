@@ -6,7 +6,7 @@ using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
 namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 {
     /// <summary>A routine declared in one of the task's modules (PROC, FUNC or TRAP).</summary>
-    internal sealed class DefUserRoutine
+    internal sealed class UserRoutine
     {
         internal string Name;
         internal string Kind;
@@ -55,21 +55,21 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                         entries.Add(new PickListEntry(routine.Name, routine.Name, false));
                     }
                 }
-                entries.Sort(DefComparePickListEntries);
+                entries.Sort(ComparePickListEntries);
             }
             else if (definition.Source.Equals("procedures", StringComparison.OrdinalIgnoreCase))
             {
                 string serviceModule = definitions.ServiceModuleName;
-                foreach (DefUserRoutine routine in GetUserRoutines())
+                foreach (UserRoutine routine in GetUserRoutines())
                 {
                     if (routine.Kind == "PROC" &&
                         !routine.Module.Equals(serviceModule, StringComparison.OrdinalIgnoreCase) &&
-                        !DefContainsEntry(entries, routine.Name))
+                        !ContainsEntry(entries, routine.Name))
                     {
                         entries.Add(new PickListEntry(routine.Name, routine.Name, false));
                     }
                 }
-                entries.Sort(DefComparePickListEntries);
+                entries.Sort(ComparePickListEntries);
             }
             else
             {
@@ -96,7 +96,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             }
         }
 
-        private static bool DefContainsEntry(List<PickListEntry> entries, string name)
+        private static bool ContainsEntry(List<PickListEntry> entries, string name)
         {
             foreach (PickListEntry entry in entries)
             {
@@ -109,7 +109,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         }
 
         /// <summary>Alphabetical, ignoring case; names that start with a letter after the others (":=").</summary>
-        private static int DefComparePickListEntries(PickListEntry a, PickListEntry b)
+        private static int ComparePickListEntries(PickListEntry a, PickListEntry b)
         {
             bool aLetter = a.PickListName.Length > 0 && char.IsLetter(a.PickListName[0]);
             bool bLetter = b.PickListName.Length > 0 && char.IsLetter(b.PickListName[0]);
@@ -138,7 +138,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 types.Add(new RapidDataType(definition.Name));
                 seen[definition.Name] = true;
             }
-            foreach (string record in DefGetUserRecordTypes())
+            foreach (string record in GetUserRecordTypes())
             {
                 if (!seen.ContainsKey(record))
                 {
@@ -154,10 +154,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         }
 
         /// <summary>The names of the RECORD types declared in the task's modules.</summary>
-        private List<string> DefGetUserRecordTypes()
+        private List<string> GetUserRecordTypes()
         {
             List<string> records = new List<string>();
-            foreach (Module module in DefGetModules())
+            foreach (Module module in GetModules())
             {
                 List<RapidToken> tokens = module.Parse.Tokens;
                 for (int i = 0; i + 1 < tokens.Count; i++)
@@ -202,7 +202,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         /// </summary>
         internal List<Parameter> GetRoutineParameters(string routineNameOrUrl)
         {
-            DefUserRoutine user = FindUserRoutine(routineNameOrUrl);
+            UserRoutine user = FindUserRoutine(routineNameOrUrl);
             if (user != null)
             {
                 return new List<Parameter>(user.Parameters);
@@ -223,15 +223,15 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         }
 
         /// <summary>The routine of the task's modules with that name or URL, or null.</summary>
-        internal DefUserRoutine FindUserRoutine(string routineNameOrUrl)
+        internal UserRoutine FindUserRoutine(string routineNameOrUrl)
         {
             if (string.IsNullOrEmpty(routineNameOrUrl))
             {
                 return null;
             }
             string name = RapidDefinitions.NameFromUrl(routineNameOrUrl);
-            DefUserRoutine found = null;
-            foreach (DefUserRoutine routine in GetUserRoutines())
+            UserRoutine found = null;
+            foreach (UserRoutine routine in GetUserRoutines())
             {
                 if (routine.Url.Equals(routineNameOrUrl, StringComparison.OrdinalIgnoreCase))
                 {
@@ -246,10 +246,10 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         }
 
         /// <summary>The routines (PROC, FUNC, TRAP) of the task's modules with their parameters.</summary>
-        internal List<DefUserRoutine> GetUserRoutines()
+        internal List<UserRoutine> GetUserRoutines()
         {
-            List<DefUserRoutine> routines = new List<DefUserRoutine>();
-            foreach (Module module in DefGetModules())
+            List<UserRoutine> routines = new List<UserRoutine>();
+            foreach (Module module in GetModules())
             {
                 foreach (RapidNode node in module.Tree.Children)
                 {
@@ -257,7 +257,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                     {
                         continue;
                     }
-                    DefUserRoutine routine = new DefUserRoutine();
+                    UserRoutine routine = new UserRoutine();
                     routine.Name = node.Name;
                     routine.Kind = node.Keyword;
                     routine.Module = module.Name;
@@ -273,7 +273,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         internal List<RapidNode> GetDeclaredData()
         {
             List<RapidNode> declarations = new List<RapidNode>();
-            foreach (Module module in DefGetModules())
+            foreach (Module module in GetModules())
             {
                 foreach (RapidNode node in module.Tree.Descendants())
                 {
@@ -293,7 +293,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         internal Dictionary<string, bool> GetUsedNames()
         {
             Dictionary<string, bool> names = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
-            foreach (Module module in DefGetModules())
+            foreach (Module module in GetModules())
             {
                 names[module.Name] = true;
                 foreach (RapidToken token in module.Parse.Tokens)
@@ -324,7 +324,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             return names;
         }
 
-        private List<Module> DefGetModules()
+        private List<Module> GetModules()
         {
             IList<Module> modules = ModuleList;
             return modules == null ? new List<Module>() : new List<Module>(modules);
@@ -343,7 +343,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             string serviceModule = RapidDefinitions.Instance.ServiceModuleName;
             LoadServiceModule();
             List<ServiceRoutine> routines = new List<ServiceRoutine>();
-            foreach (DefUserRoutine routine in GetUserRoutines())
+            foreach (UserRoutine routine in GetUserRoutines())
             {
                 if (routine.Kind == "PROC" && routine.Module.Equals(serviceModule, StringComparison.OrdinalIgnoreCase))
                 {
@@ -360,7 +360,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
         internal bool LoadServiceModule()
         {
             RapidDefinitions definitions = RapidDefinitions.Instance;
-            foreach (Module module in DefGetModules())
+            foreach (Module module in GetModules())
             {
                 if (module.Name.Equals(definitions.ServiceModuleName, StringComparison.OrdinalIgnoreCase))
                 {

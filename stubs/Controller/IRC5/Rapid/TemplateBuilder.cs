@@ -13,7 +13,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
     /// The work behind Module.GetRoutineArguments, GenerateKeywordTemplate,
     /// GenerateInstructionTemplate, GetInstructionRules and GenerateDataTemplate.
     /// </summary>
-    internal static class DefTemplateBuilder
+    internal static class TemplateBuilder
     {
         private const string ExpressionPlaceholder = "<EXP>";
         private const string VariablePlaceholder = "<VAR>";
@@ -293,7 +293,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             }
             else
             {
-                DefUserRoutine user = task.FindUserRoutine(rapidName);
+                UserRoutine user = task.FindUserRoutine(rapidName);
                 if (user != null)
                 {
                     name = user.Name;
