@@ -487,7 +487,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             _events.Post(delegate { RaiseTextChanged(changeCount); });
         }
 
-        private void RaiseTextChanged(ulong cc)
+        private void RaiseTextChanged(ulong changeCount)
         {
             Handler<Module, ulong> handler = TextChanged;
             if (handler == null)
@@ -498,7 +498,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             {
                 try
                 {
-                    h(this, cc);
+                    h(this, changeCount);
                 }
                 catch (Exception e)
                 {

@@ -376,21 +376,21 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
                 {
                     alt++;
                     string[] words = a.Replace("\\", " ").Replace("{", " {").Trim().Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                    List<string> w = new List<string>();
+                    List<string> parts = new List<string>();
                     foreach (string word in words)
                     {
                         if (!word.StartsWith("{", StringComparison.Ordinal))
                         {
-                            w.Add(word);
+                            parts.Add(word);
                         }
                     }
-                    if (w.Count == 0)
+                    if (parts.Count == 0)
                     {
                         continue;
                     }
-                    string name = w[w.Count - 1];
-                    string type = w.Count >= 2 ? w[w.Count - 2] : "switch";
-                    string access = w.Count >= 3 ? w[0] : null;
+                    string name = parts[parts.Count - 1];
+                    string type = parts.Count >= 2 ? parts[parts.Count - 2] : "switch";
+                    string access = parts.Count >= 3 ? parts[0] : null;
                     list.Add(new Parameter(name, type, parNum, alt, !optional,
                         Parameter.ParseMode(access), text.Contains("{"), null, false));
                 }
