@@ -227,12 +227,12 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal
         {
             RapidParseResult result = new RapidParseResult();
             result.Tokens = Tokenize(lines, result.Errors);
-            List<RapidToken> significant = new List<RapidToken>();
+            List<RapidToken> tokens = new List<RapidToken>();
             foreach (RapidToken t in result.Tokens)
             {
-                significant.Add(t);
+                tokens.Add(t);
             }
-            RapidParser parser = new RapidParser(significant, result);
+            RapidParser parser = new RapidParser(tokens, result);
             result.Root = parser.ParseModule(lines);
             result.Root.NumberLists();
             return result;
