@@ -16,7 +16,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
     /// <summary>
     /// Only this exact return code counts as success. Every other code makes Execute return false.
     /// </summary>
-    private const uint RobReturnSuccess = 294912u;
+    private const uint RobReturnSuccess = (uint)RobReturnCodes.Ok;
 
     public Delete(RapidProgram rapidProgram)
     {

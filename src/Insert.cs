@@ -1,3 +1,4 @@
+using DRAVEVIO.Robotics.Paint.Controller.IRC5;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
@@ -22,7 +23,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 
             // Only this exact status code counts as success; any other value makes Execute return
             // false.
-            return (Result == 294912u);
+            return (Result == (uint)RobReturnCodes.Ok);
         }
     }
 }

@@ -1,3 +1,4 @@
+using DRAVEVIO.Robotics.Paint.Controller.IRC5;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
@@ -17,13 +18,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             Result = RapidProgram.Paste();
             // Only this exact status code counts as success; Result keeps the raw value either
             // way.
-            return ( Result == 294912u );
+            return ( Result == (uint)RobReturnCodes.Ok );
         }
 
         public bool Execute( RobQueryMode robQueryMode )
         {
             Result = RapidProgram.Paste( robQueryMode );
-            return ( Result == 294912u );
+            return ( Result == (uint)RobReturnCodes.Ok );
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
@@ -12,7 +13,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// Status code returned by RapidProgram.Replace when the content was changed; any other
         /// result counts as failure.
         /// </summary>
-        private const uint ContentModified = 294912u;
+        private const uint ContentModified = (uint)RobReturnCodes.Ok;
 
         #region Constructor
 

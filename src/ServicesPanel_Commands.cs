@@ -1,3 +1,4 @@
+using DRAVEVIO.Robotics.Paint.Controller.IRC5;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 using DRAVEVIO.Robotics.Paint.Drawing;
 
@@ -38,7 +39,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         public override bool Execute()
         {
             Result = RapidProgram.Copy();
-            return Result == 0x48000u;
+            return Result == (uint)RobReturnCodes.Ok;
         }
     }
     #endregion
