@@ -1109,7 +1109,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
           // to be a valid position set the pointer to the suroundning procedure.
 
           result = _module.Task.ProgramPointer.SetUrl( proc.Url );
-          if ( result != 0x00048000 ) return result;
+          if ( result != (uint)Controller.IRC5.RobReturnCodes.Ok ) return result;
         }
         else
         { //need to move PP to other procedure in same module
@@ -1119,7 +1119,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
           {
             string newUrl = proc.Url;
             result = _module.Task.ProgramPointer.SetUrl( newUrl );
-            if ( result != 0x00048000 ) return result;
+            if ( result != (uint)Controller.IRC5.RobReturnCodes.Ok ) return result;
           }
         }
         return _module.Task.ProgramPointer.Set( _module.Name, GetPositionOfSignificantText( new TextPosition( _selectedLine, 1 ) ) );
@@ -1325,7 +1325,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       _copiedText = GetText( _copiedTextRange );
       if ( _copiedText.Length > 0 )
       {
-        result = 0x00048000;
+        result = (uint)Controller.IRC5.RobReturnCodes.Ok;
         _copiedRobObject = _currentRobObject;
         FireModelUpdated( );
       }
@@ -1423,7 +1423,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       {
         _changeCountToIgnore.Add( cc );
       }
-      if ( result == 0x00048000 )
+      if ( result == (uint)Controller.IRC5.RobReturnCodes.Ok )
       {
         ClearRobObjects();
         // The wait is bounded at 4000 ms. If the TextChanged callback never arrives, navigation
@@ -1502,7 +1502,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         _changeCountToIgnore.Add( cc );
       }
 
-      if ( result == 0x00048000 )
+      if ( result == (uint)Controller.IRC5.RobReturnCodes.Ok )
       {
         ClearRobObjects();
         _changeCountEvent.WaitOne(4000, cc);
@@ -1679,7 +1679,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       {
         _changeCountToIgnore.Add( cc );
       }
-      if ( result == 0x00048000 )
+      if ( result == (uint)Controller.IRC5.RobReturnCodes.Ok )
       {
         ClearRobObjects();
         _changeCountEvent.WaitOne(4000, cc);
@@ -1908,7 +1908,7 @@ ENDMODULE
             }
           }
           uint success = _rapidDecleration.InsertDataDecl( Module, textRange, argument.GetDataDeclaration( ), out cc );
-          if ( success == 0x00048000 )
+          if ( success == (uint)Controller.IRC5.RobReturnCodes.Ok )
           {
             lock ( _lockObject )
             {
@@ -2045,7 +2045,7 @@ ENDMODULE
       TextRange textRange = extractRange[ 0 ];
       UInt64 cc = 0;
       uint success = _rapidDecleration.InsertDataDecl( module, textRange, template.ToString(), out cc );
-      if ( success == 0x00048000 )
+      if ( success == (uint)Controller.IRC5.RobReturnCodes.Ok )
       {
         ClearRobObjects();
       }
