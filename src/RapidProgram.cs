@@ -1734,11 +1734,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       List<RoutineArgument> argList = _module.GetRoutineArguments( _currentRobObject.TextRange.Start,0, -1 );
       if ( argList != null && argList.Count > 0 )
       {
-        var t = argList[ 0 ].TextRange;
+        var instructionNameRange = argList[ 0 ].TextRange;
 
-        var tp = Module.GetSymbol( t.Start );
-        var ipl = InstructionParameters(tp);
-        return GetArgumentParameter( Selection, argList, ipl );
+        var instructionSymbol = Module.GetSymbol( instructionNameRange.Start );
+        var instructionParameters = InstructionParameters(instructionSymbol);
+        return GetArgumentParameter( Selection, argList, instructionParameters );
 
       }
 
@@ -2111,22 +2111,22 @@ ENDMODULE
       }
       if (currentRobObject.ExpType == RobExpType.String || currentRobObject.ObjectType == RobObjectType.OptionalArgument || currentRobObject.ObjectType == RobObjectType.OptionalArgumentSeparator )
       {
-        var oel = OnEnterCurrentRobObject();
-        if (oel == null) return EditType.None;
-          if (oel.Parameter == null)
+        var argumentParameter = OnEnterCurrentRobObject();
+        if (argumentParameter == null) return EditType.None;
+          if (argumentParameter.Parameter == null)
           {
               return EditType.None;
           }
-          else if (oel.Parameter.IsNumeric())
+          else if (argumentParameter.Parameter.IsNumeric())
           {
               return EditType.Numeric;
           }
-          else if (oel.Parameter.IsBoolean())
+          else if (argumentParameter.Parameter.IsBoolean())
           {
               return EditType.Boolean;
           }
 
-        var dataUrl = oel.Parameter.GetDataTypeUrl();
+        var dataUrl = argumentParameter.Parameter.GetDataTypeUrl();
         if (string.IsNullOrEmpty(dataUrl))
         {
             return EditType.None;
