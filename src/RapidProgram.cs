@@ -1117,8 +1117,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
           if ( ppCurrentProc == null ) return 0xC004FFFE;
           if ( ppCurrentProc.Name != proc.Name )
           {
-            string newUrl = proc.Url;
-            result = _module.Task.ProgramPointer.SetUrl( newUrl );
+            result = _module.Task.ProgramPointer.SetUrl( proc.Url );
             if ( result != (uint)Controller.IRC5.RobReturnCodes.Ok ) return result;
           }
         }
@@ -1137,8 +1136,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
           return result;
         }
 
-        result = _module.Task.ProgramPointer.SetUrl( "/RAPID/" + _task.Name+"/"+_module.Name+"/"+_module.GetMainProcName());     
-        return result;
+        return _module.Task.ProgramPointer.SetUrl( "/RAPID/" + _task.Name+"/"+_module.Name+"/"+_module.GetMainProcName());     
       }
       return 0xC004FFFE;
     }
@@ -1147,8 +1145,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
     private Procedure GetCurrentRoutine()
     {
       TextPosition currentPos = GetPositionOfSignificantText(new TextPosition(_selectedLine, 1));
-      Procedure proc = _module.GetRoutine( currentPos );
-      return proc;
+      return _module.GetRoutine( currentPos );
     }
 
     /// <summary>
@@ -1393,9 +1390,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       if ( _currentRobObject == null )
         return 0xC004FFFE;
 
-      TextRange tr = _currentRobObject.TextRange;
-
-      return ReplaceTextInRange( tr, text, robQueryMode );
+      return ReplaceTextInRange( _currentRobObject.TextRange, text, robQueryMode );
     }
 
     /// <summary>
