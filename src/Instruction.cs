@@ -4,7 +4,6 @@ using System.Text;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
 using DRAVEVIO.Robotics.Paint.Logging;
-using RobotClient = DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal.RobotClient;
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 {
@@ -94,8 +93,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             RobSymbolBase symbolBase = _rapidProgram.Module.GetSymbol( textPosition );
 
             List<Parameter> parameters = RobSymbolHelper.SearchSymbolsByRegularExpression(
-                              ( (RobotClient)_rapidProgram.Module ).RCP
-                            , ( (RobotClient)_rapidProgram.Module ).Url
+                              _rapidProgram.Module.RCP
+                            , _rapidProgram.Module.Url
                             , true
                             , RobSymbolSearchOutput.EntireSymbolDeclaration
                             , string.Empty
