@@ -39,12 +39,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             get { return _module; }
         }
 
-        /// <summary>
-        /// The module must be a RobotClient, otherwise the cast throws InvalidCastException.
-        /// </summary>
         internal RobotCommunicationProtocol RCP 
         {
-            get { return ((RobotClient)_module).RCP; }
+            get { return _module.RCP; }
         }
         #endregion
 
