@@ -118,8 +118,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             {
                 robQueryMode = RobQueryMode.Force;
             }
-            ulong num;
-            return module.Replace(textRange, string.Empty, robQueryMode, out num);
+            ulong changeCount;
+            return module.Replace(textRange, string.Empty, robQueryMode, out changeCount);
         }
         /// <summary>
         /// Looks only at task T_ROB1, not the jogging task used elsewhere; an empty pointer module

@@ -101,9 +101,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         }
         else
         {
-          ulong diff22 = 0;
+          ulong changeCount = 0;
           // Without a program, the query mode is left undecided and the out value is discarded.
-          return Module.Replace(textRange, text, RobQueryMode.Undecided, out diff22);
+          return Module.Replace(textRange, text, RobQueryMode.Undecided, out changeCount);
         }
       }
         #endregion
