@@ -310,8 +310,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                             lineText[ charNumber ] != ',' &&
                             lineText[ charNumber ] != ';' )
                         {
-                            TextPosition position = new TextPosition( lineNumber , charNumber + 1 );
-                            return position;
+                            return new TextPosition( lineNumber , charNumber + 1 );
                         }
                         charNumber += charInc;
                     }

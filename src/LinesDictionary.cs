@@ -146,8 +146,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         {
             lock (_lockObject)
             {
-                TextPosition returnOnly;
-
                 int indexLine = start.Line;
                 int indexElement = start.Column - 1;
                 int increaseRow = 1;
@@ -186,8 +184,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                         }
                         else
                         {
-                            returnOnly = new TextPosition(indexLine, indexElement + 1);
-                            return returnOnly;
+                            return new TextPosition(indexLine, indexElement + 1);
                         }
 
                     // Moving left, the scan continues from the end of the previous line.
@@ -209,8 +206,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 }
 
                 // When no text is found the returned position lies just past the searched range.
-                returnOnly = new TextPosition(indexLine, indexElement + 1);
-                return returnOnly;
+                return new TextPosition(indexLine, indexElement + 1);
             }
         }
 

@@ -81,8 +81,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 returnVal = returnVal.Substring(0, returnVal.Length - 1);  //Remove the trailing new line
             }
 
-            string[] lines = returnVal.Split(new char[] {'\n'});
-            return lines;
+            return returnVal.Split(new char[] {'\n'});
         }
 
         public void SetVisibleLines(int numberOfLines)
