@@ -44,9 +44,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             {
                 SymbolDecl symbolDecl = variable.GetSymbolDecl();
                 TextPosition position = new TextPosition(symbolDecl.Decl.Start.Line, symbolDecl.Decl.Start.Column);
-                RobObject robObject = module.GetObject(position, Destination.Hidden);
-
-                return robObject;
+                return module.GetObject(position, Destination.Hidden);
             }
 
             return null;

@@ -69,8 +69,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       internal string GetText(TextRange textRange)
       {
         // The range is passed by ref and may be adjusted, but only the text is returned.
-        string text = Module.GetText(ref textRange); 
-        return text;
+        return Module.GetText(ref textRange); 
       }
 
 
