@@ -248,8 +248,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                     }
                     else
                     {
-                        TextRange range = argument.TextRange;
-                        text = _rapidProgram.GetText( range );
+                        text = _rapidProgram.GetText( argument.TextRange );
                     }
                     if( text.IndexOf( ":=" ) != -1 )
                     {

@@ -135,8 +135,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             // empty result throws IndexOutOfRangeException.
             TextRange[] textRanges = module.GetRapidObjectListExt(module.RobSymbol.Url, ObjectListType.DATA_DECL);
             ulong cc;
-            uint resultValue = InsertDataDecl(module, textRanges[0], template.ToString(), out cc);
-            return resultValue;
+            return InsertDataDecl(module, textRanges[0], template.ToString(), out cc);
         }
 
         /// <summary>
@@ -157,8 +156,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// </returns>
         internal uint InsertDataDecl(Module module, TextRange textRange, string value, out ulong cc)
         {
-            uint resultValue = (uint)RsiErrCodes.E_OK;
-
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             // Starts the declaration on a new line, indented by three spaces.
             sb.Append("\r\n   ");
@@ -168,9 +165,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             sb.Append(";"); // don't remove !!
 
             // The insert result code is passed back unchanged, and cc is handed to the caller.
-            resultValue = module.Insert(RobReplaceMode.ROB_REPLACE_MODE_INSERT_PRE, textRange, sb.ToString(), RobQueryMode.ROB_QUERY_MODE_DEFAULT, out cc);
-
-            return resultValue;
+            return module.Insert(RobReplaceMode.ROB_REPLACE_MODE_INSERT_PRE, textRange, sb.ToString(), RobQueryMode.ROB_QUERY_MODE_DEFAULT, out cc);
         }
 
         #endregion Public methods

@@ -385,7 +385,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// <returns>The result of the insert command.</returns>
         public uint OnEnter(RapidProgram rapidProgram)
         {
-            uint returnValue = (uint)RsiErrCodes.E_OK;
             // Nothing is inserted, and E_OK is returned, when the program has no current
             // RobObject.
             if (rapidProgram.CurrentRobObject != null)
@@ -406,7 +405,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                     return command.Result;
                 }
             }
-            return returnValue;
+            return (uint)RsiErrCodes.E_OK;
         }
         #endregion Internal methods
     }
