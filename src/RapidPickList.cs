@@ -123,11 +123,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// </returns>
         public PickListEntry GetPickListInstruction(string instructionRapidName)
         {
-            foreach (PickListEntry pickList in _pickList.Instructions)
+            foreach (PickListEntry pickListEntry in _pickList.Instructions)
             {
-                if (pickList.RapidName.Equals(instructionRapidName, StringComparison.OrdinalIgnoreCase))
+                if (pickListEntry.RapidName.Equals(instructionRapidName, StringComparison.OrdinalIgnoreCase))
                 {
-                    return pickList;
+                    return pickListEntry;
                 }
             }
             return null;
