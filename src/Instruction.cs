@@ -116,11 +116,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// </summary>
         bool InitialParameterInUse( int parNum , int altNum )
         {
-            foreach( RoutineArgument parameter in _initialRoutineArguments )
+            foreach( RoutineArgument instructionArgument in _initialRoutineArguments )
             {
-                if( parameter.ParNo.Equals( parNum ) )
+                if( instructionArgument.ParNo.Equals( parNum ) )
                 {
-                    if( parameter.AltNo.Equals( altNum ) )
+                    if( instructionArgument.AltNo.Equals( altNum ) )
                     {
                         return true;
                     }
