@@ -838,9 +838,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       return _currentRobObject == null || oldObject == null || !( _currentRobObject.TextRange.Start.Line < oldObject.TextRange.Start.Line );
     }
 
-    private bool IsContainerObject( RobObject _currentRobObject )
+    private bool IsContainerObject( RobObject robObject )
     {
-      switch ( _currentRobObject.ObjectType )
+      switch ( robObject.ObjectType )
       {
         case RobObjectType.ArgumentList:
         case RobObjectType.ProcedureDeclaration:
