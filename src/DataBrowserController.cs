@@ -44,9 +44,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             {
                 SymbolDecl symbolDecl = variable.GetSymbolDecl();
                 TextPosition position = new TextPosition(symbolDecl.Decl.Start.Line, symbolDecl.Decl.Start.Column);
-                RobObject robObject = module.GetObject(position, Destination.Hidden);
-
-                return robObject;
+                return module.GetObject(position, Destination.Hidden);
             }
 
             return null;
@@ -118,8 +116,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             {
                 robQueryMode = RobQueryMode.Force;
             }
-            ulong num;
-            return module.Replace(textRange, string.Empty, robQueryMode, out num);
+            ulong changeCount;
+            return module.Replace(textRange, string.Empty, robQueryMode, out changeCount);
         }
         /// <summary>
         /// Looks only at task T_ROB1, not the jogging task used elsewhere; an empty pointer module

@@ -39,12 +39,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             get { return _module; }
         }
 
-        /// <summary>
-        /// The module must be a RobotClient, otherwise the cast throws InvalidCastException.
-        /// </summary>
         internal RobotCommunicationProtocol RCP 
         {
-            get { return ((RobotClient)_module).RCP; }
+            get { return _module.RCP; }
         }
         #endregion
 
@@ -72,8 +69,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       internal string GetText(TextRange textRange)
       {
         // The range is passed by ref and may be adjusted, but only the text is returned.
-        string text = Module.GetText(ref textRange); 
-        return text;
+        return Module.GetText(ref textRange); 
       }
 
 
@@ -104,9 +100,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         }
         else
         {
-          ulong diff22 = 0;
+          ulong changeCount = 0;
           // Without a program, the query mode is left undecided and the out value is discarded.
-          return Module.Replace(textRange, text, RobQueryMode.Undecided, out diff22);
+          return Module.Replace(textRange, text, RobQueryMode.Undecided, out changeCount);
         }
       }
         #endregion

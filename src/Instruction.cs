@@ -4,7 +4,6 @@ using System.Text;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Internal;
 using DRAVEVIO.Robotics.Paint.Logging;
-using RobotClient = DRAVEVIO.Robotics.Paint.Controller.IRC5.Internal.RobotClient;
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 {
@@ -94,8 +93,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             RobSymbolBase symbolBase = _rapidProgram.Module.GetSymbol( textPosition );
 
             List<Parameter> parameters = RobSymbolHelper.SearchSymbolsByRegularExpression(
-                              ( (RobotClient)_rapidProgram.Module ).RCP
-                            , ( (RobotClient)_rapidProgram.Module ).Url
+                              _rapidProgram.Module.RCP
+                            , _rapidProgram.Module.Url
                             , true
                             , RobSymbolSearchOutput.EntireSymbolDeclaration
                             , string.Empty
@@ -117,11 +116,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// </summary>
         bool InitialParameterInUse( int parNum , int altNum )
         {
-            foreach( RoutineArgument parameter in _initialRoutineArguments )
+            foreach( RoutineArgument instructionArgument in _initialRoutineArguments )
             {
-                if( parameter.ParNo.Equals( parNum ) )
+                if( instructionArgument.ParNo.Equals( parNum ) )
                 {
-                    if( parameter.AltNo.Equals( altNum ) )
+                    if( instructionArgument.AltNo.Equals( altNum ) )
                     {
                         return true;
                     }
@@ -249,8 +248,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                     }
                     else
                     {
-                        TextRange range = argument.TextRange;
-                        text = _rapidProgram.GetText( range );
+                        text = _rapidProgram.GetText( argument.TextRange );
                     }
                     if( text.IndexOf( ":=" ) != -1 )
                     {

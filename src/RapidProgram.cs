@@ -838,9 +838,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       return _currentRobObject == null || oldObject == null || !( _currentRobObject.TextRange.Start.Line < oldObject.TextRange.Start.Line );
     }
 
-    private bool IsContainerObject( RobObject _currentRobObject )
+    private bool IsContainerObject( RobObject robObject )
     {
-      switch ( _currentRobObject.ObjectType )
+      switch ( robObject.ObjectType )
       {
         case RobObjectType.ArgumentList:
         case RobObjectType.ProcedureDeclaration:
@@ -1109,7 +1109,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
           // to be a valid position set the pointer to the suroundning procedure.
 
           result = _module.Task.ProgramPointer.SetUrl( proc.Url );
-          if ( result != 0x00048000 ) return result;
+          if ( result != (uint)Controller.IRC5.RobReturnCodes.Ok ) return result;
         }
         else
         { //need to move PP to other procedure in same module
@@ -1117,9 +1117,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
           if ( ppCurrentProc == null ) return 0xC004FFFE;
           if ( ppCurrentProc.Name != proc.Name )
           {
-            string newUrl = proc.Url;
-            result = _module.Task.ProgramPointer.SetUrl( newUrl );
-            if ( result != 0x00048000 ) return result;
+            result = _module.Task.ProgramPointer.SetUrl( proc.Url );
+            if ( result != (uint)Controller.IRC5.RobReturnCodes.Ok ) return result;
           }
         }
         return _module.Task.ProgramPointer.Set( _module.Name, GetPositionOfSignificantText( new TextPosition( _selectedLine, 1 ) ) );
@@ -1137,8 +1136,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
           return result;
         }
 
-        result = _module.Task.ProgramPointer.SetUrl( "/RAPID/" + _task.Name+"/"+_module.Name+"/"+_module.GetMainProcName());     
-        return result;
+        return _module.Task.ProgramPointer.SetUrl( "/RAPID/" + _task.Name+"/"+_module.Name+"/"+_module.GetMainProcName());     
       }
       return 0xC004FFFE;
     }
@@ -1147,8 +1145,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
     private Procedure GetCurrentRoutine()
     {
       TextPosition currentPos = GetPositionOfSignificantText(new TextPosition(_selectedLine, 1));
-      Procedure proc = _module.GetRoutine( currentPos );
-      return proc;
+      return _module.GetRoutine( currentPos );
     }
 
     /// <summary>
@@ -1325,7 +1322,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       _copiedText = GetText( _copiedTextRange );
       if ( _copiedText.Length > 0 )
       {
-        result = 0x00048000;
+        result = (uint)Controller.IRC5.RobReturnCodes.Ok;
         _copiedRobObject = _currentRobObject;
         FireModelUpdated( );
       }
@@ -1393,9 +1390,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       if ( _currentRobObject == null )
         return 0xC004FFFE;
 
-      TextRange tr = _currentRobObject.TextRange;
-
-      return ReplaceTextInRange( tr, text, robQueryMode );
+      return ReplaceTextInRange( _currentRobObject.TextRange, text, robQueryMode );
     }
 
     /// <summary>
@@ -1423,7 +1418,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       {
         _changeCountToIgnore.Add( cc );
       }
-      if ( result == 0x00048000 )
+      if ( result == (uint)Controller.IRC5.RobReturnCodes.Ok )
       {
         ClearRobObjects();
         // The wait is bounded at 4000 ms. If the TextChanged callback never arrives, navigation
@@ -1502,7 +1497,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         _changeCountToIgnore.Add( cc );
       }
 
-      if ( result == 0x00048000 )
+      if ( result == (uint)Controller.IRC5.RobReturnCodes.Ok )
       {
         ClearRobObjects();
         _changeCountEvent.WaitOne(4000, cc);
@@ -1679,7 +1674,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       {
         _changeCountToIgnore.Add( cc );
       }
-      if ( result == 0x00048000 )
+      if ( result == (uint)Controller.IRC5.RobReturnCodes.Ok )
       {
         ClearRobObjects();
         _changeCountEvent.WaitOne(4000, cc);
@@ -1734,11 +1729,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
       List<RoutineArgument> argList = _module.GetRoutineArguments( _currentRobObject.TextRange.Start,0, -1 );
       if ( argList != null && argList.Count > 0 )
       {
-        var t = argList[ 0 ].TextRange;
+        var instructionNameRange = argList[ 0 ].TextRange;
 
-        var tp = Module.GetSymbol( t.Start );
-        var ipl = InstructionParameters(tp);
-        return GetArgumentParameter( Selection, argList, ipl );
+        var instructionSymbol = Module.GetSymbol( instructionNameRange.Start );
+        var instructionParameters = InstructionParameters(instructionSymbol);
+        return GetArgumentParameter( Selection, argList, instructionParameters );
 
       }
 
@@ -1908,7 +1903,7 @@ ENDMODULE
             }
           }
           uint success = _rapidDecleration.InsertDataDecl( Module, textRange, argument.GetDataDeclaration( ), out cc );
-          if ( success == 0x00048000 )
+          if ( success == (uint)Controller.IRC5.RobReturnCodes.Ok )
           {
             lock ( _lockObject )
             {
@@ -2045,7 +2040,7 @@ ENDMODULE
       TextRange textRange = extractRange[ 0 ];
       UInt64 cc = 0;
       uint success = _rapidDecleration.InsertDataDecl( module, textRange, template.ToString(), out cc );
-      if ( success == 0x00048000 )
+      if ( success == (uint)Controller.IRC5.RobReturnCodes.Ok )
       {
         ClearRobObjects();
       }
@@ -2111,22 +2106,22 @@ ENDMODULE
       }
       if (currentRobObject.ExpType == RobExpType.String || currentRobObject.ObjectType == RobObjectType.OptionalArgument || currentRobObject.ObjectType == RobObjectType.OptionalArgumentSeparator )
       {
-        var oel = OnEnterCurrentRobObject();
-        if (oel == null) return EditType.None;
-          if (oel.Parameter == null)
+        var argumentParameter = OnEnterCurrentRobObject();
+        if (argumentParameter == null) return EditType.None;
+          if (argumentParameter.Parameter == null)
           {
               return EditType.None;
           }
-          else if (oel.Parameter.IsNumeric())
+          else if (argumentParameter.Parameter.IsNumeric())
           {
               return EditType.Numeric;
           }
-          else if (oel.Parameter.IsBoolean())
+          else if (argumentParameter.Parameter.IsBoolean())
           {
               return EditType.Boolean;
           }
 
-        var dataUrl = oel.Parameter.GetDataTypeUrl();
+        var dataUrl = argumentParameter.Parameter.GetDataTypeUrl();
         if (string.IsNullOrEmpty(dataUrl))
         {
             return EditType.None;
