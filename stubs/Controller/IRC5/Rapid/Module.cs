@@ -10,7 +10,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
 {
     /// <summary>
     /// A RAPID module of a task: its text as lines, edits of text ranges (each edit counts up the change
-    /// count and raises TextChanged), its file, and the parsed program objects (Module.Objects.cs).
+    /// count and raises TextChanged), its file, and the parsed program objects (ModuleObjects.cs).
     /// </summary>
     public partial class Module : RobotClient, IComparable<Module>, IComparable
     {

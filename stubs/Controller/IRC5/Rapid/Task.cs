@@ -538,7 +538,7 @@ namespace DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid
             return list;
         }
 
-        /// <summary>True when the two type names (or URLs) name the same data type, aliases followed.</summary>
+        /// <summary>True when the two type names (or URLs) name the same data type.</summary>
         internal static bool SameType(string a, string b)
         {
             a = RapidDefinitions.NameFromUrl(a);
