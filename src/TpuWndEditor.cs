@@ -1046,14 +1046,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// </summary>
         private void SetPP()
         {
-            uint x = 0;
+            uint returnCode = 0;
 
-            x = _rapidProgram.SetPP();
+            returnCode = _rapidProgram.SetPP();
 
-            if (x != (uint) RobReturnCodes.Ok)
+            if (returnCode != (uint) RobReturnCodes.Ok)
             {
                 this.BeginInvoke(
-                    new Handler<uint>( TpuShowRobReturnCode ), x
+                    new Handler<uint>( TpuShowRobReturnCode ), returnCode
                 );
             }
         }
@@ -1063,14 +1063,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// </summary>
         private void SetPPtoMain()
         {
-            uint x = 0;
+            uint returnCode = 0;
 
-            x = _rapidProgram.SetPPtoMain();
+            returnCode = _rapidProgram.SetPPtoMain();
 
-            if (x != (uint)RobReturnCodes.Ok)
+            if (returnCode != (uint)RobReturnCodes.Ok)
             {
                 this.BeginInvoke(
-                        new Handler<uint>(TpuShowRobReturnCode), x
+                        new Handler<uint>(TpuShowRobReturnCode), returnCode
                     );
             }
         }
@@ -1978,8 +1978,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                                 {
                                     try
                                     {
-                                        uint x = _rapidProgram.ModifyCurrentRobObject();
-                                        if (x == (uint)RobReturnCodes.Ok)
+                                        uint returnCode = _rapidProgram.ModifyCurrentRobObject();
+                                        if (returnCode == (uint)RobReturnCodes.Ok)
                                         {
                                             this.BeginInvoke(
                                                  new Handler<string, enumIndicatorType>(
@@ -1995,7 +1995,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                                                 new Handler<uint>(
                                                     TpuShowRobReturnCode
                                                 ),
-                                                x
+                                                returnCode
                                             );
                                         }
                                     }
