@@ -2090,10 +2090,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                     // Selection confirm popup window handling
                     if (tpuPopupMessage.Tag is IList<SyntaxError> && (tpuPopupMessage.Tag != null))
                     {
-                        IList<SyntaxError> x = tpuPopupMessage.Tag as IList<SyntaxError>;
-                        if (x != null && x.Count > 0)
+                        IList<SyntaxError> syntaxErrors = tpuPopupMessage.Tag as IList<SyntaxError>;
+                        if (syntaxErrors != null && syntaxErrors.Count > 0)
                         {
-                            SyntaxError error = x[0];
+                            SyntaxError error = syntaxErrors[0];
 
                             ThreadPool.QueueUserWorkItem(
                                 delegate
