@@ -2027,7 +2027,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                                         // command stored in between makes the cast throw
                                         // InvalidCastException, which the catch below does not
                                         // handle.
-                                        if(!((Paste) (object) _lastCommand).Execute(RobQueryMode.Forced))
+                                        if(!((Paste) _lastCommand).Execute(RobQueryMode.Forced))
                                         {
                                             this.BeginInvoke( new Handler<uint>( TpuShowRobReturnCode ), _lastCommand.Result ); 
                                         }
@@ -2054,7 +2054,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                                     {
                                         // Same rule as for Paste: _lastCommand must still hold the
                                         // Delete that raised the query.
-                                        if(!((Delete) (object) _lastCommand).Execute(RobQueryMode.Forced))
+                                        if(!((Delete) _lastCommand).Execute(RobQueryMode.Forced))
                                         {
                                             this.BeginInvoke( new Handler<uint>( TpuShowRobReturnCode ), _lastCommand.Result ); 
                                         }
