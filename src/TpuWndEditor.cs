@@ -31,7 +31,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// <summary>
         /// Return code of an edit that has to be confirmed before it is forced.
         /// </summary>
-        private const uint QueryRequiredReturnCode = 0xC004900B;
+        private const uint QueryRequiredReturnCode = (uint)RobReturnCodes.QueryRequired;
 
         /// <summary>
         /// Handles the complete Rapid Program.
