@@ -2473,8 +2473,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                     // Changes are applied only on OK.
                     if (tpuWndChangeInstruction.DialogResult == DialogResult.OK)
                     {
-                        uint retRet = tpuWndChangeInstruction.ApplyChanges();
-                        ShowReturnCodeIfNotOk( retRet );
+                        ShowReturnCodeIfNotOk( tpuWndChangeInstruction.ApplyChanges() );
                     }
                     return;
                 }
