@@ -2352,7 +2352,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 TpuPopupSelectServiceRoutine tpuPopupSelectServiceRoutine = tpuPopup as TpuPopupSelectServiceRoutine;
                 if (tpuPopupSelectServiceRoutine != null)
                 {
-                    WaitCallback serviceroutinecallback = null;
                     ServiceRoutine serviceRoutine = tpuPopupSelectServiceRoutine.Selection as ServiceRoutine;
                     if(serviceRoutine != null && 
                         tpuPopupSelectServiceRoutine.DialogResult == DialogResult.OK)
@@ -2362,7 +2361,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                         // re-enables the button.
                         SetShortcutEnabled(false, "ServRout.Call");
 
-                        if (serviceroutinecallback == null) serviceroutinecallback = delegate(object e)
+                        ThreadPool.QueueUserWorkItem(delegate(object e)
                         {
                             try
                             {
@@ -2377,8 +2376,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                             {
                                 Log.Exception(ex);
                             }
-                        };
-                        ThreadPool.QueueUserWorkItem(serviceroutinecallback);
+                        });
                     }
                 }
             }
