@@ -221,8 +221,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 _rapidProgram.LoadFirstAvailableModule();
             }
 
-            Module module = _rapidProgram.Module;
-                        
             return null;
         }
 
