@@ -930,7 +930,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                     // Any code other than this success value is shown to the operator via
                     // TpuShowRobReturnCode and the parameter is left unchanged; the value is
                     // compared as given and not interpreted here.
-                    if (returnCode != 294912u)
+                    if (returnCode != (uint)RobReturnCodes.Ok)
                     {
                         this.BeginInvoke(new Handler<uint>(TpuShowRobReturnCode), returnCode);
                         return;
