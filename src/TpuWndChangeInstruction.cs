@@ -564,9 +564,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             }
             // Returns null when program, module or task is missing; otherwise variables,
             // persistents and constants of the parameter's data type.
-            List<Symbol> symbols = _rapidProgram.Module.Task.GetSymbols(parameter.DatType, SymbolType.Program_Variable | SymbolType.Persistant_Variable | SymbolType.Constant);
-
-            return symbols;
+            return _rapidProgram.Module.Task.GetSymbols(parameter.DatType, SymbolType.Program_Variable | SymbolType.Persistant_Variable | SymbolType.Constant);
         }
 
         /// <summary>
