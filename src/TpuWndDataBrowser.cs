@@ -618,7 +618,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                             }
                             // A save counts as done only when Save returns 0x48000, the same code
                             // the delete path treats as success.
-                            if (!string.IsNullOrEmpty(path) && module.Save(path) == 0x48000)
+                            if (!string.IsNullOrEmpty(path) && module.Save(path) == (uint)RobReturnCodes.Ok)
                             {
                                 TpuShowMessage(string.Format(GetString("ModuleSaved"), module.Name), enumIndicatorType.OK);
 
@@ -711,7 +711,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 uint returnCode = _dataBrowserController.DeleteDataType(variable, dropPP);
                 // On 0x48000, the rows are truncated on the UI thread and then reloaded. Any other
                 // code is shown to the operator.
-                if (returnCode == 0x48000)
+                if (returnCode == (uint)RobReturnCodes.Ok)
                 {
                     BeginInvoke(new Handler(() => { gridData.Items.TruncRows(gridData.RowsHeader); }));
                     QueueJob(new WorkHandler(LoadVariables), null);
