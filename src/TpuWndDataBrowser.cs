@@ -646,8 +646,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                                 // The original delete popup is passed as this popup's Tag. When
                                 // the operator answers Yes, TpuPopupFinished reaches the variable
                                 // through that Tag's own Tag.
-                                TpuPopupMessage m = new TpuPopupMessage(GetString("PPWillBeLost"), Buttons.YesNo, Buttons.No, tpuMessage);
-                                TpuShowPopup(m);
+                                TpuShowPopup(new TpuPopupMessage(GetString("PPWillBeLost"), Buttons.YesNo, Buttons.No, tpuMessage));
                             }
                             else
                             {
