@@ -274,7 +274,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         {
             try
             {
-                uint nResult = 294912;
+                uint nResult = (uint)DRAVEVIO.Robotics.Paint.Controller.IRC5.RobReturnCodes.Ok;
                 double x, y, z;
                 Transformation tRefPosTcp = new Transformation();
                 x = y = z = 0;
