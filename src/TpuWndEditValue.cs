@@ -31,7 +31,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 		/// Every controller return code is compared with this value; any other value is shown to
 		/// the user as a return code.
 		/// </summary>
-		private const uint ROB_E_NO_ERRORS = 294912;
+		private const uint ROB_E_NO_ERRORS = (uint)RobReturnCodes.Ok;
 
 	    private string _rapidValue = string.Empty;
         private RobSymbolBase _robSymbolBase;
