@@ -13,7 +13,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 {
   public partial class TpuWndExecution : DRAVEVIO.Robotics.Paint.TPU.TpuWindowBaseRobot
   {
-    private const uint RobReturnSuccess = 294912u;
+    private const uint RobReturnSuccess = (uint)RobReturnCodes.Ok;
 
     private DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid.Task _task;
     private TaskProgramView _taskProgramView;
