@@ -76,7 +76,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// Controller return codes compared against each result. Any code except these two is shown
         /// to the operator as is.
         /// </summary>
-        private const uint RobReturnCodeOk = 0x48000;
+        private const uint RobReturnCodeOk = (uint)RobReturnCodes.Ok;
         private const uint RobReturnCodeAmbiguousModule = 0xC0049003;
 
         Task _task;
