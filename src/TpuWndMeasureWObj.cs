@@ -8,6 +8,7 @@ using DRAVEVIO.Robotics.Paint.TPU;
 using DRAVEVIO.Robotics.Paint.TPU.Controls ;
 using DRAVEVIO.Robotics.Paint.TPU.Controls.Internal.TpuGuiBase;
 using DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor.Data.Types;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion;
 using DRAVEVIO.Robotics.Paint.Math;
@@ -379,7 +380,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 						value = task.CalibrateFrame( this._userTrans, out userFrame );
 						this.TpuShowRobReturnCode( value );
 
-						if ( value != 294912 )
+						if ( value != (uint)RobReturnCodes.Ok )
 						{
 							this.TpuHideMessage();
 							return;
@@ -392,7 +393,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 						value = task.CalibrateObjectInFrame( userFrame, this._objectTrans, out objectFrame );
 						this.TpuShowRobReturnCode( value );
 
-						if ( value != 294912 )
+						if ( value != (uint)RobReturnCodes.Ok )
 						{
 							this.TpuHideMessage();
 							return;
