@@ -352,7 +352,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 				{
 					Transformation userFrame = new Transformation();
 					Transformation objectFrame;
-					uint value;
+					uint returnCode;
 
 					// get user frame
 					if ( this.MoveableUserFrame )
@@ -377,10 +377,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 					{
 						// Only the return code 294912 lets calibration continue; any other code is
 						// shown and the job ends.
-						value = task.CalibrateFrame( this._userTrans, out userFrame );
-						this.TpuShowRobReturnCode( value );
+						returnCode = task.CalibrateFrame( this._userTrans, out userFrame );
+						this.TpuShowRobReturnCode( returnCode );
 
-						if ( value != (uint)RobReturnCodes.Ok )
+						if ( returnCode != (uint)RobReturnCodes.Ok )
 						{
 							this.TpuHideMessage();
 							return;
@@ -390,10 +390,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 					// get object frame
 					if ( objectSelected )
 					{
-						value = task.CalibrateObjectInFrame( userFrame, this._objectTrans, out objectFrame );
-						this.TpuShowRobReturnCode( value );
+						returnCode = task.CalibrateObjectInFrame( userFrame, this._objectTrans, out objectFrame );
+						this.TpuShowRobReturnCode( returnCode );
 
-						if ( value != (uint)RobReturnCodes.Ok )
+						if ( returnCode != (uint)RobReturnCodes.Ok )
 						{
 							this.TpuHideMessage();
 							return;
