@@ -214,7 +214,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
     private void SetShortcutSelected(bool value, string tpuShortcutName)
     {
       // Shortcuts missing from the menu are ignored.
-      TpuShortcut tpuShortcut = ((TpuShortcut)Menu).GetItem(tpuShortcutName);
+      TpuShortcut tpuShortcut = Menu.GetItem(tpuShortcutName);
 
       if (tpuShortcut != null)
         tpuShortcut.Selected = value;
