@@ -182,7 +182,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 
         private void SetShortcutSelected(bool value, string tpuShortcutName)
         {
-            TpuShortcutBar.TpuShortcut item = (Menu as TpuShortcutBar.TpuShortcut).GetItem(tpuShortcutName);
+            TpuShortcutBar.TpuShortcut item = Menu.GetItem(tpuShortcutName);
             if (item != null)
             {
                 item.Selected = value;
@@ -457,7 +457,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                         {
                             // The shortcut's Selected state, as toggled by the press, becomes the
                             // new filter value before the list is rebuilt.
-                            ShowSystemModules = (Menu as TpuShortcutBar.TpuShortcut).GetItem(sender.ID).Selected;
+                            ShowSystemModules = Menu.GetItem(sender.ID).Selected;
                             _task_Changed(_task);
                         };
                     
