@@ -704,9 +704,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 {
                     if (tpuPopupBrowser.Selection != null)
                     {
-                        WaitCallback fileExists = null;
-                        WaitCallback fileNotExists = null;
-
                         string fullPath = tpuPopupBrowser.Selection.FullPath;
 
                         //Get module name from full path
@@ -717,17 +714,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 
                         if (selectedModuleToDelete != null)
                         {
-                            if (fileExists == null)
-                                fileExists = delegate(object v) { BeginInvoke(new Handler<ModuleInfo>(TpuShowPopupConfirmDeleteModule), new ModuleInfo(selectedModuleToDelete, tpuPopupBrowser.Tag.ToString())); };
-
-                            ThreadPool.QueueUserWorkItem(fileExists);
+                            ThreadPool.QueueUserWorkItem(delegate(object v) { BeginInvoke(new Handler<ModuleInfo>(TpuShowPopupConfirmDeleteModule), new ModuleInfo(selectedModuleToDelete, tpuPopupBrowser.Tag.ToString())); });
                         }
                         else
                         {
-                            if (fileNotExists == null)
-                                fileNotExists = delegate(object v) { BeginInvoke(new Handler<string, string, string>(TpuShowPopupConfirmDeleteModule), moduleName, tpuPopupBrowser.Tag.ToString(), fullPath); };
-
-                            ThreadPool.QueueUserWorkItem(fileNotExists);
+                            ThreadPool.QueueUserWorkItem(delegate(object v) { BeginInvoke(new Handler<string, string, string>(TpuShowPopupConfirmDeleteModule), moduleName, tpuPopupBrowser.Tag.ToString(), fullPath); });
                         }
                     }
                 }
