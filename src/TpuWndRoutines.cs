@@ -210,7 +210,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             ulong cc;
             uint result = module.Insert(RobReplaceMode.InsertPreviousLine, new TextPosition(module.GetSymbolDecl(module.RobSymbol.Url)[0].End.Line, 1),
                 "\r\n    " + (popup.Local ? "LOCAL " : "") + "PROC " + popup.NewName + "()\r\n        <SMT>\r\n    ENDPROC\r\n", RobQueryMode.Ask, out cc);
-            if (result != 0x48000)
+            if (result != (uint)DRAVEVIO.Robotics.Paint.Controller.IRC5.RobReturnCodes.Ok)
                 TpuShowRobReturnCode(result);
             else
                 AddRoutines(module.GetRoutines(SymbolType.ALL_ROUTINES));
