@@ -207,9 +207,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             if (popup == null || popup.DialogResult != DialogResult.OK)
                 return;
             var module = _rapidProgram.Module;
-            ulong cc;
+            ulong changeCount;
             uint result = module.Insert(RobReplaceMode.InsertPreviousLine, new TextPosition(module.GetSymbolDecl(module.RobSymbol.Url)[0].End.Line, 1),
-                "\r\n    " + (popup.Local ? "LOCAL " : "") + "PROC " + popup.NewName + "()\r\n        <SMT>\r\n    ENDPROC\r\n", RobQueryMode.Ask, out cc);
+                "\r\n    " + (popup.Local ? "LOCAL " : "") + "PROC " + popup.NewName + "()\r\n        <SMT>\r\n    ENDPROC\r\n", RobQueryMode.Ask, out changeCount);
             if (result != (uint)DRAVEVIO.Robotics.Paint.Controller.IRC5.RobReturnCodes.Ok)
                 TpuShowRobReturnCode(result);
             else
