@@ -241,10 +241,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 			}
             else if (tpuPopup is TpuPopupMessage)
 			{
-                TpuPopupMessage buttons = tpuPopup as TpuPopupMessage;
+                TpuPopupMessage popup_message = tpuPopup as TpuPopupMessage;
                 // Answer to the "value has changed" question from TpuCanCloseWindow. Cancel falls
                 // through and keeps the window open.
-                switch (buttons.Result)
+                switch (popup_message.Result)
                 {
                     case Buttons.Yes:
                         DialogResult = DialogResult.OK;
