@@ -80,14 +80,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 gridResults.SetSize(3, 7);
             }
 
-            int lineIndex = 1;
+            int userColumn = 1;
             // The object frame goes in column 2 when a user frame is present, otherwise in column
             // 1.
-            int lineIndexMax = 1;
+            int objectColumn = 1;
 
             if (UserFrame != null)
             {
-                lineIndexMax++;
+                objectColumn++;
             }
 
             // Label and unit columns are fixed at 50; the frame columns share the rest of the
@@ -129,10 +129,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 
             if (UserFrame != null)
             {
-                gridResults.Items[lineIndex, 0].Text = GetString("User");
-                gridResults.Items[lineIndex, 1].Text = UserFrame.Translation.X.ToString(1);
-                gridResults.Items[lineIndex, 2].Text = UserFrame.Translation.Y.ToString(1);
-                gridResults.Items[lineIndex, 3].Text = UserFrame.Translation.Z.ToString(1);
+                gridResults.Items[userColumn, 0].Text = GetString("User");
+                gridResults.Items[userColumn, 1].Text = UserFrame.Translation.X.ToString(1);
+                gridResults.Items[userColumn, 2].Text = UserFrame.Translation.Y.ToString(1);
+                gridResults.Items[userColumn, 3].Text = UserFrame.Translation.Z.ToString(1);
 
                 UserFrame.Rotation.ToEulerAgles(out rx, out ry, out rz);
                 // Euler angles come back in radians and are shown in degrees.
@@ -155,17 +155,17 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                     rz = 0;
                 }
 
-                gridResults.Items[lineIndex, 4].Text = (rx).ToString(2);
-                gridResults.Items[lineIndex, 5].Text = (ry).ToString(2);
-                gridResults.Items[lineIndex, 6].Text = (rz).ToString(2);
+                gridResults.Items[userColumn, 4].Text = (rx).ToString(2);
+                gridResults.Items[userColumn, 5].Text = (ry).ToString(2);
+                gridResults.Items[userColumn, 6].Text = (rz).ToString(2);
             }
 
             if (ObjectFrame != null)
             {
-                gridResults.Items[lineIndexMax, 0].Text = GetString("Object");
-                gridResults.Items[lineIndexMax, 1].Text = ObjectFrame.Translation.X.ToString(1);
-                gridResults.Items[lineIndexMax, 2].Text = ObjectFrame.Translation.Y.ToString(1);
-                gridResults.Items[lineIndexMax, 3].Text = ObjectFrame.Translation.Z.ToString(1);
+                gridResults.Items[objectColumn, 0].Text = GetString("Object");
+                gridResults.Items[objectColumn, 1].Text = ObjectFrame.Translation.X.ToString(1);
+                gridResults.Items[objectColumn, 2].Text = ObjectFrame.Translation.Y.ToString(1);
+                gridResults.Items[objectColumn, 3].Text = ObjectFrame.Translation.Z.ToString(1);
 
                 ObjectFrame.Rotation.ToEulerAgles(out rx, out ry, out rz);
                 rx = rx * (180.0 / System.Math.PI);
@@ -185,9 +185,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                     rz = 0;
                 }
 
-                gridResults.Items[lineIndexMax, 4].Text = (rx).ToString(2);
-                gridResults.Items[lineIndexMax, 5].Text = (ry).ToString(2);
-                gridResults.Items[lineIndexMax, 6].Text = (rz).ToString(2);
+                gridResults.Items[objectColumn, 4].Text = (rx).ToString(2);
+                gridResults.Items[objectColumn, 5].Text = (ry).ToString(2);
+                gridResults.Items[objectColumn, 6].Text = (rz).ToString(2);
             }
         }
         #endregion
