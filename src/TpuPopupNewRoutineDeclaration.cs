@@ -37,7 +37,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 		}
 
 		/// <summary>
-		/// This constructor is required before activation, because bg dereferences _rapidProgram.
+		/// This constructor is required before activation, because FetchDefaultName dereferences _rapidProgram.
 		/// </summary>
 		public TpuPopupNewRoutineDeclaration(RapidProgram rapidProgram)
 			: this()
@@ -67,7 +67,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 			// The default name is looked up on a pool thread, and the field is filled in later
 			// through BeginInvoke on the UI thread. A name typed before the lookup finishes can be
 			// overwritten.
-			System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(bg));
+			System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(FetchDefaultName));
 
 			TpuFocusControl(btnOK);
 			btnOK.TpuNavigateRight = btnCancel.TabIndex;
@@ -83,7 +83,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 		/// <summary>
 		/// Runs on a thread-pool thread, so padEditName is only touched via BeginInvoke.
 		/// </summary>
-		private void bg(object state)
+		private void FetchDefaultName(object state)
 		{
 			BeginInvoke(new Handler<string>(SetDefaultName), new object[] { _rapidProgram.Module.GetDefaultName(SymbolType.Procedure) });
 		}
