@@ -130,7 +130,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 				_charSize = DRAVEVIO.Robotics.Paint.Drawing.Drawing.MeasureStringEx( g, "|", _font );
 				_charSizeHeader = DRAVEVIO.Robotics.Paint.Drawing.Drawing.MeasureStringEx( g, "|", _fontBold );
 				// Horizontal padding is half a character width; for a 7-pixel wide char it is 3.
-				_verticalSpacer = (int)(_charSize.Width / 2);
+				_verticalSpacer = _charSize.Width / 2;
 				if( g != null ) g.Dispose();
 				Invalidate();
 			}
