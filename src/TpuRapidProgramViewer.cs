@@ -150,19 +150,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         
         private void modelUpdated(object sender, EventArgs e)
         {
-            GuiDelegate invoker = null;
             if (InvokeRequired)
             {
-                if (invoker == null)
-                {
-                    invoker = delegate
-                                {
-                                    Invalidate();
-                                };
-                }
                 // Invalidate has to run on the UI thread, so it is posted when the event comes
                 // from another thread.
-                BeginInvoke(invoker);
+                BeginInvoke(new GuiDelegate(delegate
+                                {
+                                    Invalidate();
+                                }));
             }
             else
             {
