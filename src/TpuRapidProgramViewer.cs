@@ -542,12 +542,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 }
 
                 string tempkey = string.Empty;
-                foreach (PickListEntry f in pickList.Instructions)
+                foreach (PickListEntry entry in pickList.Instructions)
                 {
-                    tempkey = f.RapidName.ToLower();
+                    tempkey = entry.RapidName.ToLower();
                     if (!keywords.ContainsKey(tempkey))
                     {
-                        if (f.Keyword) //Keywords must be visualy indicated
+                        if (entry.Keyword) //Keywords must be visualy indicated
                         {
                             keywords.Add(tempkey, _keywordBrush);
                         }
