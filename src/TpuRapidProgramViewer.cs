@@ -22,11 +22,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// Syntax colour brushes are static and shared by every viewer instance.
         /// </summary>
         private static Brush _keywordDataTypes = new SolidBrush(Color.DarkGoldenrod);
-        private static Brush _keywordBrush = new SolidBrush(Color.FromArgb(0,0,255));
+        private static Brush _keywordBrush = new SolidBrush(Color.Blue);
         private static Brush _stringBrush = new SolidBrush(Color.FromArgb(163, 21, 21));
         private static Brush _instructionBrush = new SolidBrush(Color.DarkGoldenrod);
-        private static Brush _textBrush = new SolidBrush(Color.FromArgb(0,0,0));
-        private static Brush _commentBrush = new SolidBrush(Color.FromArgb(0,128,0));
+        private static Brush _textBrush = new SolidBrush(Color.Black);
+        private static Brush _commentBrush = new SolidBrush(Color.Green);
 
         private readonly StringFormat _stringFormat = 
             new StringFormat {Alignment = StringAlignment.Near, LineAlignment = StringAlignment.Near};
