@@ -22,11 +22,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// Syntax colour brushes are static and shared by every viewer instance.
         /// </summary>
         private static Brush _keywordDataTypes = new SolidBrush(Color.DarkGoldenrod);
-        private static Brush _keywordBrush = new SolidBrush(Color.FromArgb(0,0,255));
+        private static Brush _keywordBrush = new SolidBrush(Color.Blue);
         private static Brush _stringBrush = new SolidBrush(Color.FromArgb(163, 21, 21));
         private static Brush _instructionBrush = new SolidBrush(Color.DarkGoldenrod);
-        private static Brush _textBrush = new SolidBrush(Color.FromArgb(0,0,0));
-        private static Brush _commentBrush = new SolidBrush(Color.FromArgb(0,128,0));
+        private static Brush _textBrush = new SolidBrush(Color.Black);
+        private static Brush _commentBrush = new SolidBrush(Color.Green);
 
         private readonly StringFormat _stringFormat = 
             new StringFormat {Alignment = StringAlignment.Near, LineAlignment = StringAlignment.Near};
@@ -150,19 +150,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         
         private void modelUpdated(object sender, EventArgs e)
         {
-            GuiDelegate invoker = null;
             if (InvokeRequired)
             {
-                if (invoker == null)
-                {
-                    invoker = delegate
-                                {
-                                    Invalidate();
-                                };
-                }
                 // Invalidate has to run on the UI thread, so it is posted when the event comes
                 // from another thread.
-                BeginInvoke(invoker);
+                BeginInvoke(new GuiDelegate(delegate
+                                {
+                                    Invalidate();
+                                }));
             }
             else
             {
@@ -547,12 +542,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 }
 
                 string tempkey = string.Empty;
-                foreach (PickListEntry f in pickList.Instructions)
+                foreach (PickListEntry entry in pickList.Instructions)
                 {
-                    tempkey = f.RapidName.ToLower();
+                    tempkey = entry.RapidName.ToLower();
                     if (!keywords.ContainsKey(tempkey))
                     {
-                        if (f.Keyword) //Keywords must be visualy indicated
+                        if (entry.Keyword) //Keywords must be visualy indicated
                         {
                             keywords.Add(tempkey, _keywordBrush);
                         }

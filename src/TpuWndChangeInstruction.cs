@@ -564,9 +564,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
             }
             // Returns null when program, module or task is missing; otherwise variables,
             // persistents and constants of the parameter's data type.
-            List<Symbol> symbols = _rapidProgram.Module.Task.GetSymbols(parameter.DatType, SymbolType.Program_Variable | SymbolType.Persistant_Variable | SymbolType.Constant);
-
-            return symbols;
+            return _rapidProgram.Module.Task.GetSymbols(parameter.DatType, SymbolType.Program_Variable | SymbolType.Persistant_Variable | SymbolType.Constant);
         }
 
         /// <summary>
@@ -930,7 +928,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                     // Any code other than this success value is shown to the operator via
                     // TpuShowRobReturnCode and the parameter is left unchanged; the value is
                     // compared as given and not interpreted here.
-                    if (returnCode != 294912u)
+                    if (returnCode != (uint)RobReturnCodes.Ok)
                     {
                         this.BeginInvoke(new Handler<uint>(TpuShowRobReturnCode), returnCode);
                         return;

@@ -31,7 +31,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 		/// Every controller return code is compared with this value; any other value is shown to
 		/// the user as a return code.
 		/// </summary>
-		private const uint ROB_E_NO_ERRORS = 294912;
+		private const uint ROB_E_NO_ERRORS = (uint)RobReturnCodes.Ok;
 
 	    private string _rapidValue = string.Empty;
         private RobSymbolBase _robSymbolBase;
@@ -241,10 +241,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 			}
             else if (tpuPopup is TpuPopupMessage)
 			{
-                TpuPopupMessage buttons = tpuPopup as TpuPopupMessage;
+                TpuPopupMessage popup_message = tpuPopup as TpuPopupMessage;
                 // Answer to the "value has changed" question from TpuCanCloseWindow. Cancel falls
                 // through and keeps the window open.
-                switch (buttons.Result)
+                switch (popup_message.Result)
                 {
                     case Buttons.Yes:
                         DialogResult = DialogResult.OK;

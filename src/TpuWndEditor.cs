@@ -31,7 +31,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// <summary>
         /// Return code of an edit that has to be confirmed before it is forced.
         /// </summary>
-        private const uint QueryRequiredReturnCode = 0xC004900B;
+        private const uint QueryRequiredReturnCode = (uint)RobReturnCodes.QueryRequired;
 
         /// <summary>
         /// Handles the complete Rapid Program.
@@ -221,8 +221,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 _rapidProgram.LoadFirstAvailableModule();
             }
 
-            Module module = _rapidProgram.Module;
-                        
             return null;
         }
 
@@ -1046,14 +1044,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// </summary>
         private void SetPP()
         {
-            uint x = 0;
+            uint returnCode = 0;
 
-            x = _rapidProgram.SetPP();
+            returnCode = _rapidProgram.SetPP();
 
-            if (x != (uint) RobReturnCodes.Ok)
+            if (returnCode != (uint) RobReturnCodes.Ok)
             {
                 this.BeginInvoke(
-                    new Handler<uint>( TpuShowRobReturnCode ), x
+                    new Handler<uint>( TpuShowRobReturnCode ), returnCode
                 );
             }
         }
@@ -1063,14 +1061,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// </summary>
         private void SetPPtoMain()
         {
-            uint x = 0;
+            uint returnCode = 0;
 
-            x = _rapidProgram.SetPPtoMain();
+            returnCode = _rapidProgram.SetPPtoMain();
 
-            if (x != (uint)RobReturnCodes.Ok)
+            if (returnCode != (uint)RobReturnCodes.Ok)
             {
                 this.BeginInvoke(
-                        new Handler<uint>(TpuShowRobReturnCode), x
+                        new Handler<uint>(TpuShowRobReturnCode), returnCode
                     );
             }
         }
@@ -1978,8 +1976,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                                 {
                                     try
                                     {
-                                        uint x = _rapidProgram.ModifyCurrentRobObject();
-                                        if (x == (uint)RobReturnCodes.Ok)
+                                        uint returnCode = _rapidProgram.ModifyCurrentRobObject();
+                                        if (returnCode == (uint)RobReturnCodes.Ok)
                                         {
                                             this.BeginInvoke(
                                                  new Handler<string, enumIndicatorType>(
@@ -1995,7 +1993,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                                                 new Handler<uint>(
                                                     TpuShowRobReturnCode
                                                 ),
-                                                x
+                                                returnCode
                                             );
                                         }
                                     }
@@ -2027,7 +2025,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                                         // command stored in between makes the cast throw
                                         // InvalidCastException, which the catch below does not
                                         // handle.
-                                        if(!((Paste) (object) _lastCommand).Execute(RobQueryMode.Forced))
+                                        if(!((Paste) _lastCommand).Execute(RobQueryMode.Forced))
                                         {
                                             this.BeginInvoke( new Handler<uint>( TpuShowRobReturnCode ), _lastCommand.Result ); 
                                         }
@@ -2054,7 +2052,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                                     {
                                         // Same rule as for Paste: _lastCommand must still hold the
                                         // Delete that raised the query.
-                                        if(!((Delete) (object) _lastCommand).Execute(RobQueryMode.Forced))
+                                        if(!((Delete) _lastCommand).Execute(RobQueryMode.Forced))
                                         {
                                             this.BeginInvoke( new Handler<uint>( TpuShowRobReturnCode ), _lastCommand.Result ); 
                                         }
@@ -2090,10 +2088,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                     // Selection confirm popup window handling
                     if (tpuPopupMessage.Tag is IList<SyntaxError> && (tpuPopupMessage.Tag != null))
                     {
-                        IList<SyntaxError> x = tpuPopupMessage.Tag as IList<SyntaxError>;
-                        if (x != null && x.Count > 0)
+                        IList<SyntaxError> syntaxErrors = tpuPopupMessage.Tag as IList<SyntaxError>;
+                        if (syntaxErrors != null && syntaxErrors.Count > 0)
                         {
-                            SyntaxError error = x[0];
+                            SyntaxError error = syntaxErrors[0];
 
                             ThreadPool.QueueUserWorkItem(
                                 delegate
@@ -2352,7 +2350,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 TpuPopupSelectServiceRoutine tpuPopupSelectServiceRoutine = tpuPopup as TpuPopupSelectServiceRoutine;
                 if (tpuPopupSelectServiceRoutine != null)
                 {
-                    WaitCallback serviceroutinecallback = null;
                     ServiceRoutine serviceRoutine = tpuPopupSelectServiceRoutine.Selection as ServiceRoutine;
                     if(serviceRoutine != null && 
                         tpuPopupSelectServiceRoutine.DialogResult == DialogResult.OK)
@@ -2362,7 +2359,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                         // re-enables the button.
                         SetShortcutEnabled(false, "ServRout.Call");
 
-                        if (serviceroutinecallback == null) serviceroutinecallback = delegate(object e)
+                        ThreadPool.QueueUserWorkItem(delegate(object e)
                         {
                             try
                             {
@@ -2377,8 +2374,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                             {
                                 Log.Exception(ex);
                             }
-                        };
-                        ThreadPool.QueueUserWorkItem(serviceroutinecallback);
+                        });
                     }
                 }
             }
@@ -2473,8 +2469,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                     // Changes are applied only on OK.
                     if (tpuWndChangeInstruction.DialogResult == DialogResult.OK)
                     {
-                        uint retRet = tpuWndChangeInstruction.ApplyChanges();
-                        ShowReturnCodeIfNotOk( retRet );
+                        ShowReturnCodeIfNotOk( tpuWndChangeInstruction.ApplyChanges() );
                     }
                     return;
                 }

@@ -8,6 +8,7 @@ using DRAVEVIO.Robotics.Paint.TPU;
 using DRAVEVIO.Robotics.Paint.TPU.Controls ;
 using DRAVEVIO.Robotics.Paint.TPU.Controls.Internal.TpuGuiBase;
 using DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor.Data.Types;
+using DRAVEVIO.Robotics.Paint.Controller.IRC5;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Rapid;
 using DRAVEVIO.Robotics.Paint.Controller.IRC5.Motion;
 using DRAVEVIO.Robotics.Paint.Math;
@@ -351,7 +352,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 				{
 					Transformation userFrame = new Transformation();
 					Transformation objectFrame;
-					uint value;
+					uint returnCode;
 
 					// get user frame
 					if ( this.MoveableUserFrame )
@@ -376,10 +377,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 					{
 						// Only the return code 294912 lets calibration continue; any other code is
 						// shown and the job ends.
-						value = task.CalibrateFrame( this._userTrans, out userFrame );
-						this.TpuShowRobReturnCode( value );
+						returnCode = task.CalibrateFrame( this._userTrans, out userFrame );
+						this.TpuShowRobReturnCode( returnCode );
 
-						if ( value != 294912 )
+						if ( returnCode != (uint)RobReturnCodes.Ok )
 						{
 							this.TpuHideMessage();
 							return;
@@ -389,10 +390,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 					// get object frame
 					if ( objectSelected )
 					{
-						value = task.CalibrateObjectInFrame( userFrame, this._objectTrans, out objectFrame );
-						this.TpuShowRobReturnCode( value );
+						returnCode = task.CalibrateObjectInFrame( userFrame, this._objectTrans, out objectFrame );
+						this.TpuShowRobReturnCode( returnCode );
 
-						if ( value != 294912 )
+						if ( returnCode != (uint)RobReturnCodes.Ok )
 						{
 							this.TpuHideMessage();
 							return;

@@ -76,7 +76,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
         /// Controller return codes compared against each result. Any code except these two is shown
         /// to the operator as is.
         /// </summary>
-        private const uint RobReturnCodeOk = 0x48000;
+        private const uint RobReturnCodeOk = (uint)RobReturnCodes.Ok;
         private const uint RobReturnCodeAmbiguousModule = 0xC0049003;
 
         Task _task;
@@ -182,7 +182,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 
         private void SetShortcutSelected(bool value, string tpuShortcutName)
         {
-            TpuShortcutBar.TpuShortcut item = (Menu as TpuShortcutBar.TpuShortcut).GetItem(tpuShortcutName);
+            TpuShortcutBar.TpuShortcut item = Menu.GetItem(tpuShortcutName);
             if (item != null)
             {
                 item.Selected = value;
@@ -457,7 +457,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                         {
                             // The shortcut's Selected state, as toggled by the press, becomes the
                             // new filter value before the list is rebuilt.
-                            ShowSystemModules = (Menu as TpuShortcutBar.TpuShortcut).GetItem(sender.ID).Selected;
+                            ShowSystemModules = Menu.GetItem(sender.ID).Selected;
                             _task_Changed(_task);
                         };
                     
@@ -704,9 +704,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
                 {
                     if (tpuPopupBrowser.Selection != null)
                     {
-                        WaitCallback fileExists = null;
-                        WaitCallback fileNotExists = null;
-
                         string fullPath = tpuPopupBrowser.Selection.FullPath;
 
                         //Get module name from full path
@@ -717,17 +714,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Screens.Paint.Editor
 
                         if (selectedModuleToDelete != null)
                         {
-                            if (fileExists == null)
-                                fileExists = delegate(object v) { BeginInvoke(new Handler<ModuleInfo>(TpuShowPopupConfirmDeleteModule), new ModuleInfo(selectedModuleToDelete, tpuPopupBrowser.Tag.ToString())); };
-
-                            ThreadPool.QueueUserWorkItem(fileExists);
+                            ThreadPool.QueueUserWorkItem(delegate(object v) { BeginInvoke(new Handler<ModuleInfo>(TpuShowPopupConfirmDeleteModule), new ModuleInfo(selectedModuleToDelete, tpuPopupBrowser.Tag.ToString())); });
                         }
                         else
                         {
-                            if (fileNotExists == null)
-                                fileNotExists = delegate(object v) { BeginInvoke(new Handler<string, string, string>(TpuShowPopupConfirmDeleteModule), moduleName, tpuPopupBrowser.Tag.ToString(), fullPath); };
-
-                            ThreadPool.QueueUserWorkItem(fileNotExists);
+                            ThreadPool.QueueUserWorkItem(delegate(object v) { BeginInvoke(new Handler<string, string, string>(TpuShowPopupConfirmDeleteModule), moduleName, tpuPopupBrowser.Tag.ToString(), fullPath); });
                         }
                     }
                 }
